@@ -1,0 +1,18 @@
+using OblaVan.Data;
+
+namespace OblaVan
+{
+    public struct CardInfo
+    {
+        public RarityType rarityType;
+
+        public CardType cardType;
+
+        public SkillType birdType;
+
+        public override string ToString()
+        {
+            return $"[BoosterCard] -  BoosterType: {cardType}, RarityType: {rarityType}, BirdType: {birdType}";
+        }
+    }
+}

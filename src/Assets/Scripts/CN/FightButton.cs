@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class FightButton : MonoBehaviour {
+
+	void Start () {
+		
+	}
+
+	void Update () {
+
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace DriftwoodIsland {
+	public class ResourceShopCategoryView : ShopCategoryView {
+
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace DriftwoodIsland
+{
+    public class PersonInteractionEvent : UnityEvent<PointerEventData, PersonView>
+    {
+
+    }
+}

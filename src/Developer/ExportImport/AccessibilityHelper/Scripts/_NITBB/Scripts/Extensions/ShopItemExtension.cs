@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace DriftwoodIsland.Logic
+{
+    public class ShopItemExtension
+    {
+        public ShopItemExtension()
+        {
+        }
+    }
+}

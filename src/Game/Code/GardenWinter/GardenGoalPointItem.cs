@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+using DG.Tweening;
+using VelmeRel.Game.Utils;
+using GameData;
+
+namespace VelmeRel.Game.GardenWinter
+{
+	public class GardenGoalPointItem : GardenGoalItem
+	{
+	}
+}

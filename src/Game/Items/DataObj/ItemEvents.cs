@@ -1,0 +1,8 @@
+using UnityEngine.Events;
+
+namespace DriftwoodIsland
+{
+
+    public class GameChangedEvent : UnityEvent<bool>{ }
+
+}

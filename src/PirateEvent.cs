@@ -1,0 +1,6 @@
+using UnityEngine.Events;
+
+public class PirateEvent : UnityEvent<ChallengeType, bool>
+{
+
+}

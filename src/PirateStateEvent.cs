@@ -1,0 +1,6 @@
+using UnityEngine.Events;
+
+public class PirateStateEvent : UnityEvent<PirateState>
+{
+
+}

@@ -1,0 +1,5 @@
+using DriftwoodIsland.Data;
+
+namespace DriftwoodIsland {
+	public class SmallResourceView : ResourceView {}
+}

@@ -1,0 +1,36 @@
+using VelmeRel.Game.Utils;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace VelmeRel.Game.GardenWinter
+{
+  public class GardenPopupImage : Poolable
+  {
+    [SerializeField] private RawImage image;
+    [SerializeField] private LayoutElement layoutElement;
+    [SerializeField] private Image background;
+
+    public void Init(string path, bool background, string value)
+    {
+      this.background.enabled = background;
+      image.texture = Resources.Load<Texture>(path);
+
+      float c = value == "half" ? 0.5f : 1;
+      if (image.texture != null)
+      {
+        layoutElement.preferredWidth = Mathf.RoundToInt(image.texture.width * c);
+        layoutElement.preferredHeight = Mathf.RoundToInt(image.texture.height * c);
+      }
+    }
+
+    public override void Destroy()
+    {
+      if (image.texture != null)
+      {
+        Resources.UnloadAsset(image.texture);
+        image.texture = null;
+      }
+      base.Destroy();
+    }
+  }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class ValuePackNineWeakContent : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class ValuePackOneWeakContent : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}

@@ -1,0 +1,87 @@
+using DG.Tweening;
+using UnityEngine;
+using System.Collections;
+using DriftwoodIsland.Data;
+using DriftwoodIsland.Logic;
+
+namespace DriftwoodIsland.Tutorial
+{
+    public class ForageTutorialPart : TutorialPart
+    {
+        public Forage _model;
+        protected Forage model
+        {
+            get
+            {
+                if (_model == null)
+                {
+                    _model = Collection.GetObject<Forage>(tutorialActionId);
+                }
+                return _model;
+            }
+        }
+
+        protected override bool CheckEndCondition()
+        {
+            return model.Amount.IsFull();
+        }
+
+        public override void Begin()
+        {
+            base.Begin();
+
+            BuildDragSequence();
+
+            if (Game.ForageView.CurrentModel != model)
+            {
+                StartCoroutine(WaitForShow());
+            }
+            else
+            {
+                Show();
+            }
+        }
+
+        private IEnumerator WaitForShow()
+        {
+            while (Game.ForageView.CurrentModel != model)
+            {
+                yield return new WaitForSeconds(0.5f);
+            }
+            StopAllCoroutines();
+            Show();
+        }
+
+        public override void Show()
+        {
+            base.Show();
+            handTransform.gameObject.SetActive(true);
+            handTransform.DOScale(1, 0.4f).SetEase(Ease.OutBack).SetDelay(0.5f).OnComplete(() => sequence.Play());
+        }
+
+        private void LateUpdate()
+        {
+            if (hidden)
+            {
+                return;
+            }
+
+            handTransform.position = Vector3.Lerp(Game.PeopleView.transform.position + new Vector3(30f, -15, 0), Game.ForageView.HandleView.AnimationTarget.position + new Vector3(30, -20, 0), lerp);
+            TryToHide();
+        }
+
+        private void TryToHide()
+        {
+            if (hidden == false && model != null && model.IsBusyWorking())
+            {
+                Hide();
+            }
+        }
+
+        public override void End()
+        {
+            StopAllCoroutines();
+            base.End();
+        }
+    }
+}

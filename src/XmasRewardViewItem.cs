@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class XmasRewardViewItem : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}
