@@ -427,7 +427,7 @@ public class DamselManager : MonoBehaviour
 				onStateChange.Invoke(_state);
                 if (prevState == DamselStateType.Active)
                 {
-                    StoryManager.CreateStory(_commonSettings.storyOfflineId, _explore, time: 10000f);
+                    StoryManager.CreateStory(_commonSettings.storyOfflineId, _explore, progress: 10000f);
                 }
             }
             if (_state.Type == DamselStateType.Waiting)
@@ -537,7 +537,7 @@ public class DamselManager : MonoBehaviour
         // if the reward is there, and has ended, show the story
         if (_data.isCompleted && !hasAnyUnlocked)
         {
-            StoryManager.CreateStory(_commonSettings.rewardStoryId, _teaseExplore, time: 0f);
+            StoryManager.CreateStory(_commonSettings.rewardStoryId, _teaseExplore, progress: 0f);
         }
 
         if (!_data.isCompleted && hasAnyUnlocked)
@@ -652,7 +652,7 @@ public class DamselManager : MonoBehaviour
             yield return new WaitUntil(CheckToTease);
             _data.isTeased = true;
             Save();
-            StoryManager.CreateStory(_commonSettings.storyTeaseId, _teaseExplore, time: 0f);
+            StoryManager.CreateStory(_commonSettings.storyTeaseId, _teaseExplore, progress: 0f);
         }
 
         // ugh, needed to force it if the person caught the tease story going away
@@ -670,7 +670,7 @@ public class DamselManager : MonoBehaviour
             yield return new WaitUntil(CheckToActivate);
             _data.isStarted = true;
             Save();
-            StoryManager.CreateStory(_commonSettings.storyIntroId, _conditionExplore, time: 0f);
+            StoryManager.CreateStory(_commonSettings.storyIntroId, _conditionExplore, progress: 0f);
             IsleView.JustShow();
 
 

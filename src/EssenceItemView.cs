@@ -42,19 +42,19 @@ namespace DriftwoodIsland
         {
             switch (Rarity)
             {
-                case RarityType.Common:
+                case RarityType.COMMON:
                     cornerTR.overrideSprite = cornerCommonBig;
                     cornerBR.overrideSprite = cornerCommonSmall;
                     cornerBL.overrideSprite = cornerCommonSmall;
                     cornerTL.overrideSprite = cornerCommonSmall;
                     break;
-                case RarityType.Rare:
+                case RarityType.RARE:
                     cornerTR.overrideSprite = cornerRareBig;
                     cornerBR.overrideSprite = cornerRareSmall;
                     cornerBL.overrideSprite = cornerRareSmall;
                     cornerTL.overrideSprite = cornerRareSmall;
                     break;
-                case RarityType.Epic:
+                case RarityType.EPIC:
                     cornerTR.overrideSprite = cornerEpicBig;
                     cornerBR.overrideSprite = cornerEpicSmall;
                     cornerBL.overrideSprite = cornerEpicSmall;

@@ -1,7 +1,6 @@
 using PathologicalGames;
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
 using DriftwoodIsland.Logic;
 using System;
 using System.Collections;

@@ -1,7 +1,6 @@
 using DriftwoodIsland.Data;
 using System;
 using System.Collections.Generic;
-using DriftwoodIsland.Game;
 using DriftwoodIsland.Logic;
 
 using UnityEngine;

@@ -5,6 +5,8 @@ using System.IO;
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
+using DriftwoodIsland.Social;
+using DorneVo;
 
 public class SocialManager : MonoBehaviour {
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
+using DriftwoodIsland;
 using DriftwoodIsland.Logic;
 using UnityEngine;
 
@@ -44,10 +44,10 @@ public class WinterEvent : LiveEventBase
                 Explore explore = Collection.GetObject<Explore>(EventExplores[0]);
                 if (explore == null)
                     return Timer.rectTransform;
-                ExploreView v = ExploreView.Get(explore);
+                ExploreView v = Game.ExploreView.Get(explore);
                 if (v == null && Timer != null)
                     return Timer.rectTransform;
-                showTransform = ExploreView.Get(explore).transform as RectTransform;
+                showTransform = Game.ExploreView.Get(explore).transform as RectTransform;
                 
             }
             

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
+using DriftwoodIsland;
 using DriftwoodIsland.Logic;
-using DriftwoodIsland.UI;
-using Norvetro;
 using UnityEngine;
 
 [Serializable]
@@ -81,7 +79,7 @@ public class WinterLiveEvent : LiveEventTrigger
         }
         
         //refocus the map when the explore window opens - otherwise it looks weird
-        ExploreView.SetLiveEvent(this);
+        Game.ExploreView.SetLiveEvent(this);
     }
 
     public override void OnEventActive()

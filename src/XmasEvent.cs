@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
 using DriftwoodIsland.Logic;
 using UnityEngine;
 

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
+using DriftwoodIsland;
 using DriftwoodIsland.Logic;
-using DriftwoodIsland.UI;
-using Norvetro;
 using UnityEngine;
 
 [Serializable]
@@ -60,7 +58,7 @@ public class XmasLiveEvent : LiveEventTrigger
         }
         
         //refocus the map when the explore window opens - otherwise it looks weird
-        ExploreView.SetLiveEvent(this);
+        Game.ExploreView.SetLiveEvent(this);
     }
 
     public override void Load(LiveEvent liveEvent)

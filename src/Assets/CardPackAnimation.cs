@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.UI;
 
 namespace DriftwoodIsland
@@ -59,16 +58,16 @@ namespace DriftwoodIsland
 				case CardType.Bird:
 					switch (cardInfo.birdType)
 					{
-					case SkillType.PECK:
+					case SkillType.EXPLORE:
 						image.overrideSprite = spritePigeon;
 						break;
-					case SkillType.EGG:
+					case SkillType.FORAGE:
 						image.overrideSprite = spriteKiwi;
 						break;
-					case SkillType.FLAP:
+					case SkillType.BUILD:
 						image.overrideSprite = spriteWoodpecker;
 						break;
-					case SkillType.SING:
+					case SkillType.FIGHT:
 						image.overrideSprite = spriteRooster;
 						break;
 					}

@@ -6,7 +6,6 @@ using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.UI;
 
 public class CardPackView : DialogView

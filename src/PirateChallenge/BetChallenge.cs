@@ -8,7 +8,6 @@ using UnityEngine.Events;
 
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
 using DriftwoodIsland.Logic;
 
 [Serializable]

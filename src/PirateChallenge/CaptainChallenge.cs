@@ -1,6 +1,5 @@
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
 using DriftwoodIsland.Logic;
 
 using System;

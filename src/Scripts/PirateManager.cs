@@ -9,6 +9,7 @@ using UnityEngine.SceneManagement;
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
+using DorneVo;
 using TMPro;
 
 [Serializable]

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using DriftwoodIsland;
 using System;
 using UnityEngine.Events;
-using DriftwoodIsland.DataSerializer;
 using System.Collections;
 using Random = UnityEngine.Random;
 using DG.Tweening;

@@ -71,7 +71,7 @@ namespace DriftwoodIsland
                 {
                     // these story types are only release on certain hunts.
                     var currentHunt = HuntManager.GetCurrentHunt();
-                    if(state.Type == HuntState.StateType.stopped)
+                    if(state.Type == HuntStateType.Over)
                     {
                         return true;
                     }

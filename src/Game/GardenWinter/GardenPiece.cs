@@ -218,7 +218,7 @@ namespace VelmeRel.Game.GardenWinter
                     garden.hand.Animate(garden.storageMain.rectTransform, tile.rectTransform);
                 }
             }
-            else if (type == GardenPieceBuildType.PIECE)
+            else if (type == GardenPieceBuildType.RANDOM)
             {
                 switch (garden.model.level.GetRandomPiece())
                 {

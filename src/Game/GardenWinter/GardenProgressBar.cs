@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using VelmeRel.Game.Utils;
 
 namespace VelmeRel.Game.GardenWinter
 {

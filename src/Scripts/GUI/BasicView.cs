@@ -14,7 +14,7 @@ namespace DriftwoodIsland
         {
         }
 
-	    public virtual IEnumerator RefreshDelay(float preDelay, float postDelay)
+	    public virtual IEnumerator RefreshDelay(float preDelay = 0f, float postDelay = 0f)
 	    {
 		    yield return new WaitForSeconds(preDelay);
 

@@ -131,7 +131,7 @@ public class AnalyticsManager : UIBehaviour
     {
     }
 
-    public static void TaskCompletes(string TASK_ID, string TASK_TYPE, string DESCRIPTION, int HARD_CURRENCY_CHANGE)
+    public static void TaskCompletes(string TASK_ID, string TASK_TYPE, string DESCRIPTION, int HARD_CURRENCY_CHANGE = 0)
     {
     }
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using DriftwoodIsland;
-using DriftwoodIsland.Division;
 using DriftwoodIsland.Logic;
 using DriftwoodIsland.Data;
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.UI;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
@@ -139,7 +138,7 @@ namespace DriftwoodIsland
 
             if (hasNew && !isDialOpen)
             {
-                Tag tag = handleTagManager.AddTag(TagType.Normal, (U)null, baseHandleView.transform);
+                Tag tag = handleTagManager.AddTag(TagType.Normal, (U)null, zt.transform);
                 if (tag != null)
                 {
                     tag.Orientation = GroupOrientation.Bottom;

@@ -1,4 +1,3 @@
-using DriftwoodIsland.UI;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
 using DG.Tweening;

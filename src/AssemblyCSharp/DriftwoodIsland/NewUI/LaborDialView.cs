@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using DriftwoodIsland.UI;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
 using DG.Tweening;
@@ -164,7 +163,7 @@ namespace DriftwoodIsland
 
         protected override void Awake()
         {
-            baseHandleView = handleView;
+            zt = handleView;
             
             dialView = this;
 

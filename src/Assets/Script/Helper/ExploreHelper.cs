@@ -1,9 +1,10 @@
-using OblaVan.Data;
-using OblaVan.Logic;
+using DriftwoodIsland.Data;
+using DorneVo;
+using DriftwoodIsland.Logic;
 using System.Collections.Generic;
 using System.Xml;
 
-namespace OblaVan
+namespace DriftwoodIsland
 {
     public static class ExploreHelper
     {
@@ -223,8 +224,8 @@ namespace OblaVan
 						</gain>
 						</want>";
 
-            reader = OblaVan.Data.Collection.Factory.CreateXMLReader(string.Format(wantStringCreateKing, birdId));
-            var wantCreateKing = OblaVan.Data.Collection.Factory.CreateWant(reader);
+            reader = Collection.Factory.CreateXMLReader(string.Format(wantStringCreateKing, birdId));
+            var wantCreateKing = Collection.Factory.CreateWant(reader);
 
             var wantStringCreateQueen = @"<want id=""create_queen_{0}"">
 						<trigger>
@@ -255,8 +256,8 @@ namespace OblaVan
 						</gain>
 						</want>";
 
-            reader = OblaVan.Data.Collection.Factory.CreateXMLReader(string.Format(wantStringCreateQueen, birdId));
-            var wantCreateQueen = OblaVan.Data.Collection.Factory.CreateWant(reader);
+            reader = Collection.Factory.CreateXMLReader(string.Format(wantStringCreateQueen, birdId));
+            var wantCreateQueen = Collection.Factory.CreateWant(reader);
 
             var wantStringCreateFightOne = @"<want id=""create_fight_one_{0}"">
 							<trigger>
@@ -284,8 +285,8 @@ namespace OblaVan
 							</want>
 						";
 
-            reader = OblaVan.Data.Collection.Factory.CreateXMLReader(string.Format(wantStringCreateFightOne, birdId));
-            var wantCreateFightOne = OblaVan.Data.Collection.Factory.CreateWant(reader);
+            reader = Collection.Factory.CreateXMLReader(string.Format(wantStringCreateFightOne, birdId));
+            var wantCreateFightOne = Collection.Factory.CreateWant(reader);
 
             var wantStringCreateFightTwo = @"<want id=""create_fight_two_{0}"">
 								<trigger>
@@ -315,8 +316,8 @@ namespace OblaVan
 								</gain>
 								</want>";
 
-            reader = OblaVan.Data.Collection.Factory.CreateXMLReader(string.Format(wantStringCreateFightTwo, birdId));
-            var wantCreateFightTwo = OblaVan.Data.Collection.Factory.CreateWant(reader);
+            reader = Collection.Factory.CreateXMLReader(string.Format(wantStringCreateFightTwo, birdId));
+            var wantCreateFightTwo = Collection.Factory.CreateWant(reader);
 
             var wantStringCreateFightThree = @"<want id=""create_fight_three_{0}"">
 								<trigger>
@@ -347,8 +348,8 @@ namespace OblaVan
 								</gain>
 								</want>";
 
-            reader = OblaVan.Data.Collection.Factory.CreateXMLReader(string.Format(wantStringCreateFightThree, birdId));
-            var wantCreateFightThree = OblaVan.Data.Collection.Factory.CreateWant(reader);
+            reader = Collection.Factory.CreateXMLReader(string.Format(wantStringCreateFightThree, birdId));
+            var wantCreateFightThree = Collection.Factory.CreateWant(reader);
 
             Collection.AddWant(wantCreateOne);
             Collection.AddWant(wantCreateTwo);
@@ -381,8 +382,8 @@ namespace OblaVan
 				</discover>
 			</explore>";
 
-            XmlReader reader = OblaVan.Data.Collection.Factory.CreateXMLReader(string_);
-            var explore = OblaVan.Data.Collection.Factory.CreateFriendExplore(reader);
+            XmlReader reader = Collection.Factory.CreateXMLReader(string_);
+            var explore = Collection.Factory.CreateFriendExplore(reader);
 
             explore.Generated = "friend";
 

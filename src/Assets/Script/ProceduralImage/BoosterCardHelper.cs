@@ -1,6 +1,6 @@
-using OblaVan.Data;
+using DriftwoodIsland.Data;
 
-namespace OblaVan
+namespace DriftwoodIsland
 {
     public struct CardInfo
     {

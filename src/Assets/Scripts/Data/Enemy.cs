@@ -21,7 +21,7 @@ public class Enemy {
 	public Enemy(XPathNavigator navigator) {
 		energy = new Energy();
 		skill = new Skill();
-		skill.Type = SkillType.Attack;
+		skill.Type = SkillType.FIGHT;
 		var id = navigator.GetAttribute("id", string.Empty);
 
 		int.TryParse(navigator.GetAttribute("tier", string.Empty), out tier);
@@ -77,7 +77,7 @@ public class Enemy {
 	public Enemy(XmlNode node) {
 		energy = new Energy();
 		skill = new Skill();
-		skill.Type = SkillType.Attack;
+		skill.Type = SkillType.FIGHT;
 		this.node = node;
 		
 		if (node != null) {
@@ -173,7 +173,7 @@ public class Enemy {
 
 		//Get the average attack skill in the vanilla game * value * hits * vanilla people count
 		float peopleCount = Collection.PeopleHelper.VanillaPeopleCount();
-		total = (Collection.PeopleHelper.SkillAvgMax(SkillType.Attack) * value * hits) * peopleCount;
+		total = (Collection.PeopleHelper.SkillAvgMax(SkillType.FIGHT) * value * hits) * peopleCount;
 		
 		energy.Max = Mathf.Max(Mathf.Floor(total),1.0f); //Sanity check, this should never trigger unledd there is no people left
 		energy.RawCurrent = Mathf.Max(energy.Max,1.0f); //Sanity check, this should never trigger unledd there is no people left

@@ -1,7 +1,5 @@
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Data.Native;
 using DriftwoodIsland.Logic;
-using MaterialUI;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,12 +8,11 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using DG.Tweening;
 using System;
-using Logic;
 using PathologicalGames;
-using World = DriftwoodIsland.Data.Collection.World;
 
 namespace DriftwoodIsland
 {
+	using static DriftwoodIsland.Data.Collection;
 	public class BuildDialView : VerticalDialView<Build, BuildView>
 	{
 		public Build OnePotion {
@@ -391,7 +388,7 @@ namespace DriftwoodIsland
 		{
 			ScreenDetector.OnScreenChanged.AddListener(OnScreenChanged);
 
-			handle = handleView;
+			zt = handleView;
 			dialView = this;
 			rectTransform = GetComponent<RectTransform>();
 			tagManager = new BasicTagManager<BuildView>();

@@ -6,6 +6,7 @@ using System.Xml;
 using System.Xml.XPath;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
+using DriftwoodIsland;
 
 [System.Serializable]
 public class FightStoryEvent : UnityEvent<Fight> {}
@@ -38,7 +39,7 @@ public class Fight {
 		totalHealth = 0;
 		totalAttack = 0;
 		foreach(var p in people){
-			totalAttack += p.FindSkill(SkillType.Attack).Current;
+			totalAttack += p.FindSkill(SkillType.FIGHT).Current;
 			totalHealth += p.Energy.Current;
 		}
 
@@ -139,7 +140,7 @@ public class Fight {
 		for (var i = 0; i < people.Count; i++) {
 			var person = people[i];
 			if (!person.Energy.IsEmpty()){
-				total += person.FindSkill(SkillType.Attack).Current;
+				total += person.FindSkill(SkillType.FIGHT).Current;
 			}
 		}
 		return total;

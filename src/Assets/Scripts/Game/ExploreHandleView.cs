@@ -1,9 +1,7 @@
 using DG.Tweening;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
-using DriftwoodIsland.View.ListView;
 using System;
-using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -401,7 +399,7 @@ namespace DriftwoodIsland
             {
                 foreach (var person in Game.ExploreView.CurrentModel.Assignment.People)
                 {
-                    var searchSkill = person.FindSkill(SkillType.Search);
+                    var searchSkill = person.FindSkill(SkillType.EXPLORE);
                     if (searchSkill != null)
                     {
                         modifier += searchSkill.Current;
@@ -560,7 +558,7 @@ namespace DriftwoodIsland
 
             if (p != null)
             {
-                var searchSkill = p.FindSkill(SkillType.Search);
+                var searchSkill = p.FindSkill(SkillType.EXPLORE);
                 if (searchSkill != null)
                 {
                     modifier = searchSkill.Current;

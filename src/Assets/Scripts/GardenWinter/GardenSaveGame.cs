@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using VelmeRel.Game.Utils;
 
 namespace VelmeRel.Game.GardenWinter
 {

@@ -17,6 +17,12 @@ public static class Localization
     public const string ENGLISH = "en";
     public const string DEFAULT = CHINESE;
 
+    /// <summary>Ids of texts that the code names.</summary>
+    public static class Key
+    {
+        public const int LOGBOOK_CLOSE = 20000;
+    }
+
     private static Localizations.LocalizationData texts;
     private static Localizations.LocalizationData textsDefault;
 

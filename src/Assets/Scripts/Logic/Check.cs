@@ -6,11 +6,11 @@ using System.Xml.XPath;
 using System.Collections.Generic;
 
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Data.Collection;
 
 // Check will throw XmlException if Xml is invalid
 namespace DriftwoodIsland.Logic
 {
+	using static DriftwoodIsland.Data.Collection;
 	public static class Check
 	{
 		public static CheckInfo Parse(string xml, Base origin=null)

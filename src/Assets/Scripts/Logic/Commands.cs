@@ -2,7 +2,6 @@ using UnityEngine;
 
 
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Data.Collection;
 
 namespace DriftwoodIsland.Logic
 {

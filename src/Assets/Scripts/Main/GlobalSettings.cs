@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DriftwoodIsland.DataContent;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using UnityEngine.Events;

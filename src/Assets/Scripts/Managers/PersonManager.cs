@@ -1,5 +1,5 @@
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
+using static DriftwoodIsland.Game;
 using DriftwoodIsland.Logic;
 using System.Collections.Generic;
 using System.Linq;

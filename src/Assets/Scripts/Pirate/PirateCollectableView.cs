@@ -7,7 +7,6 @@ using TMPro;
 using PathologicalGames;
 
 using Image = UnityEngine.UI.Image;
-using DriftwoodIsland.UI;
 
 public class PirateCollectableView : MonoBehaviour
 {

@@ -48,7 +48,7 @@ public class FightChallenge
 
 	private int CalculateLevelFromVanilla(int tier)
 	{
-		float vSkillFight = Collection.PeopleHelper.SkillAvgCurrent(SkillType.FIGHTING) * Collection.PeopleHelper.VanillaPeopleCount();// skill average is per person
+		float vSkillFight = Collection.PeopleHelper.SkillAvgCurrent(SkillType.FIGHT) * Collection.PeopleHelper.VanillaPeopleCount();// skill average is per person
 		if (vSkillFight < 200f){
 			return 1;
 		}

@@ -3,6 +3,7 @@ using UnityEngine.Events;
 using System.Xml;
 using System.Xml.XPath;
 using DriftwoodIsland.Data;
+using DriftwoodIsland;
 
 [System.Serializable]
 public class GardenStoryEvent : UnityEvent<Garden> {}

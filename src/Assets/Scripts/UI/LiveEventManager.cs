@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using DriftwoodIsland.Data;
+using DorneVo;
 
 namespace DriftwoodIsland
 {

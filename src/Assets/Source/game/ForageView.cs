@@ -248,7 +248,7 @@ namespace DriftwoodIsland {
 
             if (model.Assignment != null && model.Assignment.People != null) {
                 foreach (var person in model.Assignment.People) {
-                    returnAmount += person.FindSkill(SkillType.Forage).Current;
+                    returnAmount += person.FindSkill(SkillType.FORAGE).Current;
                 }
             }
 

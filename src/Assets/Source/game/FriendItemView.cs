@@ -1,5 +1,6 @@
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
+using DorneVo;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
@@ -12,7 +13,7 @@ namespace DriftwoodIsland
         [SerializeField] private RawImage rawImage;
         public RectTransform area;
         FriendConnection connection;
-        MapSlot targetSlot;
+        Slot targetSlot;
 
         private FriendExplore friendExplore;
 

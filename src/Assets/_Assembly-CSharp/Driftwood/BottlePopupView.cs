@@ -6,10 +6,8 @@ namespace DriftwoodIsland
 	using TMPro;
 	using DG.Tweening;
 
-	using DriftwoodIsland.LeanTween;
 	using DriftwoodIsland.Data;
 	using DriftwoodIsland.Logic;
-	using DriftwoodIsland.Tracking.Analytics;
 
 	public class BottlePopupView : PopupView
 	{

@@ -11,7 +11,6 @@ namespace DriftwoodIsland
 
 	using DriftwoodIsland.Data;
 	using DriftwoodIsland.Logic;
-	using DriftwoodIsland.LeanTween;
 
 	public class PopupView : BasicView
 	{

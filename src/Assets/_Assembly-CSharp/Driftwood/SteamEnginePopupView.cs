@@ -9,8 +9,6 @@ namespace DriftwoodIsland
 
 	using DriftwoodIsland.Data;
 	using DriftwoodIsland.Logic;
-	using DriftwoodIsland.LeanTween;
-	using DriftwoodIsland.Tracking.Analytics;
 
 	public class SteamEnginePopupView : PopupView
 	{

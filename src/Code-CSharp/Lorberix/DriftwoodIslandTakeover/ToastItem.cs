@@ -3,7 +3,6 @@ using DG.Tweening;
 using PathologicalGames;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Serialization;
 using TMPro;
 
 public class ToastItem : UIBehaviour {

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Data.Collection;
 
 namespace DriftwoodIsland.Logic
 {
+    using static DriftwoodIsland.Data.Collection;
     public static class Work
     {
         //=========================================================================== EVENTS SETUP ===============================================================//
@@ -542,7 +542,7 @@ namespace DriftwoodIsland.Logic
         }
 
         //========================================================================================= HELPERS ======================================================//
-        public static DateTime WorkStart(Person person)
+        public static DateTime WorkStart(this Person person)
         {
             DateTime workStart = Hourglass.ProjectedNow;
 
@@ -565,7 +565,7 @@ namespace DriftwoodIsland.Logic
             return workStart;
         }
 
-        public static DateTime WorkEnd(Person person)
+        public static DateTime WorkEnd(this Person person)
         {
             DateTime workStart = WorkStart(person);
             TimeSpan workMaxTime = TimeSpan.FromSeconds(GlobalSettings.GetValue(GlobalSettings.Category.LABOR_MAX_DURATION));

@@ -8,6 +8,7 @@ using UnityEngine.UI;
 
 namespace DriftwoodIsland
 {
+	[RequireComponent(typeof(StatAnimator))]
 	public class AmountStatView : StatView
 	{
 		public bool useDoneWhenFull { get; set; }
@@ -122,7 +123,7 @@ namespace DriftwoodIsland
 					this.fontReplace.Replace(null);
 					if (this._color != null)
 					{
-						Color c = FontManager.GetShaderColor(this._color);
+						Color c = FontManager.Data.GetShaderColor(this._color);
 						this.statText.color = c;
 					}
 				}
@@ -135,7 +136,7 @@ namespace DriftwoodIsland
 					this.fontReplace.Replace(null);
 					if (this._color != null)
 					{
-						Color c2 = FontManager.GetShaderColor(this._color);
+						Color c2 = FontManager.Data.GetShaderColor(this._color);
 						this.statText.color = c2;
 					}
 				}
@@ -148,7 +149,7 @@ namespace DriftwoodIsland
 					this.fontReplace.Replace("en");
 					if (this._color != null)
 					{
-						Color c3 = FontManager.GetShaderColor(this._color);
+						Color c3 = FontManager.Data.GetShaderColor(this._color);
 						this.statText.color = c3;
 					}
 				}
@@ -161,7 +162,7 @@ namespace DriftwoodIsland
 					this.fontReplace.Replace("en");
 					if (this._color != null)
 					{
-						Color c4 = FontManager.GetShaderColor(this._color);
+						Color c4 = FontManager.Data.GetShaderColor(this._color);
 						this.statText.color = c4;
 					}
 				}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameData;
 using VelmeRel.Game.Utils;
 using DG.Tweening;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using TMPro;
 using DG.Tweening;
 using VelmeRel.Game.Utils;
-using GameData;
 
 namespace VelmeRel.Game.GardenWinter
 {

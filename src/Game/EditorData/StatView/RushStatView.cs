@@ -198,7 +198,7 @@ namespace DriftwoodIsland
             _shown = false;
 
             itemModifier = null;
-            rushType = RushType.ACTIVITIES;
+            rushType = RushType.VANILA;
         }
 
         public void SetRushSettings()
@@ -256,15 +256,15 @@ namespace DriftwoodIsland
 
             switch (rushType)
             {
-                case RushType.ACTIVITIES:
+                case RushType.VANILA:
                     iconImage.gameObject.SetActive(true);
                     fullImage.gameObject.SetActive(false);
                     break;
-                case RushType.SPEED:
+                case RushType.ORIGINAL:
                     iconImage.gameObject.SetActive(true);
                     fullImage.gameObject.SetActive(false);
                     break;
-                case RushType.LIVING:
+                case RushType.RELOADED:
                     iconImage.gameObject.SetActive(false);
                     fullImage.gameObject.SetActive(true);
                     break;

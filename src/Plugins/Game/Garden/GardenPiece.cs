@@ -200,7 +200,7 @@ namespace VelmeRel.Game.Garden
 				tiles[0, 0] = Pooler.Spawn<GardenTileAddition>("GardenTileAddition", holder).Init(garden, garden.GetAddition(GardenAdditionType.SHOVEL), false);
 				return;
 			}
-			if (type == GardenPieceBuildType.DEFAULT)
+			if (type == GardenPieceBuildType.RANDOM)
 			{
 				switch (garden.model.level.GetRandomPiece())
 				{

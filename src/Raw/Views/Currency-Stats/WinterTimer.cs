@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Mail;
-using DriftwoodIsland.States;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using UnityEngine;
-using DriftwoodIslandSerializer;
 using DriftwoodIsland.Logic;
 
 namespace DriftwoodIsland.Data

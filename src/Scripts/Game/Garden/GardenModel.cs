@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using UnityEngine.Serialization;
 using VelmeRel.Game.Utils;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Globalization;
+using System.Reflection;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Object = System.Object;

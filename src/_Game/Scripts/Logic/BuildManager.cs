@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using UniRx;
-using GameData;
 
 using UnityEngine;
-using DriftwoodIsland;
+using Game = DriftwoodIsland.Game;
+using AnimationSequence = DriftwoodIsland.AnimationSequence;
+using MissingView = DriftwoodIsland.MissingView;
+using ToastView = DriftwoodIsland.ToastView;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
 using static DriftwoodIsland.Game;
@@ -169,7 +170,7 @@ public class BuildManager : LocationManager<Build>
 
 		for (int i = 0; i < people.Count; i++)
 		{
-			location.Amount.Change(people[i].FindSkill(SkillType.CRAFT).Work());
+			location.Amount.Change(people[i].FindSkill(SkillType.BUILD).Work());
 		}
 
 		if (location.Amount.IsFull())

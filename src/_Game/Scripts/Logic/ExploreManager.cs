@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GameData;
 
 using UnityEngine;
-using DriftwoodIsland;
+using Game = DriftwoodIsland.Game;
+using AnimationSequence = DriftwoodIsland.AnimationSequence;
+using ExploreHandleView = DriftwoodIsland.ExploreHandleView;
+using MissingView = DriftwoodIsland.MissingView;
+using ToastView = DriftwoodIsland.ToastView;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
 using static DriftwoodIsland.Game;
@@ -136,7 +139,7 @@ public class ExploreManager : LocationManager<Explore>
 	
 		for( int i = 0; i < people.Count; i++ )
 		{
-			location.Amount.Change(people[i].FindSkill( SkillType.SEARCH ).Work());
+			location.Amount.Change(people[i].FindSkill( SkillType.EXPLORE ).Work());
 		}
 
 		base.DuringWork( location, people );

@@ -1,5 +1,4 @@
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Data.Collection;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;
@@ -10,6 +9,7 @@ using System.Collections.Generic;
 
 namespace DriftwoodIsland
 {
+    using static DriftwoodIsland.Data.Collection;
   public class Loader : MonoBehaviour
   {
     private static Loader instance;

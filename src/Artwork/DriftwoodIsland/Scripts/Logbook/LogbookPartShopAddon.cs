@@ -105,7 +105,7 @@ public class LogbookPartShopAddon : LogbookAddon<DriftwoodIsland.Data.Explore>
             {
                 BuyItem(index);
             };
-            MissingView.instance.Show(info);
+            DriftwoodIsland.MissingView.instance.Show(info);
         }
 
         UpdateAddon();

@@ -1005,7 +1005,7 @@ public class HuntManager : MonoBehaviour
 
     private int CalculateLevelFromVanilla()
     {
-        float powerSum = Collection.PeopleHelper.SkillAvgCurrent(SkillType.POW) * Collection.PeopleHelper.VanillaPeopleCount();
+        float powerSum = Collection.PeopleHelper.SkillAvgCurrent(SkillType.FIGHT) * Collection.PeopleHelper.VanillaPeopleCount();
         if (powerSum < 200)
         {
             return 1;

@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using DG.Tweening;
 using UnityEngine.Events;
+using DriftwoodIsland.Logic;
 
 public class TempleIsleView : MonoBehaviour
 {
@@ -180,7 +181,7 @@ public class TempleIsleView : MonoBehaviour
         Reset();
     }
 
-    public void Init(int stage, bool isStarted)
+    public void Init(int stage, bool isStarted = false)
     {
         markedForNew = false;
         currentStage = stage;

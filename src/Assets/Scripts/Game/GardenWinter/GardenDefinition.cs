@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using VelmeRel.Game.Utils;
 
 namespace VelmeRel.Game.GardenWinter {
 

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Events;
 using System.Xml;
+using VelmeRel.Game.Utils;
 
 namespace VelmeRel.Game.GardenWinter {
 	public class GardenModel {

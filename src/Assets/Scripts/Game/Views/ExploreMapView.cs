@@ -4,13 +4,13 @@ using System.Collections.Generic;
 using System.Linq;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
+using DorneVo;
 using DG.Tweening;
 using PathologicalGames;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
-using UnityEngine.Experimental.Rendering;
 namespace DriftwoodIsland
 {
     public class ExploreMapView : VerticalDialView<Explore, ExploreView>

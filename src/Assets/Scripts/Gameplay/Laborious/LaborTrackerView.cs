@@ -10,7 +10,6 @@ using TMPro;
 using DG.Tweening;
 
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
 using DriftwoodIsland.Logic;
 
 namespace DriftwoodIsland
@@ -71,7 +70,7 @@ _onComplete = onComplete;
 
 if (_laborGain == null || !_laborGain.HasProduction || _laborGain.IsCollected)
 {
-if (state == DialogState.Hidden) Hide();
+if (state == DialogState.CLOSED) Hide();
 return;
 }
 
@@ -140,7 +139,7 @@ public void WatchAd()
 {
 if (AdsManager.instance.IsVideoAvailable)
 {
-if (state != DialogState.Hidden)
+if (state != DialogState.CLOSED)
 Show(_laborGain, _onAd, _onComplete);
 
 AdsManager.instance.ShowVideo("Offline resource gain", "production boost", OnReward);

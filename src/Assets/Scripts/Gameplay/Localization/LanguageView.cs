@@ -2,16 +2,14 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using MEC;
 using TMPro;
 using PathologicalGames;
 using DG.Tweening;
 
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
 
-using Navigation = DriftwoodIsland.Game.Navigation;
+using static DriftwoodIsland.Game;
 
 /// <summary>View for changing the current Game language</summary>
 public class LanguageView : DialogView

@@ -3,7 +3,6 @@ using TMPro;
 using DG.Tweening;
 
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Game;
 using DriftwoodIsland.Logic;
 using UnityEngine.UI;
 

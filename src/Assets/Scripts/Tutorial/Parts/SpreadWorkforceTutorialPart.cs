@@ -28,8 +28,8 @@ namespace DriftwoodIsland.Tutorial
             if(location == null)
                 return true;
 
-            var skillMorale = Game.PeopleView.CurrentModel.FindSkill(SkillType.MORALE);
-            var skillFood = Game.PeopleView.CurrentModel.FindSkill(SkillType.FOOD_CONSUMPTION);
+            var skillMorale = Game.PeopleView.CurrentModel.FindSkill(SkillType.FORAGE);
+            var skillFood = Game.PeopleView.CurrentModel.FindSkill(SkillType.EXPLORE);
             if(skillMorale.Current > skillFood.Current && Game.ForageView.CurrentModel != null)
             {
                 return location is Forage;
@@ -89,8 +89,8 @@ namespace DriftwoodIsland.Tutorial
                 TryToHide();
                 return;
             }
-            var skillMorale = Game.PeopleView.CurrentModel.FindSkill(SkillType.MORALE);
-            var skillFood = Game.PeopleView.CurrentModel.FindSkill(SkillType.FOOD_CONSUMPTION);
+            var skillMorale = Game.PeopleView.CurrentModel.FindSkill(SkillType.FORAGE);
+            var skillFood = Game.PeopleView.CurrentModel.FindSkill(SkillType.EXPLORE);
             if(skillMorale.Current > skillFood.Current && Game.ForageView.CurrentModel != null)
             {
                 destiny = Game.ForageView.HandleView.AnimationTarget;

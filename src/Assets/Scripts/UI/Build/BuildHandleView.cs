@@ -265,7 +265,7 @@ namespace DriftwoodIsland
 
 			if(p != null)
             {
-				Skill skill = p.FindSkill(SkillType.Build);
+				Skill skill = p.FindSkill(SkillType.BUILD);
 				if(skill != null) {hoveredValue = skill.Current;}
 			}
 
@@ -304,7 +304,7 @@ namespace DriftwoodIsland
 			{
 				foreach(Person p in Game.BuildView.CurrentModel.Assignment.People)
 				{
-					Skill skill = p.FindSkill(SkillType.Build);
+					Skill skill = p.FindSkill(SkillType.BUILD);
 					if(skill != null) {value += skill.Current;}
 				}
 			}

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using PathologicalGames;
 
 using DriftwoodIsland.Data;
+using DriftwoodIsland.Logic;
 
 namespace DriftwoodIsland
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace OblaVan
+namespace DriftwoodIsland
 {
     [System.Serializable]
     public class RewardSettings

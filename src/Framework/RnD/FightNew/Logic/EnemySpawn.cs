@@ -2,7 +2,6 @@ using System;
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
-using GameData;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -221,6 +221,10 @@ namespace DriftwoodIsland.Logic {
 			return totalDuration;
 		}
 
+		public static bool IsOldEnough( this Base obj, TimeSpan age ) {
+			return obj != null && Hourglass.ProjectedNow - obj.CreationTime >= age;
+		}
+
 		public static bool IsReady( this TimedEffect timedEffect ) {
 			if ( timedEffect == null ) {
 				return false;

@@ -77,7 +77,7 @@ namespace DriftwoodIsland.Logic {
 		}
 
 		public static TimeSpan ProjectedCountdown(this Location location ) {
-			if (location.IsOccupied() && location.Assignment.State == AssignmentState.Resume ) {
+			if (location.IsOccupied() && location.Assignment.State == AssignmentState.WORK ) {
 				return location.Countdown();
 			} else {
 				return location.ProjectedDuration();

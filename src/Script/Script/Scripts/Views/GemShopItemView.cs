@@ -84,9 +84,9 @@ namespace DriftwoodIsland
 				icon.rectTransform, 
 				Game.ResourcesView.GetView (Data.Collection.GetObject<Data.Resource> (costGain.GainItemModifier.Item.Id)).AnimationTarget, 
 				5, 
-				interval: 1f, 
-				removeDelay: 0f, 
-				markSender: true);
+				duration: 1f, 
+				delay: 0f, 
+				isResource: true);
 
 			_animation.Play(PlayMode.StopAll);
 		}

@@ -118,7 +118,7 @@ namespace DriftwoodIsland
 			var skill = 0f;
 			if (p != null)
 			{
-				var findskill = p.FindSkill( SkillType.Foraging );
+				var findskill = p.FindSkill( SkillType.FORAGE );
 				if (findskill != null)
 					skill = findskill.Current;
 			}
@@ -363,7 +363,7 @@ namespace DriftwoodIsland
 			{
 				foreach (Person p in Game.ForageView.CurrentModel.Assignment.People)
 				{
-					var skillP = p.FindSkill(SkillType.Foraging);
+					var skillP = p.FindSkill(SkillType.FORAGE);
 					if (skillP != null)
 					{
 

@@ -1,7 +1,7 @@
 using DriftwoodIsland;
 using UnityEngine;
 
-namespace DriftwoodIsland.Animation
+namespace DriftwoodIsland
 {
 	public class Intro : MonoBehaviour
 	{

@@ -192,11 +192,11 @@ namespace DriftwoodIsland
             {
                 switch (Collection.CookBook.VersionOverride.RushType)
                 {
-                    case RushType.OneGem:
+                    case RushType.VANILA:
                         return ShopManager.instance.CalculateRushCost(this.model);
-                    case RushType.Full:
+                    case RushType.ORIGINAL:
                         return ShopManager.instance.CalculateRushCost(this.model);
-                    case RushType.Hasled:
+                    case RushType.RELOADED:
                         return ShopManager.instance.CalculateHalfCost(this.model);
                 }
             }
@@ -214,7 +214,7 @@ namespace DriftwoodIsland
                 }
                 else
                 {
-                    rushButton.rushType = RushType.Full;
+                    rushButton.rushType = RushType.ORIGINAL;
                 }
                 this.rushButton.Rush = this.OnRush;
                 this.rushButton.Calculate = this.OnCalculateRush;

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ProgressBar;
 
 namespace DriftwoodIsland
 {

@@ -73,6 +73,7 @@ public class FightView : DialogView
 		base.Awake();
 
 		instance = this;
+		Fight.onFightStart.AddListener(StartFight);
 		
 		ScreenDetector.OnScreenChanged.AddListener(OnScreenChanged);
         OnScreenChanged(ScreenDetector.DeviceScreenSettings);

@@ -2,10 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.SocialPlatforms;
 using DG.Tweening;
 
-using DriftwoodIsland.Game;
 using DriftwoodIsland.Data;
 
 public class DamselIsleView : MonoBehaviour

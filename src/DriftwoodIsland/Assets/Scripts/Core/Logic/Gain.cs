@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.Data.Collection;
 using System.Xml;
 using System.Xml.XPath;
 using VelmeRel.Game.Garden;
@@ -10,6 +9,7 @@ using UnityEngine;
 
 namespace DriftwoodIsland.Logic
 {
+	using static DriftwoodIsland.Data.Collection;
 	public static class Gain
 	{
 		private static TriggeredWant currentTriggeredWant;
@@ -572,7 +572,7 @@ namespace DriftwoodIsland.Logic
 				var rarityType = (RarityType)Enum.Parse(typeof(RarityType), rarity, true);
 				var person = GardenHelper.GenerateBird(skillType, rarityType);
 				Collection.AddObject(person);
-				Work.OnPeopleAdd(new List<Person> {person});
+				Work.OnPeopleAdd.Invoke(new List<Person> {person});
 			}
 		}
 

@@ -357,7 +357,7 @@ namespace DriftwoodIsland.Data
                                 {
                                     isRushOverRide = false;
                                 }
-                                RushType type = RushType.Regular;
+                                RushType type = RushType.VANILA;
                                 if (isRushOverRide)
                                 {
                                     try
@@ -366,7 +366,7 @@ namespace DriftwoodIsland.Data
                                     }
                                     catch
                                     {
-                                        type = RushType.Regular;
+                                        type = RushType.VANILA;
                                     }
                                 }
                                 addendum.VersionOverride.RushType = type;
@@ -738,7 +738,7 @@ namespace DriftwoodIsland.Data
             Collection.GameData.CookBookVersion.Tag = Collection.CookBook.Tag;
             // Init start state
             Gain.IsNew = false;
-            Gain.Parse(Collection.CookBook.Init);
+            Gain.Parse(Collection.CookBook.Init, null);
             Gain.IsNew = true;
 
             // Start playing tutorial by default
@@ -1786,9 +1786,9 @@ namespace DriftwoodIsland.Data
             #region Mad Sage Skill Cap
             // Willy - tmp hack to remove sage capping
             var willy = Collection.GetObject<Person>("person_willy");
-            var max = willy.FindSkill(SkillType.Negotiation).Max;
+            var max = willy.FindSkill(SkillType.EXPLORE).Max;
             // Sun
-            var sageSkill = willy.FindSkill(SkillType.Farm);
+            var sageSkill = willy.FindSkill(SkillType.FORAGE);
 
             if (sageSkill.Current >= 19000)
             {
@@ -1797,7 +1797,7 @@ namespace DriftwoodIsland.Data
             }
 
             // Mining
-            sageSkill = willy.FindSkill(SkillType.Mining);
+            sageSkill = willy.FindSkill(SkillType.BUILD);
 
             if (sageSkill.Current >= 19000)
             {
@@ -1806,7 +1806,7 @@ namespace DriftwoodIsland.Data
             }
 
             // Fishing
-            sageSkill = willy.FindSkill(SkillType.Fishing);
+            sageSkill = willy.FindSkill(SkillType.FIGHT);
 
             if (sageSkill.Current >= 19000)
             {
@@ -1884,7 +1884,7 @@ namespace DriftwoodIsland.Data
 
             foreach (var build in buildings)
             {
-                if (build.Tier.Id == "house" && build.IsFull())
+                if (build.Tier.Id == "house" && build.Amount.IsFull())
                 {
                     houseLevel = Math.Max(houseLevel, build.Tier.Level);
                 }
@@ -2391,7 +2391,7 @@ namespace DriftwoodIsland.Data
                 {
                     var xml = reader.ReadOuterXml();
 
-                    var result = DriftwoodIsland.Logic.Filter.Parse(xml);
+                    var result = DriftwoodIsland.Logic.Filter.Parse(xml, null);
                     ret.AddRange(result.Select((x) => x.Id).ToList());
                     break;
                 }
@@ -2502,10 +2502,10 @@ namespace DriftwoodIsland.Data
             reader.Read();
             var mech = new Mech();
             mech.Skills = new List<Skill>();
-            mech.Skills.Add(new Skill() { Type = SkillType.Negotiation, Max = 0, RawCurrent = 0 });
-            mech.Skills.Add(new Skill() { Type = SkillType.Farm, Max = 0, RawCurrent = 0 });
-            mech.Skills.Add(new Skill() { Type = SkillType.Mining, Max = 0, RawCurrent = 0 });
-            mech.Skills.Add(new Skill() { Type = SkillType.Fishing, Max = 0, RawCurrent = 0 });
+            mech.Skills.Add(new Skill() { Type = SkillType.EXPLORE, Max = 0, RawCurrent = 0 });
+            mech.Skills.Add(new Skill() { Type = SkillType.FORAGE, Max = 0, RawCurrent = 0 });
+            mech.Skills.Add(new Skill() { Type = SkillType.BUILD, Max = 0, RawCurrent = 0 });
+            mech.Skills.Add(new Skill() { Type = SkillType.FIGHT, Max = 0, RawCurrent = 0 });
             mech.Crew = new List<Person>();
             mech.Items = new List<Item>();
             mech.Equipment = new Equipment();

@@ -28,6 +28,7 @@ namespace DriftwoodIsland
         {
             base.Awake();
             instance = this;
+            Garden.onGardenStart.AddListener(Show);
             ScreenDetector.OnScreenChanged.AddListener(OnScreenChanged);
             OnScreenChanged(ScreenDetector.DeviceScreenSettings);
             rectTransform.anchorMax = Vector2.right * 2f + Vector2.up;

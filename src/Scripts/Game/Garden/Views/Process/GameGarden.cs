@@ -708,7 +708,7 @@ namespace VelmeRel.Game.Garden {
             model.PreviousLevel(count);
         }
 
-        public void NextLevel(int count) {
+        public void NextLevel(int count = 1) {
             model.NextLevel(count);
         }
 

@@ -1,7 +1,5 @@
-using DorneVo.Data;
 using PlayFab;
 using PlayFab.ClientModels;
-using PlayFab.Events;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,7 +7,9 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Utils.MiniJSON;
+using DriftwoodIsland;
 using DriftwoodIsland.Logic;
+using DriftwoodIsland.Social;
 
 namespace DorneVo
 {
@@ -401,7 +401,7 @@ namespace DorneVo
 
                                 DriftwoodIsland.Data.Bird bird = DriftwoodIsland.GardenHelper.GenerateBird(type, r);
                                 DriftwoodIsland.Data.Collection.AddObject(bird);
-                                DorneVo.AnalyticsManager.SurvivorUnlock(string.Format("{0}_{1}", r.ToString().ToLower(), type.ToString().ToLower()), "playfab");
+                                AnalyticsManager.SurvivorUnlock(string.Format("{0}_{1}", r.ToString().ToLower(), type.ToString().ToLower()), "playfab");
 
                                 DriftwoodIsland.Game.PeopleView.Refresh();
                                 DriftwoodIsland.Game.PeopleView.Refresh();
@@ -465,7 +465,7 @@ namespace DorneVo
                             case "hunt":
                                 try
                                 {
-                                    HuntState huntState = DriftwoodIsland.Logic.HuntManager.GetState();
+                                    HuntState huntState = HuntManager.GetState();
                                     if (huntState.Data == null) return;
                                     string levelStr;
                                     int huntLevel;
@@ -480,7 +480,7 @@ namespace DorneVo
                                     if (childDict.TryGetValue("monster", out monster) && monster.TryGetValue("id", out monsterId)
                                         && monster.TryGetValue("amount", out amountStr) && int.TryParse(amountStr, out amount))
                                     {
-                                        DriftwoodIsland.Logic.HuntManager.AddMonsterKills(monsterId, amount);
+                                        HuntManager.AddMonsterKills(monsterId, amount);
                                     }
                                 }
                                 catch
@@ -578,7 +578,7 @@ namespace DorneVo
             if (data == null) yield break;
             while (true)
             {
-                PirateState p = DriftwoodIsland.Logic.PirateManager.GetState();
+                PirateState p = PirateManager.GetState();
                 if (p.Data != null && PirateManager.instance != null)
                 {
                     if (typeOfGift == "captain")

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.Networking;
 using Utils.MiniJSON;
+using DriftwoodIsland.Social;
 
 namespace DorneVo
 {
@@ -103,7 +104,7 @@ namespace DorneVo
                     {
                         strings.Add(pair.Key, pair.Value as string);
                     }
-                    DriftwoodIsland.GlobalSettings.ParseTalrorix(strings);
+                    GlobalSettings.ParseTalrorix(strings);
                 }
             };
         }

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using UnityEngine;
 using UnityEngine.Events;
+using VelmeRel.Game.Utils;
 
 namespace VelmeRel.Game.Garden {
 	public class GardenModel {

@@ -2,6 +2,7 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using DriftwoodIsland.Data;
+using DriftwoodIsland.Logic;
 
 namespace DriftwoodIsland
 {

@@ -9,6 +9,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace DriftwoodIsland {
+	using EventTrigger = UnityEngine.EventSystems.EventTrigger;
 	public class RehabView : GroupView<Rehab> {
 		[SerializeField] protected RectTransform scrollTarget;
 		[SerializeField] protected RectTransform openRehabButton;
@@ -67,7 +68,7 @@ namespace DriftwoodIsland {
 			if (!string.IsNullOrEmpty (Collection.CookBook.Tag) && Collection.CookBook.VersionOverride != null) {
 				rushButton.rushType = Collection.CookBook.VersionOverride.RushType;
 			} else {
-				rushButton.rushType = RushType.Default;
+				rushButton.rushType = RushType.VANILA;
 			}
 			rushButton.Rush = OnRush;
 			rushButton.Calculate = OnCalculateRush;
@@ -183,7 +184,7 @@ namespace DriftwoodIsland {
 		void HealAll () {
 			List<Rehab> rehabsList = modelGroup.VisibleModels;
 			foreach (Rehab rehab in rehabsList) {
-				if (rehab != null && rehab.Assignment != null && rehab.Assignment.State == AssignmentState.Progress) {
+				if (rehab != null && rehab.Assignment != null && rehab.Assignment.State == AssignmentState.WORK) {
 					System.TimeSpan sub = System.TimeSpan.FromSeconds (GlobalSettings.GetValue (GlobalSettings.Category.AD_HEAL_TIME));
 					rehab.Assignment.Start = rehab.Assignment.Start.Subtract (sub);
 					rehab.Assignment.End = rehab.Assignment.End.Subtract (sub);
@@ -195,7 +196,7 @@ namespace DriftwoodIsland {
 		void ReduceHealTime (System.TimeSpan timespan) {
 			List<Rehab> rehabsList = modelGroup.VisibleModels;
 			foreach (Rehab rehab in rehabsList) {
-				if (rehab != null && rehab.Assignment != null && rehab.Assignment.State == AssignmentState.Progress) {
+				if (rehab != null && rehab.Assignment != null && rehab.Assignment.State == AssignmentState.WORK) {
 					System.TimeSpan sub = timespan;
 					rehab.Assignment.Start = rehab.Assignment.Start.Subtract (sub);
 					rehab.Assignment.End = rehab.Assignment.End.Subtract (sub);
@@ -318,13 +319,13 @@ namespace DriftwoodIsland {
 				ItemModifier temp = null;
 				if (!string.IsNullOrEmpty (Collection.CookBook.Tag) && Collection.CookBook.VersionOverride != null) {
 					switch (Collection.CookBook.VersionOverride.RushType) {
-						case RushType.Default:
+						case RushType.VANILA:
 							temp = ShopManager.instance.CalculateHealCost (rehabTime);
 							break;
-						case RushType.Instant:
+						case RushType.ORIGINAL:
 							temp = ShopManager.instance.CalculateHealCost (rehabTime);
 							break;
-						case RushType.Half:
+						case RushType.RELOADED:
 							temp = ShopManager.instance.CalculateHalfCost (rehabTime);
 							break;
 					}

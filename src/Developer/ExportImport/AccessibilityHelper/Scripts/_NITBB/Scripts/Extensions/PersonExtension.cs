@@ -270,7 +270,7 @@ namespace DriftwoodIsland.Logic
         }
         public static bool CanExplore(this Person person)
         {
-            Skill skill = person.FindSkill(SkillType.Explore);
+            Skill skill = person.FindSkill(SkillType.EXPLORE);
             bool empty = skill == null
                 || Mathf.Approximately(skill.Max, 0f);
 
@@ -278,7 +278,7 @@ namespace DriftwoodIsland.Logic
         }
         public static bool CanForage(this Person person)
         {
-            Skill skill = person.FindSkill(SkillType.Recharge);
+            Skill skill = person.FindSkill(SkillType.FORAGE);
             bool empty = skill == null 
                 || Mathf.Approximately(skill.Max, 0f);
             
@@ -286,7 +286,7 @@ namespace DriftwoodIsland.Logic
         }
         public static bool CanLabor(this Person person, Labor labor)
         {
-            Skill skill = person.FindSkill(SkillType.Recharge);
+            Skill skill = person.FindSkill(SkillType.FORAGE);
             bool empty = skill == null
                 || Mathf.Approximately(skill.Max, 0f);
 
@@ -306,7 +306,7 @@ namespace DriftwoodIsland.Logic
         }
         public static bool CanBuild(this Person person)
         {
-            Skill skill = person.FindSkill(SkillType.Build);
+            Skill skill = person.FindSkill(SkillType.BUILD);
             bool empty = skill == null
                 || Mathf.Approximately(skill.Max, 0f);
 

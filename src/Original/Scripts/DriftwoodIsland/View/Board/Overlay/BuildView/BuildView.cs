@@ -364,7 +364,7 @@ namespace DriftwoodIsland
             }
             else
             {
-                rushButton.rushType = RushType.Normal;
+                rushButton.rushType = RushType.VANILA;
             }
             
             rushButton.Rush = this.OnRush;
@@ -475,11 +475,11 @@ namespace DriftwoodIsland
                 var rushType = Collection.CookBook.VersionOverride.RushType;
                 switch (rushType)
                 {
-                    case RushType.Normal:
+                    case RushType.VANILA:
                         return ShopManager.instance.CalculateRushCost(model);
-                    case RushType.Reset:
+                    case RushType.ORIGINAL:
                         return ShopManager.instance.CalculateRushCost(model);
-                    case RushType.Half:
+                    case RushType.RELOADED:
                         return ShopManager.instance.CalculateHalfCost ( model );
                     default:
                     {
@@ -648,7 +648,7 @@ namespace DriftwoodIsland
             {
                 foreach (Person item in model.Assignment.People)
                 {
-                    var personEffect = item.FindSkill(SkillType.UpgradeHouse);
+                    var personEffect = item.FindSkill(SkillType.BUILD);
                     value += personEffect.Current;
                      
                 }

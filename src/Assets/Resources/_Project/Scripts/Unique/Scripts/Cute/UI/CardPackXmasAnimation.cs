@@ -1,5 +1,4 @@
 using DriftwoodIsland.Data;
-using DriftwoodIsland.UI;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

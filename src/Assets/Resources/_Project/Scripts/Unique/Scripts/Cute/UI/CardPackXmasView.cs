@@ -2,13 +2,11 @@ using DG.Tweening;
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
-using DriftwoodIsland.UI;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static DriftwoodIsland.Data.Beacon;
 
 public class CardPackXmasView : DialogView
 {

@@ -2,7 +2,6 @@ using DG.Tweening;
 using DriftwoodIsland;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
-using DriftwoodIsland.UI;
 using System;
 using System.Collections;
 using TMPro;

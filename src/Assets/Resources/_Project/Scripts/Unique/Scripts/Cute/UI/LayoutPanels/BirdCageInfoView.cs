@@ -1,10 +1,8 @@
 using DG.Tweening;
 using DriftwoodIsland.Data;
-using DriftwoodIsland.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static DriftwoodIsland.Data.Beacon;
 
 public class BirdCageInfoView : DialogView
 {

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AdInfo
+{
+    public bool isReward;
+    public GameObject caller;
+}

@@ -1,0 +1,7 @@
+public enum ChallengeType
+{
+    FIGHT,
+    GRIND,
+    BET,
+    CAPTAIN
+}

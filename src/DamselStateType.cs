@@ -1,0 +1,7 @@
+public enum DamselStateType
+{
+    None,
+    Waiting,
+    Active,
+    Reset
+}

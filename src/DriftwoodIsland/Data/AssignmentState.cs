@@ -1,0 +1,9 @@
+namespace DriftwoodIsland.Data
+{
+	public enum AssignmentState
+	{
+		NEUTRAL,
+		READY,
+		WORK
+	}
+}

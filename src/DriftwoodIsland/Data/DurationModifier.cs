@@ -1,0 +1,12 @@
+using ProtoBuf;
+
+namespace DriftwoodIsland.Data
+{
+	/// <summary>
+	/// A change to a location's duration (PercentMax shortens or lengthens it).
+	/// </summary>
+	[ProtoContract(AsReferenceDefault = true)]
+	public class DurationModifier : Modifier
+	{
+	}
+}

@@ -1,0 +1,11 @@
+namespace DriftwoodIsland.Data
+{
+	public enum ExploreType
+	{
+		Default,
+		Friend,
+		Hunt,
+		Pirates,
+		Gift
+	}
+}

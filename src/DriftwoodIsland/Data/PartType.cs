@@ -1,0 +1,8 @@
+namespace DriftwoodIsland.Data
+{
+	public enum PartType
+	{
+		Default,
+		Refinement
+	}
+}

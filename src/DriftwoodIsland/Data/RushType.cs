@@ -1,0 +1,10 @@
+namespace DriftwoodIsland.Data
+{
+	public enum RushType
+	{
+		VANILA,
+		ORIGINAL,
+		RELOADED,
+		Jump
+	}
+}

@@ -1,0 +1,10 @@
+namespace DriftwoodIsland.Data
+{
+	public enum SkillChangeReason
+	{
+		NONE,
+		TOOL,
+		HAT,
+		CONSUMABLE
+	}
+}

@@ -1,0 +1,14 @@
+namespace DriftwoodIsland.Data
+{
+	public enum SkillType
+	{
+		NULL,
+		EXPLORE,
+		FORAGE,
+		BUILD,
+		FIGHT,
+		Vanilla,
+		intelligence,
+		max
+	}
+}

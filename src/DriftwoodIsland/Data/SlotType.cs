@@ -1,0 +1,11 @@
+namespace DriftwoodIsland.Data
+{
+	public enum SlotType
+	{
+		None,
+		Camp,
+		Explore,
+		FriendExplore,
+		HuntExplore
+	}
+}

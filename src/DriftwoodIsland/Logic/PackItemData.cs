@@ -1,0 +1,12 @@
+namespace DriftwoodIsland.Logic
+{
+	/// <summary>
+	/// One line of a value pack's content: title, optional description and icon (PackItemView).
+	/// </summary>
+	public class PackItemData
+	{
+		public string title;
+		public string description;
+		public string iconId;
+	}
+}

@@ -1,0 +1,11 @@
+namespace DriftwoodIsland.Logic
+{
+	public enum ResourceChangeType
+	{
+		Gain,
+		Cost,
+		Buy,
+		Used,
+		Found
+	}
+}

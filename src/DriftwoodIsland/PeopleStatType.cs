@@ -1,0 +1,8 @@
+namespace DriftwoodIsland
+{
+	public enum PeopleStatType
+	{
+		Person,
+		Bird
+	}
+}

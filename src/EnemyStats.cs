@@ -1,0 +1,6 @@
+public enum EnemyStats
+{
+    FIGHT,
+    HP,
+    CHANCE
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The platform a share button shares to.
+/// </summary>
+public enum GSharePlatformType
+{
+}

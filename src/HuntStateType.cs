@@ -1,0 +1,7 @@
+public enum HuntStateType
+{
+    None,
+    Waiting,
+    Active,
+    Over
+}

@@ -1,0 +1,7 @@
+public enum PirateStateType
+{
+    Init,
+    None,
+    Waiting,
+    Active
+}

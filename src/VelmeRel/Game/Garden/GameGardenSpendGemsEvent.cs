@@ -1,0 +1,11 @@
+using System;
+using UnityEngine.Events;
+
+namespace VelmeRel.Game.Garden {
+    /// <summary>
+    /// Gems to spend: amount, reason, context, and the callback told whether they were paid.
+    /// </summary>
+    [Serializable]
+    public class GameGardenSpendGemsEvent : UnityEvent<int, string, string, UnityAction<bool>> {
+    }
+}

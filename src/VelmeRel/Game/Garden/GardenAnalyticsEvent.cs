@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace VelmeRel.Game.Garden {
+    /// <summary>
+    /// An analytics event: its id and its properties.
+    /// </summary>
+    [Serializable]
+    public class GardenAnalyticsEvent : UnityEvent<string, Dictionary<string, object>> {
+    }
+}

@@ -1,0 +1,11 @@
+namespace VelmeRel.Game.Garden {
+    /// <summary>
+    /// Number of tiles in a piece.
+    /// </summary>
+    public enum GardenPieceType {
+        TILE_1,
+        TILE_2,
+        TILE_3,
+        TILE_4
+    }
+}

@@ -1,0 +1,7 @@
+namespace VelmeRel.Game.Garden {
+    public enum GardenRewardRarity {
+        COMMON,
+        RARE,
+        EPIC
+    }
+}

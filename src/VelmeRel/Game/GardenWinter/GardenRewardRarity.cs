@@ -1,0 +1,9 @@
+namespace VelmeRel.Game.GardenWinter
+{
+    public enum GardenRewardRarity
+    {
+        COMMON,
+        RARE,
+        EPIC
+    }
+}
