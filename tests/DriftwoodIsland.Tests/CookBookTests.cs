@@ -8,32 +8,17 @@ using Xunit;
 
 namespace DriftwoodIsland.Tests
 {
-    /// <summary>Runs alone: these tests fill the game's static Collection.</summary>
-    [CollectionDefinition("CookBook", DisableParallelization = true)]
-    public class CookBookCollection
-    {
-    }
-
     /// <summary>
     /// The shipped cookbook (src/Resources) made into a CookBook and a new game by the game's own Factory,
     /// and a game saved and loaded again through SaveLoad.
     /// </summary>
-    [Collection("CookBook")]
+    [Collection(GameStateCollection.Name)]
     public class CookBookTests
     {
-        private static string ResourcesFolder()
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "src", "Resources", "driftwoodisland.xml")))
-                dir = dir.Parent;
-            Assert.NotNull(dir);
-            return Path.Combine(dir.FullName, "src", "Resources");
-        }
-
         // The cookbook as the included source data holds it: made from the xml, written and read back.
         private static string CreateCookBook()
         {
-            string folder = ResourcesFolder();
+            string folder = UnityEngine.StandIn.Engine.ResourcesFolder;
             string dataXml = File.ReadAllText(Path.Combine(folder, "driftwoodisland.xml"));
             string save = Path.Combine(Path.GetTempPath(), "driftwood-cookbook-" + Guid.NewGuid().ToString("N"));
             Collection.SaveLoad.Init(new SaveLoadConfig { Prefix = "test", Folder = "autosave", KeepMax = 5, DefaultPath = save });

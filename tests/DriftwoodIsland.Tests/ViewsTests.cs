@@ -8,16 +8,10 @@ using Xunit;
 
 namespace DriftwoodIsland.Tests
 {
-    /// <summary>Runs alone: these tests drive the frame loop and the game's static state.</summary>
-    [CollectionDefinition("Views", DisableParallelization = true)]
-    public class ViewsCollection
-    {
-    }
-
     /// <summary>
     /// The stat rows of the location handles and the tutorial's driver.
     /// </summary>
-    [Collection("Views")]
+    [Collection(GameStateCollection.Name)]
     public class ViewsTests
     {
         public class StepPart : TutorialPart

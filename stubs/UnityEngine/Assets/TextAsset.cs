@@ -1,4 +1,5 @@
 // Stands in for the Unity engine (part: TextAsset, a file under Resources read as text and bytes).
+using System;
 using System.Text;
 
 namespace UnityEngine
@@ -10,6 +11,8 @@ namespace UnityEngine
 		public TextAsset() : this(string.Empty) { }
 
 		public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? string.Empty); }
+
+		public TextAsset(ReadOnlySpan<byte> bytes) { data = bytes.ToArray(); }
 
 		internal TextAsset(byte[] bytes, string name) { data = bytes; this.name = name; }
 

@@ -8,14 +8,16 @@ namespace UnityEngine.StandIn
 	// When a component is added, each field the engine would serialize whose type is an engine object and whose value is
 	// null gets a blank placeholder of that type:
 	// - a component type: a new child GameObject named after the field, carrying that component (filled in turn);
-	//   Transform/RectTransform: that child's transform; GameObject: a new empty child;
+	//   Transform/RectTransform: that child's transform; GameObject: a new empty child; a Selectable (Button, Toggle ...)
+	//   comes with the Image that it targets, as the editor makes one;
 	// - a field whose name says prefab or template: the same, but as an asset (not live, no callbacks until instantiated);
 	// - a ScriptableObject: a new instance (filled in turn); Sprite, Texture, Material, TextAsset ...: a blank one named after the field;
 	// - a field whose type is being filled higher in the same chain reuses that instance; below Engine.PlaceholderDepth nothing is made;
 	// - abstract types: the stand-in's default concrete type if it has one (Graphic: Image, Texture: Texture2D), else left null;
 	// - a UnityEvent or a [Serializable] class that is null gets a new instance (as the engine's loading makes one), whose own
 	//   such fields are filled the same way;
-	// - arrays and lists stay as the field initialiser left them.
+	// - a null array or list gets an empty one (a scene or prefab never holds null there); filled ones stay as they are;
+	// - a [HideInInspector] reference gets nothing: it is set at run time, not in a scene.
 	internal static class Placeholders
 	{
 		private static readonly Dictionary<Type, Type> concrete = new Dictionary<Type, Type>
@@ -39,6 +41,7 @@ namespace UnityEngine.StandIn
 					continue;
 				}
 				if (f.DeclaringType.Assembly == Serialization.StandInAssembly && !f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+				if (f.IsDefined(typeof(HideInInspector), true)) continue;
 				if (!Object.IsDead((Object)f.GetValue(target))) continue;
 				Object value = Make(target, f, type, chain);
 				if (value != null) f.SetValue(target, value);
@@ -50,6 +53,11 @@ namespace UnityEngine.StandIn
 		{
 			Type type = f.FieldType;
 			bool isEvent = typeof(Events.UnityEventBase).IsAssignableFrom(type);
+			if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				if (f.GetValue(target) == null) f.SetValue(target, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
+				return;
+			}
 			if (depth > 7 || type.IsValueType || type.IsAbstract || type == typeof(string) || type.IsArray) return;
 			if (!isEvent && (type.IsGenericType || type.Assembly == Serialization.StandInAssembly)) return;
 			if (f.GetValue(target) != null) return;
@@ -84,6 +92,7 @@ namespace UnityEngine.StandIn
 				}
 				if (type == typeof(GameObject)) return go;
 				if (typeof(Transform).IsAssignableFrom(type)) return go.rectTransform;
+				if (typeof(UI.Selectable).IsAssignableFrom(type)) Lifecycle.AddComponent(go, typeof(UI.Image), chain);
 				return Lifecycle.AddComponent(go, type, chain);
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(type))

@@ -10,7 +10,7 @@ namespace UnityEngine.UI
 		[Serializable]
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
 
-		private RectTransform m_Content;
+		[SerializeField] private RectTransform m_Content;
 		private RectTransform m_Viewport;
 		private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 		private Vector2 m_Velocity;

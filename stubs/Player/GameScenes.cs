@@ -1,0 +1,262 @@
+// Part of the player (the start): the scenes of the build, made when the game loads them by name (Engine.SceneLoader),
+// as their root objects with the components that the code finds on them. Only the serialized values that the code
+// cannot run without are set; every other reference is a blank placeholder. Each root is made inactive, filled, then
+// activated, as a loaded scene wakes up with all its references set.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using DorneVo;
+using DriftwoodIsland;
+using DriftwoodIsland.Logic;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace PlayerStandIn
+{
+	internal static class GameScenes
+	{
+		/// <summary>The first scene of the build: the game scene, whose DataLoader loads the Loader scene.</summary>
+		internal const string First = "Game";
+
+		/// <summary>Loader's level name: the prefix of the save folder.</summary>
+		private const string LevelName = "DriftwoodIsland";
+
+		/// <summary>The prefabs that need more than a blank object with their component (Engine.PrefabFactory): a prefab
+		/// named after a view of the game (or after it without "View") that the code takes other components from. Null:
+		/// a blank prefab.</summary>
+		internal static GameObject Prefab(string path)
+		{
+			Type type = GameComponent(path) ?? GameComponent(path + "View");
+			if (type == null) return null;
+			GameObject prefab = null;
+			foreach ((Type view, Action<Component> fill) in PrefabParts)
+			{
+				if (!view.IsAssignableFrom(type)) continue;
+				if (prefab == null) prefab = Engine.CreateAsset(path);
+				fill(prefab.GetComponent(type) ?? prefab.AddComponent(type));
+			}
+			return prefab;
+		}
+
+		// What the views' prefabs hold besides the view and the blank references: the components that the code takes
+		// from the view's own object or from the objects its references point to.
+		private static readonly (Type, Action<Component>)[] PrefabParts =
+		{
+			(typeof(ExploreView), v => RefObject(v, "tagHolder").AddComponent<CanvasGroup>()),   // faded by SetToNormal
+			(typeof(ForageView), v => v.gameObject.AddComponent<UnityEngine.UI.Button>()),      // Init listens to it
+			(typeof(LaborView), v => v.gameObject.AddComponent<UnityEngine.UI.Button>()),
+			(typeof(CampItemView), v => v.gameObject.AddComponent<AnimationView>()),            // the campfire's animation
+			(typeof(PersonShopItemView), v => RefObject(v, "sizeReference").AddComponent<UnityEngine.UI.Image>()),
+			(typeof(ToyShopItemView), v => RefObject(v, "sizeReference").AddComponent<UnityEngine.UI.Image>()),
+		};
+
+		private static GameObject RefObject(Component owner, string field) => Get(owner, field).gameObject;
+
+		// The game's component type of that simple name, if any.
+		private static Type GameComponent(string name)
+		{
+			if (gameComponents == null)
+			{
+				gameComponents = new Dictionary<string, Type>();
+				foreach (Type t in typeof(Game).Assembly.GetTypes())
+					if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition) gameComponents[t.Name] = t;
+			}
+			gameComponents.TryGetValue(name, out Type type);
+			return type;
+		}
+
+		private static Dictionary<string, Type> gameComponents;
+
+		internal static void Load(string scene)
+		{
+			switch (scene)
+			{
+				case First:
+					GameScene();
+					break;
+				case "Loader":
+					LoaderScene();
+					break;
+				case "Intro":
+					Activate(Root("Intro", typeof(Intro)));
+					break;
+				default:
+					Debug.LogError("Scene '" + scene + "' couldn't be loaded because it has not been added to the build settings.");
+					break;
+			}
+		}
+
+		// The game scene: DataLoader (with the included cookbook), Game with its views and the location managers, and
+		// the scene's single views and managers that the code reaches through their static instance.
+		private static void GameScene()
+		{
+			GameObject dataLoader = Root("DataLoader", typeof(DataLoader));
+			Set(dataLoader.GetComponent<DataLoader>(), "_includedSourceData", IncludedCookBook.Create());
+
+			GameObject game = Root("Game", typeof(Game), typeof(ExploreManager), typeof(ForageManager), typeof(BuildManager),
+				typeof(LaborManager), typeof(RehabManager));
+			Game g = game.GetComponent<Game>();
+			// The group views: the cookbook group each lists, and the pool name of its items (the items' component);
+			// the gems use the resources' item view.
+			Group(Get(g, "exploreView"), "explore", "ExploreView");
+			Group(Get(g, "forageView"), "forage", "ForageView");
+			Group(Get(g, "buildView"), "build", "BuildView");
+			Group(Get(g, "laborView"), "labor", "LaborView");
+			Group(Get(g, "campView"), "build", "CampItemView");
+			Group(Get(g, "partsView"), "part", "PartView");
+			Group(Get(g, "resourcesView"), "resource", "ResourceView");
+			Set(Get(g, "resourcesView"), "groupViewNameGems", "ResourceView");
+			// The people's cards sit in the middle with the four dials around them, as Game's drop logic reads a throw:
+			// explore above, build below, forage to the left, labor to the right.
+			Place(Get(g, "exploreView"), 0f, 400f);
+			Place(Get(g, "buildView"), 0f, -400f);
+			Place(Get(g, "forageView"), -600f, 0f);
+			Place(Get(g, "laborView"), 600f, 0f);
+			// What the code takes from the views' objects: the map's terrain texture (its size places the map), the
+			// rehab view's ScrollRect, the main camera by its tag.
+			((UnityEngine.UI.RawImage)Get(Get(g, "exploreView"), "terrain")).texture = new Texture2D(1, 1) { name = "terrain" };
+			Get(g, "rehabView").gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+			Get(g, "mainCamera").gameObject.tag = "MainCamera";
+			// A runtime reference that the scene leaves empty: the card on top is made when the people are loaded.
+			None(Get(g, "peopleView"), "topView");
+
+			// The icons: a blank sprite for each icon that the cookbook names.
+			GameObject icons = Root("Icons", typeof(Icons));
+			List<Sprite> sprites = icons.GetComponent<Icons>().List;
+			foreach (string icon in IncludedCookBook.IconNames()) sprites.Add(new Sprite { name = icon });
+
+			// The live events: one asset each, named by the id that the code and the remote settings look them up by;
+			// the triggers, named by the live events they follow.
+			GameObject liveEvents = Root("LiveEventDispatcher", typeof(LiveEventDispatcher));
+			Set(liveEvents.GetComponent<LiveEventDispatcher>(), "m_LiveEvents", new List<LiveEventBase>
+			{
+				LiveEvent<XmasEvent>("xmas"), LiveEvent<ChristmasEvent>("christmas"), LiveEvent<WinterEvent>("winter"),
+				LiveEvent<HalloweenEvent>("halloween_2017"), LiveEvent<DamselLiveEvent>("castle"), LiveEvent<DnLiveEvent>("dn"),
+			});
+			GameObject liveEventTriggers = Root("LiveEventManager", typeof(LiveEventManager));
+			LiveEventManager triggers = liveEventTriggers.GetComponent<LiveEventManager>();
+			triggers.xmasLiveEvent.name = "xmas";
+			triggers.halloweenLiveEvent.name = "halloween";
+			triggers.winterLiveEvent.name = "winter";
+			triggers.christmasLiveEvent.name = "christmas";
+			triggers.valentinesLiveEvent.name = "valentines";
+
+			// The other single views and managers (XmasButton wakes up after the live events, which it reads).
+			List<GameObject> roots = new List<GameObject> { icons, dataLoader, game, liveEvents, liveEventTriggers };
+			foreach (Type t in new[]
+			{
+				typeof(LogbookView), typeof(FightView), typeof(AnimationSequence), typeof(AchievementManager), typeof(PersonManager),
+				typeof(StoryManager), typeof(EffectsView), typeof(AdsManager), typeof(XmasButton),
+				typeof(WantManager), typeof(ValuePackManager), typeof(PirateManager), typeof(HuntManager), typeof(DamselManager),
+				typeof(TempleManager), typeof(GrindManager), typeof(ShareManager), typeof(ABTestManager), typeof(Progress),
+				typeof(DialogGarden), typeof(DialogGardenWinter), typeof(GardenButton), typeof(SettingsButton), typeof(PeopleButton),
+				typeof(MissingView), typeof(ToastView), typeof(TwiceCheckView), typeof(ConfirmationView), typeof(RecoveryView),
+				typeof(PermissionsView), typeof(CardPackView), typeof(CardPackXmasView), typeof(DailyRewardView),
+				typeof(BirdCageInfoView), typeof(LaborTrackerView), typeof(ChristmasRewardView), typeof(WinterRewardView),
+				typeof(SaveGameManager),
+			})
+				roots.Add(Root(t.Name, t));
+
+			// One dialog canvas (Game's) for all the scene's dialogs.
+			Share(g.DialogCanvas, roots.ToArray());
+
+			Activate(roots.ToArray());
+		}
+
+		// The Loader scene: the loading screen (Loader), and the social connections that the game waits for.
+		private static void LoaderScene()
+		{
+			GameObject loader = Root("Loader", typeof(Loader));
+			Loader l = loader.GetComponent<Loader>();
+			l.levelName = LevelName;
+			Set(l, "scene", First);
+
+			GameObject social = Root("SocialManager", typeof(SocialManager), typeof(TalrorixConnection), typeof(PlayfabConnection));
+
+			Activate(loader, social);
+		}
+
+		/// <summary>A new inactive root object with the components, in order.</summary>
+		private static GameObject Root(string name, params Type[] components)
+		{
+			GameObject go = new GameObject(name);
+			go.SetActive(false);
+			foreach (Type t in components) go.AddComponent(t);
+			return go;
+		}
+
+		private static void Activate(params GameObject[] roots)
+		{
+			foreach (GameObject go in roots) go.SetActive(true);
+		}
+
+		private static T LiveEvent<T>(string id) where T : LiveEventBase
+		{
+			T liveEvent = ScriptableObject.CreateInstance<T>();
+			liveEvent.name = typeof(T).Name;
+			Set(liveEvent, "m_Id", id);
+			return liveEvent;
+		}
+
+		private static void Place(Component view, float x, float y) => ((RectTransform)view.transform).anchoredPosition = new Vector2(x, y);
+
+		/// <summary>Leaves a reference empty (as the scene does), dropping the placeholder made for it.</summary>
+		private static void None(Component owner, string field)
+		{
+			Component placeholder = Get(owner, field);
+			Set(owner, field, null);
+			if (placeholder != null) UnityEngine.Object.DestroyImmediate(placeholder.gameObject);
+		}
+
+		/// <summary>Points every serialized reference of the shared object's type under the roots at the shared object,
+		/// dropping the placeholders made for them.</summary>
+		private static void Share(Component shared, params GameObject[] roots)
+		{
+			Type type = shared.GetType();
+			foreach (GameObject root in roots)
+				foreach (GameObject go in HierarchyPath.DepthFirst(root))
+				foreach (Component owner in Components(go))
+					for (Type t = owner.GetType(); t != null && t.Assembly == type.Assembly; t = t.BaseType)
+						foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						{
+							if (f.FieldType != type || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+							Component other = (Component)f.GetValue(owner);
+							if (other == null || other == shared) continue;
+							f.SetValue(owner, shared);
+							if (other.transform.parent == owner.transform) UnityEngine.Object.DestroyImmediate(other.gameObject);
+						}
+		}
+
+		private static List<Component> Components(GameObject go)
+		{
+			List<Component> list = new List<Component>();
+			go.GetComponents(list);
+			return list;
+		}
+
+		private static void Group(Component view, string groupId, string itemName)
+		{
+			Set(view, "groupId", groupId);
+			Set(view, "groupViewName", itemName);
+		}
+
+		/// <summary>The component that a serialized field (private ones too) refers to.</summary>
+		private static Component Get(object target, string field) => (Component)Field(target, field).GetValue(target);
+
+		/// <summary>Sets a serialized field (private ones too) by name, as the scene file holds its value.</summary>
+		private static void Set(object target, string field, object value)
+		{
+			Field(target, field).SetValue(target, value);
+		}
+
+		private static FieldInfo Field(object target, string field)
+		{
+			for (Type t = target.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+				if (f != null) return f;
+			}
+			throw new MissingFieldException(target.GetType().Name, field);
+		}
+	}
+}
