@@ -18,31 +18,9 @@ namespace DriftwoodIsland.Tests
     /// The start as the player runs it: the scenes, the included cookbook, a new game or the saved one, Game.Begin.
     /// </summary>
     [Collection(GameStateCollection.Name)]
-    public class PlayerTests : IDisposable
+    public class PlayerTests
     {
-        private readonly List<string> log = new List<string>();
-
-        public PlayerTests()
-        {
-            Engine.LogReceived += OnLog;
-        }
-
-        public void Dispose()
-        {
-            Engine.LogReceived -= OnLog;
-            Engine.Reset();
-        }
-
-        private void OnLog(LogType type, string text) => log.Add(text);
-
         private static string NewFolder() => Path.Combine(Path.GetTempPath(), "driftwood-player-" + Guid.NewGuid().ToString("N"));
-
-        private static Player Start(string folder)
-        {
-            Player player = Player.Start(folder);
-            player.RealTime = false;
-            return player;
-        }
 
         // The people whose cards a "show" prints.
         private static IEnumerable<string> Cards(string shown) => Regex.Matches(shown, @"PersonView <(person_\w+)>").Select(m => m.Groups[1].Value);
@@ -52,12 +30,13 @@ namespace DriftwoodIsland.Tests
             .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
 
         [Fact]
-        public void TheStartLoadsANewGameAndThePeopleViewShowsTheCookbooksPeople()
-        {
-            Player player = Start(NewFolder());
-            player.Execute("tick 3");
+        public void TheStartLoadsANewGameAndThePeopleViewShowsTheCookbooksPeople() => NewProcess.Run<PlayerTests>(nameof(StartsANewGame));
 
-            Assert.True(Game.IsReady);
+        public static void StartsANewGame()
+        {
+            List<string> log = GameStart.Log;
+            Player player = GameStart.NewGame();
+
             Assert.Contains("update from null previous", log);
             Assert.Contains("finalize load", log);
 
