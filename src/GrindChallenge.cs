@@ -17,7 +17,7 @@ public class GrindChallenge
 	}
 
 	private const string GRIND_META = "grind";
-	private ChallengeType challengeType;
+	private ChallengeType challengeType = ChallengeType.GRIND;
 	private XmlDocument outputDoc;
 	private XmlDocument templateDoc;
 	private List<List<XmlNode>> chunks;

@@ -79,6 +79,7 @@ namespace DriftwoodIsland
 				return;
 			}
 			this.remaining = remaining < TimeSpan.Zero ? TimeSpan.Zero : remaining;
+			this.tickTime = 0f;
 			this.total = total < TimeSpan.Zero ? TimeSpan.Zero : total;
 			this.boosted = boosted;
 			this.Refresh();

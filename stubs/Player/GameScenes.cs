@@ -26,6 +26,10 @@ namespace PlayerStandIn
 		/// a blank prefab.</summary>
 		internal static GameObject Prefab(string path)
 		{
+			GameObject garden = GardenPrefabs.Prefab(path);
+			if (garden != null) return garden;
+			GameObject isle = EventScenes.Prefab(path);
+			if (isle != null) return isle;
 			Type type = GameComponent(path) ?? GameComponent(path + "View");
 			if (type == null) return null;
 			GameObject prefab = null;
@@ -48,6 +52,9 @@ namespace PlayerStandIn
 			(typeof(CampItemView), v => v.gameObject.AddComponent<AnimationView>()),            // the campfire's animation
 			(typeof(PersonShopItemView), v => RefObject(v, "sizeReference").AddComponent<UnityEngine.UI.Image>()),
 			(typeof(ToyShopItemView), v => RefObject(v, "sizeReference").AddComponent<UnityEngine.UI.Image>()),
+			(typeof(EssenceShopItemView), v => RefObject(v, "sizeReference").AddComponent<UnityEngine.UI.Image>()),
+			(typeof(LogbookViewItemLocation), v => RefObject(v, "image").AddComponent<UnityEngine.UI.LayoutElement>()), // sized to its icon
+			(typeof(HuntItemView), v => StoryScenes.HuntItem((HuntItemView)v)),                   // the timer's font, the flames' frames
 		};
 
 		private static GameObject RefObject(Component owner, string field) => Get(owner, field).gameObject;
@@ -106,12 +113,21 @@ namespace PlayerStandIn
 			Group(Get(g, "partsView"), "part", "PartView");
 			Group(Get(g, "resourcesView"), "resource", "ResourceView");
 			Set(Get(g, "resourcesView"), "groupViewNameGems", "ResourceView");
-			// The people's cards sit in the middle with the four dials around them, as Game's drop logic reads a throw:
-			// explore above, build below, forage to the left, labor to the right.
-			Place(Get(g, "exploreView"), 0f, 400f);
-			Place(Get(g, "buildView"), 0f, -400f);
-			Place(Get(g, "forageView"), -600f, 0f);
-			Place(Get(g, "laborView"), 600f, 0f);
+			// The people's cards sit in the middle of the screen with the four dials anchored to its edges, as Game's drop
+			// logic reads a throw: explore above, build below, forage to the left, labor to the right. The dials move
+			// from their edge when they open and close.
+			((RectTransform)game.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+			Place(Get(g, "exploreView"), 0.5f, 1f);
+			Place(Get(g, "buildView"), 0.5f, 0f);
+			Place(Get(g, "forageView"), 0f, 0.5f);
+			Place(Get(g, "laborView"), 1f, 0.5f);
+			// The horizontal dials' canvases are drawn by cameras of their own, which move as the dials open.
+			foreach (string dial in new[] { "forageView", "laborView" })
+			{
+				GameObject camera = new GameObject("dialCamera");
+				camera.transform.SetParent(Get(g, dial).transform, false);
+				((Canvas)Get(Get(g, dial), "canvas")).worldCamera = camera.AddComponent<Camera>();
+			}
 			// What the code takes from the views' objects: the map's terrain texture (its size places the map), the
 			// rehab view's ScrollRect, the main camera by its tag.
 			((UnityEngine.UI.RawImage)Get(Get(g, "exploreView"), "terrain")).texture = new Texture2D(1, 1) { name = "terrain" };
@@ -119,11 +135,15 @@ namespace PlayerStandIn
 			Get(g, "mainCamera").gameObject.tag = "MainCamera";
 			// A runtime reference that the scene leaves empty: the card on top is made when the people are loaded.
 			None(Get(g, "peopleView"), "topView");
+			// The tutorial's steps under its view.
+			MiscScenes.Tutorial(Get(g, "tutorialView").transform);
 
 			// The icons: a blank sprite for each icon that the cookbook names.
 			GameObject icons = Root("Icons", typeof(Icons));
 			List<Sprite> sprites = icons.GetComponent<Icons>().List;
 			foreach (string icon in IncludedCookBook.IconNames()) sprites.Add(new Sprite { name = icon });
+			// and the birds that the gardens' rewards and the card packs hatch, drawn by their kind (GardenHelper.GenerateBird).
+			foreach (string bird in new[] { "bird_explore", "bird_forage", "bird_build", "bird_fight" }) sprites.Add(new Sprite { name = bird });
 
 			// The live events: one asset each, named by the id that the code and the remote settings look them up by;
 			// the triggers, named by the live events they follow.
@@ -147,7 +167,7 @@ namespace PlayerStandIn
 			{
 				typeof(LogbookView), typeof(FightView), typeof(AnimationSequence), typeof(AchievementManager), typeof(PersonManager),
 				typeof(StoryManager), typeof(EffectsView), typeof(AdsManager), typeof(XmasButton),
-				typeof(WantManager), typeof(ValuePackManager), typeof(PirateManager), typeof(HuntManager), typeof(DamselManager),
+				typeof(WantManager), typeof(ValuePackManager), typeof(PirateManager), typeof(HuntManager),
 				typeof(TempleManager), typeof(GrindManager), typeof(ShareManager), typeof(ABTestManager), typeof(Progress),
 				typeof(DialogGarden), typeof(DialogGardenWinter), typeof(GardenButton), typeof(SettingsButton), typeof(PeopleButton),
 				typeof(MissingView), typeof(ToastView), typeof(TwiceCheckView), typeof(ConfirmationView), typeof(RecoveryView),
@@ -156,9 +176,16 @@ namespace PlayerStandIn
 				typeof(SaveGameManager),
 			})
 				roots.Add(Root(t.Name, t));
+			EventScenes.Managers(roots);
+			MiscScenes.Views(roots);
+			StoryScenes.Views(roots);
 
 			// One dialog canvas (Game's) for all the scene's dialogs.
 			Share(g.DialogCanvas, roots.ToArray());
+			// The logbook cuts the icons of explore locations out of the explore map's terrain.
+			roots.Find(r => r.name == nameof(LogbookView)).GetComponent<LogbookView>().textureMapReference = (UnityEngine.UI.RawImage)Get(Get(g, "exploreView"), "terrain");
+
+			ShopScenes.Views(g, roots);
 
 			Activate(roots.ToArray());
 		}
@@ -195,10 +222,11 @@ namespace PlayerStandIn
 			T liveEvent = ScriptableObject.CreateInstance<T>();
 			liveEvent.name = typeof(T).Name;
 			Set(liveEvent, "m_Id", id);
+			EventScenes.Asset(liveEvent);
 			return liveEvent;
 		}
 
-		private static void Place(Component view, float x, float y) => ((RectTransform)view.transform).anchoredPosition = new Vector2(x, y);
+		private static void Place(Component view, float x, float y) => ((RectTransform)view.transform).anchorMin = ((RectTransform)view.transform).anchorMax = new Vector2(x, y);
 
 		/// <summary>Leaves a reference empty (as the scene does), dropping the placeholder made for it.</summary>
 		private static void None(Component owner, string field)

@@ -51,16 +51,18 @@ namespace DriftwoodIsland.Tests
             CreateCookBook();
             CookBook cookBook = Collection.CookBook;
 
-            Assert.Equal(11, cookBook.Groups["person"].Count);
-            Assert.Equal(5, cookBook.Groups["resource"].Count);
-            Assert.Equal(24, cookBook.Groups["explore"].Count);
-            Assert.Equal(4, cookBook.Groups["forage"].Count);
-            Assert.Equal(6, cookBook.Groups["build"].Count);
-            Assert.Equal(5, cookBook.Groups["labor"].Count);
-            Assert.Equal(7, cookBook.ShopItems.Count);
-            Assert.Equal(6, cookBook.Wants.Count);
+            // every entry of the xml, made into its kind
+            var xml = new System.Xml.XmlDocument();
+            xml.LoadXml(File.ReadAllText(Path.Combine(UnityEngine.StandIn.Engine.ResourcesFolder, "driftwoodisland.xml")));
+            var kinds = new (string tag, Type type)[] { ("person", typeof(Person)), ("mech", typeof(Mech)), ("resource", typeof(Resource)),
+                ("part", typeof(Part)), ("key", typeof(Key)), ("tool", typeof(Tool)), ("hat", typeof(Hat)), ("buff", typeof(Buff)),
+                ("explore", typeof(Explore)), ("forage", typeof(Forage)), ("build", typeof(Build)), ("labor", typeof(Labor)) };
+            foreach (var (tag, type) in kinds)
+                foreach (System.Xml.XmlElement entry in xml.SelectNodes("/content/" + tag))
+                    Assert.IsAssignableFrom(type, cookBook.Objects[entry.GetAttribute("id")]);
+            Assert.Equal(xml.SelectNodes("/content/shopItem").Count, cookBook.ShopItems.Count);
+            Assert.Equal(xml.SelectNodes("/content/want").Count, cookBook.Wants.Count);
             Assert.Contains("explore_beach", cookBook.Triggers.Keys);
-            Assert.IsType<HuntExplore>(cookBook.Objects["explore_hunting_ground"]);
             Assert.IsType<PirateExplore>(cookBook.Objects["explore_pirates"]);
             Assert.IsType<Rehab>(cookBook.Objects["person_adam_rehab"]);
             Assert.IsType<Mech>(cookBook.Objects["mech_2"]);

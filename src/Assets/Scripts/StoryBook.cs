@@ -25,6 +25,7 @@ namespace DriftwoodIsland
 
         private bool isInterupted;
         private bool isDestroyed;
+        private bool isEscaped;
 
         public StoryBook(Story story)
         {
@@ -51,6 +52,9 @@ namespace DriftwoodIsland
             this.writer = writer;
             this.location = location;
             this.interuptable = interuptable;
+
+            // the owner may hand on the writer of an earlier telling: this book starts it afresh
+            writer.Reset();
 
             AddWriterListeners();
         }
@@ -226,6 +230,14 @@ namespace DriftwoodIsland
                 return;
             }
 
+            // an escape ends the telling for now: the story waits at its location, where it was left
+            if (choice.HasFlag(ChoiceType.Escape))
+            {
+                isEscaped = true;
+                reader.End();
+                return;
+            }
+
             if (data.TryGetValue(ChoiceHandler.SHORTCUT, out value) && reader.shortcuts != null)
             {
                 XmlNode shortcut;
@@ -260,18 +272,29 @@ namespace DriftwoodIsland
             if (LogbookView.instance == null)
                 return;
 
+            // the owner of a writer handles its choices: a new page (or the end) means the last one was answered
+            if (story == null)
+                LogbookView.instance.RemoveChoices();
+
             LogbookView.instance.AddPage(page);
             LogbookView.instance.Show();
         }
 
         private void OnEnd()
         {
+            if (LogbookView.instance != null)
+            {
+                if (story == null)
+                    LogbookView.instance.RemoveChoices();
+                LogbookView.instance.ForceUpdateLog();
+            }
+
             if (story == null)
                 return;
 
             Collection.RemoveStory(story.Id);
 
-            if (story.Location != null)
+            if (story.Location != null && !isEscaped)
                 story.Location.RemoveStory(story);
         }
 

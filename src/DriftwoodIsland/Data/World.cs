@@ -13,7 +13,7 @@ namespace DriftwoodIsland.Data
 	public class World
 	{
 		[SerializeField]
-		private DateTime gameStart;
+		private DateTime gameStart = DateTime.UtcNow;
 
 		[SerializeField]
 		private TimeSpan timeOffset;

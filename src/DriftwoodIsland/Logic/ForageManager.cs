@@ -86,7 +86,8 @@ namespace DriftwoodIsland.Logic
 				}
 
 				if (location.Amount != null)
-					location.Amount.Change(new Change { current = people.Count });
+					for (int i = 0; i < people.Count; i++)
+						location.Amount.Change(people[i].FindSkill(SkillType.FORAGE).Work());
 			}
 
 			base.DuringWork(location, people);

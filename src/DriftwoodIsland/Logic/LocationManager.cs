@@ -79,11 +79,18 @@ namespace DriftwoodIsland.Logic
 			OnBeforeWork.Invoke(location, people);
 		}
 
-		/// <summary>The work is done: the wants that the location triggers are checked and given.</summary>
+		/// <summary>The work is done: the wants that the location triggers are checked and given, and the stories
+		/// waiting at the location are told.</summary>
 		protected virtual void DuringWork(T location, List<Person> people)
 		{
 			if (WantManager.Instance != null)
 				WantManager.Instance.TriggerWants(location, location);
+
+			// the stories that wait at the location (a hunt's, an escaped fight's) go on with the people who came
+			if (location.HasStories())
+				foreach (Story story in location.Stories.ToList())
+					if (Collection.AddStory(story.Id, story))
+						story.People = people;
 		}
 
 		protected virtual void AfterWork(T location, List<Person> people)

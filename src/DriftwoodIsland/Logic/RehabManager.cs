@@ -9,7 +9,7 @@ namespace DriftwoodIsland.Logic
 	/// </summary>
 	public class RehabManager : LocationManager<Rehab>
 	{
-		/// <summary>Sends a dead person to heal at their rehab (made for them when missing).</summary>
+		/// <summary>Sends a dead person to heal at their rehab (made for them when missing); the healing starts at once.</summary>
 		public static void Rehabilitate(Person person)
 		{
 			if (person == null || person.IsHealing())
@@ -25,7 +25,11 @@ namespace DriftwoodIsland.Logic
 			if (person.IsBusy())
 				Work.Remove(person.Assignment.Location, person);
 
+			if (rehab.IsLocked())
+				rehab.Unlock();
+
 			Work.Add(rehab, person);
+			Work.Send(rehab);
 		}
 
 		protected override void DuringWork(Rehab location, List<Person> people)

@@ -289,8 +289,9 @@ namespace DriftwoodIsland.Logic
 				}
 			}
 
-			if (ValuePackManager.instance != null)
-				ValuePackManager.instance.OnPurchase(success, product);
+			ValuePackData valuePack = ValuePackManager.instance != null ? ValuePackManager.instance.GetValuePackBySku(product.sku) : null;
+			if (valuePack != null)
+				ValuePackManager.instance.OnPurchase(success, valuePack);
 		}
 
 		#endregion

@@ -13,7 +13,7 @@ namespace UnityEngine
 	// - Sprite, Texture: a blank one named after the path, file or not;
 	// - a ScriptableObject type: a new instance, its fields read as JSON from the file if there is one;
 	// - other engine objects (Material, Shader ...): a blank one named after the path.
-	// The same path and type give the same object until UnloadAsset.
+	// The same path and type give the same object until UnloadAsset or UnloadUnusedAssets (then a load makes it anew).
 	public static class Resources
 	{
 		private static readonly Dictionary<(string, Type), Object> cache = new Dictionary<(string, Type), Object>();
@@ -113,6 +113,6 @@ namespace UnityEngine
 				if (ReferenceEquals(pair.Value, assetToUnload)) cache.Remove(pair.Key);
 		}
 
-		public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation(() => true);
+		public static AsyncOperation UnloadUnusedAssets() { ClearCache(); return new AsyncOperation(() => true); }
 	}
 }

@@ -13,7 +13,7 @@ namespace UnityEngine.StandIn
 	// - a field whose name says prefab or template: the same, but as an asset (not live, no callbacks until instantiated);
 	// - a ScriptableObject: a new instance (filled in turn); Sprite, Texture, Material, TextAsset ...: a blank one named after the field;
 	// - a field whose type is being filled higher in the same chain reuses that instance; below Engine.PlaceholderDepth nothing is made;
-	// - abstract types: the stand-in's default concrete type if it has one (Graphic: Image, Texture: Texture2D), else left null;
+	// - abstract types: the stand-in's default concrete type if it has one (Graphic: Image, Texture: Texture2D, LayoutGroup: VerticalLayoutGroup), else left null;
 	// - a UnityEvent or a [Serializable] class that is null gets a new instance (as the engine's loading makes one), whose own
 	//   such fields are filled the same way;
 	// - a null array or list gets an empty one (a scene or prefab never holds null there); filled ones stay as they are;
@@ -25,6 +25,7 @@ namespace UnityEngine.StandIn
 			{ typeof(UI.Graphic), typeof(UI.Image) },
 			{ typeof(UI.MaskableGraphic), typeof(UI.Image) },
 			{ typeof(Texture), typeof(Texture2D) },
+			{ typeof(UI.LayoutGroup), typeof(UI.VerticalLayoutGroup) },
 		};
 
 		internal static void Fill(Object target, List<Object> chain)
@@ -92,8 +93,11 @@ namespace UnityEngine.StandIn
 				}
 				if (type == typeof(GameObject)) return go;
 				if (typeof(Transform).IsAssignableFrom(type)) return go.rectTransform;
-				if (typeof(UI.Selectable).IsAssignableFrom(type)) Lifecycle.AddComponent(go, typeof(UI.Image), chain);
-				return Lifecycle.AddComponent(go, type, chain);
+				if (!typeof(UI.Selectable).IsAssignableFrom(type)) return Lifecycle.AddComponent(go, type, chain);
+				UI.Graphic target = (UI.Graphic)Lifecycle.AddComponent(go, typeof(UI.Image), chain);
+				UI.Selectable selectable = (UI.Selectable)Lifecycle.AddComponent(go, type, chain);
+				selectable.targetGraphic = target;
+				return selectable;
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(type))
 			{

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class Selectable : UIBehaviour
+	public class Selectable : UIBehaviour, IPointerDownHandler
 	{
 		private bool m_Interactable = true;
 		private Graphic m_TargetGraphic;
@@ -26,6 +26,9 @@ namespace UnityEngine.UI
 		}
 
 		public virtual bool IsInteractable() => m_Interactable;
+
+		// A press on a selectable is its own (the click that follows goes to it, not to a parent that takes presses).
+		public virtual void OnPointerDown(PointerEventData eventData) { }
 	}
 
 	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
@@ -57,8 +60,21 @@ namespace UnityEngine.UI
 
 		private bool m_IsOn;
 		private ToggleEvent m_OnValueChanged = new ToggleEvent();
+		private ToggleGroup m_Group;
 
 		public ToggleEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+
+		// The group that a scene puts the toggle in: turning one on turns the others off; the one that is on stays on.
+		public ToggleGroup group
+		{
+			get => m_Group;
+			set
+			{
+				m_Group?.toggles.Remove(this);
+				m_Group = value;
+				m_Group?.toggles.Add(this);
+			}
+		}
 
 		public bool isOn
 		{
@@ -67,6 +83,11 @@ namespace UnityEngine.UI
 			{
 				if (m_IsOn == value) return;
 				m_IsOn = value;
+				if (m_Group != null && IsActive())
+				{
+					if (!m_IsOn && !m_Group.allowSwitchOff && !m_Group.toggles.Exists(t => t.m_IsOn)) { m_IsOn = true; return; }
+					if (m_IsOn) foreach (Toggle other in m_Group.toggles.ToArray()) if (other != this) other.isOn = false;
+				}
 				m_OnValueChanged.Invoke(m_IsOn);
 			}
 		}
@@ -84,7 +105,11 @@ namespace UnityEngine.UI
 		public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
 	}
 
-	public class ToggleGroup : UIBehaviour { }
+	public class ToggleGroup : UIBehaviour
+	{
+		public bool allowSwitchOff;
+		internal readonly System.Collections.Generic.List<Toggle> toggles = new System.Collections.Generic.List<Toggle>();
+	}
 
 	public class Slider : Selectable
 	{

@@ -272,7 +272,7 @@ public class LiveEventDispatcher : MonoBehaviour
                 break;
             case LiveEventFlowState.OFFLINE:
                 liveEvent.OnOffline();
-                liveEvent.WasOfflineDuringInit = !initDone;
+                liveEvent.WasOfflineDuringInit |= !initDone;
 
                 break;
             default:

@@ -148,6 +148,8 @@ AdsManager.instance.ShowVideo("Offline resource gain", "production boost", OnRew
 
 public void PayForReward()
 {
+string settings = GlobalSettings.GetString(GlobalSettings.LABOR_GAIN_COST);
+laborSettings = (string.IsNullOrEmpty(settings) ? null : JsonUtility.FromJson<LaborSettings>(settings)) ?? new LaborSettings();
 int usage = 0;
 Collection.TryGetInt(LABOR_TRACKER_USAGE, out usage);
 

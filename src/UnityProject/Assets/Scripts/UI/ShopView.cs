@@ -206,6 +206,20 @@ namespace DriftwoodIsland
                         modelToViewDictionary.Add( model, essenceView );
                     }
                     break;
+                case ShopItemType.Toy:
+                    if ( !modelToViewDictionary.ContainsKey( model ) )
+                    {
+                        var toyView = PoolManager.Pools[ "views" ].Spawn( "ToyShopItem", containerTransform ).GetComponent <ToyShopItemView>();
+                        toyView.EnableBuying = true;
+                        toyView.gameObject.SetActive( true );
+                        toyView.Init();
+                        toyView.Model = model;
+                        toyView.CostGain = ShopManager.instance.Get( model );
+                        toyView.name = toyView.Model.Id + "_" + toyView.CostGain.sku;
+
+                        modelToViewDictionary.Add( model, toyView );
+                    }
+                    break;
             }
         }
 
@@ -284,6 +298,11 @@ namespace DriftwoodIsland
                     view.transform.SetParent( personCategory.essenceContainer, false );
                     if ( !personCategory.essenceContainer.gameObject.activeSelf && personCategory.essenceContainer.transform.childCount > 0 )
                         personCategory.essenceContainer.gameObject.SetActive( true );
+                    break;
+                case ShopItemType.Toy:
+                    view.transform.SetParent( personCategory.toyContainer, false );
+                    if ( !personCategory.toyContainer.gameObject.activeSelf && personCategory.toyContainer.transform.childCount > 0 )
+                        personCategory.toyContainer.gameObject.SetActive( true );
                     break;
             }
 

@@ -704,6 +704,7 @@ public class DamselLiveEvent : LiveEventBase
     public override void TeaseFirst()
     {
         base.TeaseFirst();
+        SpawnIsles();
         if (SaveData.IsShownOnTease)
         {
             IsleView.Init(Mathf.Max(1, m_CurrentStage), SaveData);

@@ -683,7 +683,7 @@ namespace DriftwoodIsland.Logic
 			{
 				string settings = GlobalSettings.GetString("liveEventSettings", null);
 				LiveEventsSettings liveEvents = JsonUtility.FromJson<LiveEventsSettings>(settings);
-				if (liveEvents.events != null && liveEvents.events.Count > 0)
+				if (liveEvents != null && liveEvents.events != null && liveEvents.events.Count > 0)
 				{
 					LiveEventSetting currentEvent = liveEvents.events.Find((LiveEventSetting x) => x.name == "valentines");
 					if (currentEvent != null)

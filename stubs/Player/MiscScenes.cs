@@ -1,0 +1,81 @@
+// Part of the player (the start): what the game scene holds for the tutorial, the settings, the language choice, the
+// share views and the debug tools: the tutorial's steps under its view, the scene's objects of the others, and the
+// inspector values and wired events that their code can't run without.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using DriftwoodIsland;
+using DriftwoodIsland.Tutorial;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PlayerStandIn
+{
+	internal static class MiscScenes
+	{
+		/// <summary>The tutorial's steps, children of its view in order: pick the driftwood in the forage dial, pick the
+		/// beach on the explore map, then send each castaway where his best skill lies until the driftwood is worked.
+		/// The message ids name the shipped texts: the one shown while the step's dial is open, and the one before.</summary>
+		internal static void Tutorial(Transform tutorialView)
+		{
+			Step<SelectForageTutorialPart>(tutorialView, TutorialAction.SELECT, "forage_driftwood", 343, 141);
+			Step<SelectExploreTutorialPart>(tutorialView, TutorialAction.SELECT, "explore_beach", 161, 139);
+			Step<SpreadWorkforceTutorialPart>(tutorialView, TutorialAction.DEPLOY, "forage_driftwood", 160, -1);
+		}
+
+		private static void Step<T>(Transform tutorialView, TutorialAction action, string actionId, int message, int stepMessage) where T : TutorialPart
+		{
+			GameObject go = new GameObject(typeof(T).Name);
+			go.transform.SetParent(tutorialView, false);
+			T part = go.AddComponent<T>();
+			part.tutorialAction = action;
+			part.tutorialActionId = actionId;
+			Set(part, "messageTranslationId", message);
+			if (stepMessage >= 0) Set(part, "messageStepId", stepMessage);
+		}
+
+		/// <summary>Adds the scene's language dialog, share views and debug tools to the roots, and wires the settings'
+		/// toggles and the share view's button to what they call.</summary>
+		internal static void Views(List<GameObject> roots)
+		{
+			foreach (Type t in new[]
+			{
+				typeof(LanguageView), typeof(ShareView), typeof(SharePreview), typeof(ShareSnapshot),
+				typeof(Sandbox), typeof(TimeSkip), typeof(ResourceTester), typeof(StoryTester), typeof(EventDebug),
+			})
+			{
+				GameObject go = new GameObject(t.Name);
+				go.SetActive(false);
+				go.AddComponent(t);
+				roots.Add(go);
+			}
+
+			SettingsView settings = (SettingsView)Get(Find<SettingsButton>(roots), "settingsView");
+			((ButtonToggle)Get(settings, "soundToggle")).onValueChanged.AddListener(settings.OnSoundToggle);
+			((ButtonToggle)Get(settings, "notificationToggle")).onValueChanged.AddListener(settings.OnNotificationToggle);
+
+			// The share button is a toggle with its picture; the share providers' buttons: none in this build.
+			ShareView share = Find<ShareView>(roots);
+			Toggle nav = (Toggle)Get(share, "navButton");
+			nav.gameObject.AddComponent<Image>();
+			nav.onValueChanged.AddListener(on => share.NavigationToggle = on);
+			Set(share, "shareItems", new List<ShareItemView>());
+		}
+
+		private static T Find<T>(List<GameObject> roots) where T : Component => roots.Find(r => r.GetComponent<T>() != null).GetComponent<T>();
+
+		private static Component Get(object target, string field) => (Component)Field(target, field).GetValue(target);
+
+		private static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
+
+		private static FieldInfo Field(object target, string field)
+		{
+			for (Type t = target.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+				if (f != null) return f;
+			}
+			throw new MissingFieldException(target.GetType().Name, field);
+		}
+	}
+}

@@ -1,0 +1,64 @@
+// Part of the player (the start): what the game scene holds for the logbook's jobs: the achievements dialog (opened by
+// a button wired in the scene), the inspector values of the hunt and pirate managers that their code can't run without,
+// the logbook's viewport, the icons that the pirates' rewards name, and the parts of the hunt's map item prefab.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using DriftwoodIsland;
+using UnityEngine;
+
+namespace PlayerStandIn
+{
+	internal static class StoryScenes
+	{
+		/// <summary>Adds the achievements dialog to the roots and sets the hunt and pirate managers' inspector values (the
+		/// hunts start once the beach is a fifth discovered and open the trophy shelf; the pirates' flag pole, fighters and
+		/// bets), the logbook's viewport and the pirates' reward icons.</summary>
+		internal static void Views(List<GameObject> roots)
+		{
+			foreach (Type t in new[] { typeof(AchievementsView) })
+			{
+				GameObject go = new GameObject(t.Name);
+				go.SetActive(false);
+				go.AddComponent(t);
+				roots.Add(go);
+			}
+
+			HuntManager hunt = Find<HuntManager>(roots);
+			Set(hunt, "unlockLocationId", "explore_beach");
+			Set(hunt, "unlockAllLocations", new List<string> { "build_collection" });
+
+			PirateCommonSettings pirates = Find<PirateManager>(roots)._commonSettings;
+			pirates.unlockList = new List<string> { "build_flag_collection" };
+			pirates.pirateIds = new List<string> { "person_pirate_bones" };
+			pirates.petIds = new List<string> { "person_pirate_parrot" };
+			pirates.betTemplateIds = new List<string> { "template_pirate_bet_crabs", "template_pirate_bet_arm" };
+
+			// the logbook's scroll view shows its entries through a viewport (the log trims them to a page by its height)
+			UnityEngine.UI.ScrollRect log = (UnityEngine.UI.ScrollRect)Get(Find<LogbookView>(roots), "scrollRect");
+			GameObject viewport = new GameObject("viewport");
+			viewport.transform.SetParent(log.transform, false);
+			log.viewport = (RectTransform)viewport.transform;
+
+			// the icons that the pirates' rewards show by name: a flag, and a pearl
+			List<Sprite> icons = Find<Icons>(roots).List;
+			foreach (string icon in new[] { "collect_flagque", "consumables_buffbeadorange" }) icons.Add(new Sprite { name = icon });
+		}
+
+		/// <summary>What the hunt's map item holds: the font switch of its timer text and a frame for each of its flames.</summary>
+		internal static void HuntItem(HuntItemView view)
+		{
+			((Component)Get(view, "timerText")).gameObject.AddComponent<FontReplace>();
+			foreach (string flame in new[] { "leftFlame", "rightFlame" })
+				((FrameAnimation)Get(view, flame)).frames.Add(new Sprite { name = flame });
+		}
+
+		private static object Get(object target, string field) =>
+			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+
+		private static T Find<T>(List<GameObject> roots) where T : Component => roots.Find(r => r.GetComponent<T>() != null).GetComponent<T>();
+
+		private static void Set(object target, string field, object value) =>
+			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+	}
+}

@@ -1,0 +1,271 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using DorneVo;
+using DriftwoodIsland.Data;
+using DriftwoodIsland.Logic;
+using PlayerStandIn;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace DriftwoodIsland.Tests
+{
+    /// <summary>
+    /// The live events, the temple isle, the damsel's castle and the remote settings. The network is closed: the title
+    /// server (TalrorixConnection, whose address is a setting of the scene) answers from local files, and the live
+    /// events' dates that an earlier session kept stand in the data folder's PlayerPrefs.
+    /// </summary>
+    [Collection(GameStateCollection.Name)]
+    public class EventJobsTests
+    {
+        private static string NewFolder(string liveEventSettings = null)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "driftwood-events-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            if (liveEventSettings != null)
+                File.WriteAllText(Path.Combine(folder, "playerprefs.json"),
+                    "{\"liveEventSettings\":{\"string\":" + JsonSerializer.Serialize(liveEventSettings) + "}}");
+            return folder;
+        }
+
+        // One live event's remote setting: teased an hour before its start, active for two hours.
+        private static string Setting(string name, DateTime start, string more = "") =>
+            "{\"events\":[{\"name\":\"" + name + "\",\"start\":\"" + start.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture) +
+            "\",\"durationTease\":\"3600\",\"durationEvent\":\"7200\"" + more + "}]}";
+
+        // The title server answers from a local folder (its time: now; its title data, if any); the game asks it when it
+        // comes back to the foreground.
+        private static void ServerAnswers(Player player, string folder, string titleData = null)
+        {
+            string server = Path.Combine(folder, "server");
+            Directory.CreateDirectory(server);
+            File.WriteAllText(Path.Combine(server, "GetServerTime.ashx"), DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
+            if (titleData != null) File.WriteAllText(Path.Combine(server, "GetTitleData.ashx"), titleData);
+            SocialManager.GetConnection<TalrorixConnection>().url = new Uri(server).AbsoluteUri + "/";
+            Resume(player, 0);
+        }
+
+        // The time skip (the Hourglass offset that the TimeSkip tool adds), then the game goes to the background and back
+        // (and stays until the check of the server time has given up waiting, after five seconds).
+        private static void Resume(Player player, double minutes)
+        {
+            Hourglass.AddOffset(TimeSpan.FromMinutes(minutes));
+            Engine.Pause(true);
+            player.Execute("tick 1");
+            Engine.Pause(false);
+            player.Execute("tick 6");
+        }
+
+        // The three castaways explore the place until the work is done.
+        private static void Explore(Player player, string id, double seconds)
+        {
+            player.Execute("click <" + id + ">");
+            player.Execute("tick 0.5");
+            foreach (string person in new[] { "robert", "eve", "adam" })
+            {
+                player.Execute("drag <person_" + person + "> <" + id + ">");
+                player.Execute("tick 0.5");
+            }
+            Hourglass.AddOffset(TimeSpan.FromSeconds(seconds));
+            player.Execute("tick 3");
+            Assert.True(Collection.GetObject<Explore>(id).Discover.Amount.IsFull(), id);
+        }
+
+        // A tap on the logbook's choice that shows the text.
+        private static void Choose(Player player, string text)
+        {
+            Match m = Regex.Match(player.Execute("show LogbookView"), @"(LogbookChoiceButton\d+) \[LogbookButton\]\s*\n\s*textField[^\n]*" + Regex.Escape(text));
+            Assert.True(m.Success, "no choice " + text);
+            player.Execute("call " + m.Groups[1].Value + " LogbookButton.OnButtonClick");
+            player.Execute("tick 3");
+        }
+
+        private static LiveEventBase LiveEvent(string id) => LiveEventDispatcher.instance.LiveEvents.Find(e => e.Id == id);
+
+        private static LiveEventFlowState State(LiveEventBase liveEvent) => LiveEventDispatcher.instance.FlowState(liveEvent);
+
+        [Fact]
+        public void SeasonalEvent() => NewProcess.Run<EventJobsTests>(nameof(SeasonalEventBody));
+
+        public static void SeasonalEventBody()
+        {
+            string folder = NewFolder(Setting("christmas", DateTime.UtcNow.AddMinutes(30)));
+            Player player = GameStart.NewGame(folder);
+            LiveEventBase christmas = LiveEvent("christmas");
+
+            // Without the server's time the dates don't count.
+            Assert.Equal(LiveEventFlowState.OFFLINE, State(christmas));
+            Assert.False(christmas.SaveData.IsTeased);
+
+            ServerAnswers(player, folder);
+            Assert.Equal(LiveEventFlowState.TEASING, State(christmas));
+            Assert.True(christmas.SaveData.IsTeased);
+            Assert.Contains("\"" + Localization.Get(577) + "\"", player.Execute("show /Game/exploreView/content"));
+
+            Resume(player, 40);
+            Assert.Equal(LiveEventFlowState.ACTIVE, State(christmas));
+            Assert.True(christmas.SaveData.IsStarted);
+            Assert.Contains("\"" + Localization.Get(578) + "\"", player.Execute("show /Game/exploreView/content"));
+            player.Execute("call " + christmas.Timer.name + " LiveEventTimer.ShowInfo");
+            player.Execute("tick 1");
+            Assert.Matches("timerTime .*\"1h (49|50)m\"", player.Execute("show ChristmasRewardView001"));
+
+            Resume(player, 120);
+            Assert.Equal(LiveEventFlowState.ENDED, State(christmas));
+            Assert.True(christmas.SaveData.IsEnded);
+            Assert.False(christmas.Timer.gameObject.activeInHierarchy);
+            Assert.True(Collection.TryGetString("christmas_save", out string saved));
+            Assert.Contains("\"IsEnded\":true", saved);
+        }
+
+        [Fact]
+        public void DamselCastle() => NewProcess.Run<EventJobsTests>(nameof(DamselCastleBody));
+
+        public static void DamselCastleBody()
+        {
+            // The remote setting lets the beach tease and open the castle.
+            string folder = NewFolder(Setting("castle", DateTime.UtcNow.AddMinutes(-10), ",\"teaseLocationId\":\"explore_beach\",\"unlockLocationId\":\"explore_beach\""));
+            Player player = GameStart.NewGame(folder);
+            ServerAnswers(player, folder);
+            LiveEventBase castle = LiveEvent("castle");
+            Assert.Equal(LiveEventFlowState.ACTIVE, State(castle));
+            Assert.False(castle.SaveData.IsTeased);
+
+            Explore(player, "explore_beach", 25);
+            Assert.True(castle.SaveData.IsStarted);
+            string map = player.Execute("show /Game/exploreView/content");
+            Assert.Contains("[DamselIsleView]", map);
+            Assert.Contains("\"" + Localization.Get(767) + "\"", map);
+            Choose(player, "Leave it");
+            Choose(player, "Listen");
+            Choose(player, "Once more");
+
+            // The witch's riddle raises the castle and shows the quarries.
+            Explore(player, "explore_damsel", 65);
+            Choose(player, "Think");
+            Assert.Equal("2", castle.SaveData.GetValue("stage"));
+            Assert.False(Collection.GetObject<Explore>("explore_marble_short").IsBlacklisted());
+
+            // The visit ends after two minutes: the castle closes until the next one, which starts over.
+            Hourglass.AddOffset(TimeSpan.FromSeconds(56));
+            player.Execute("tick 2");
+            Assert.Equal("Waiting", castle.SaveData.GetValue("state"));
+            Assert.True(Collection.GetObject<Explore>("explore_damsel").IsBlacklisted());
+            Assert.Contains(Collection.GetStories(), s => s.Id == "story_damsel_fail");
+            Hourglass.AddOffset(TimeSpan.FromSeconds(30));
+            player.Execute("tick 2");
+            Assert.Equal("Active", castle.SaveData.GetValue("state"));
+            Assert.Equal("1", castle.SaveData.GetValue("stage"));
+            Assert.True(Collection.GetObject<Explore>("explore_marble_short").IsBlacklisted());
+        }
+
+        [Fact]
+        public void TempleIsle() => NewProcess.Run<EventJobsTests>(nameof(TempleIsleBody));
+
+        public static void TempleIsleBody()
+        {
+            Player player = GameStart.NewGame();
+            Explore(player, "explore_beach", 25);
+            Choose(player, "Leave it");
+            Explore(player, "explore_delta", 125);
+            Choose(player, "Let us go there");
+            Assert.True(TempleManager.instance.IsInitialized);
+            Assert.Contains("[TempleIsleView]", player.Execute("show /Game/exploreView/content"));
+
+            Explore(player, "explore_pier", 65);
+            Choose(player, "Break off the coral");
+            Assert.True(TempleManager.instance.IsCompleted);
+            Item coral = Collection.GetObject<Item>(TempleManager.CORAL_ID);
+            Item gem = Collection.GetObject<Item>("resource_gem");
+            Assert.Equal(300f, coral.Amount.Current);
+            float gems = gem.Amount.Current;
+
+            // The corals clear the temple's first hall, for a gem.
+            player.Execute("call /TempleManager TempleManager.EndGameIncrease");
+            player.Execute("tick 0.2");
+            Assert.Contains(Localization.Get(569), player.Execute("show ToastView"));
+            Assert.Equal(0f, coral.Amount.Current);
+            Assert.Equal(gems + 1, gem.Amount.Current);
+            Assert.True(Collection.TryGetString("templeEvent", out string saved));
+            Assert.Contains("\"currentStage\":0", saved);
+
+            // Too few corals for the next hall.
+            player.Execute("tick 3");
+            player.Execute("call /TempleManager TempleManager.EndGameIncrease");
+            player.Execute("tick 0.2");
+            Assert.Contains("0 / 500", player.Execute("show ToastView"));
+            Assert.Equal(gems + 1, gem.Amount.Current);
+        }
+
+        [Fact]
+        public void RemoteConfig() => NewProcess.Run<EventJobsTests>(nameof(RemoteConfigBody));
+
+        public static void RemoteConfigBody()
+        {
+            string folder = NewFolder();
+            Player player = GameStart.NewGame(folder);
+
+            // Offline: the game's own defaults.
+            player.Execute("call /Game/shopView ShopView.Open Gem");
+            player.Execute("tick 1");
+            string shop = player.Execute("show /Game/shopView");
+            Assert.DoesNotContain("<gem_shop_item_1>", shop);
+            Assert.Contains("<gem_shop_item_7>", shop);
+            Assert.Equal(600, GlobalSettings.GetValue(GlobalSettings.Category.CARD_PACK_COST));
+            Assert.Null(LiveEvent("xmas").Setting);
+
+            string settings = Setting("xmas", DateTime.UtcNow.AddDays(3));
+            ServerAnswers(player, folder, "{\"shopItemsHide\":\"gem_shop_item_7\",\"cardPackCost\":\"450\",\"liveEventSettings\":" + JsonSerializer.Serialize(settings) + "}");
+            player.Execute("call /Game/shopView ShopView.Open Gem");
+            player.Execute("tick 1");
+            shop = player.Execute("show /Game/shopView");
+            Assert.Contains("<gem_shop_item_1>", shop);
+            Assert.DoesNotContain("<gem_shop_item_7>", shop);
+            Assert.Equal(450, GlobalSettings.GetValue(GlobalSettings.Category.CARD_PACK_COST));
+            Assert.Equal(LiveEventFlowState.NONE, State(LiveEvent("xmas")));
+
+            // Kept for the next start, which may be offline.
+            Assert.Equal("450", PlayerPrefs.GetString(GlobalSettings.PLAYFAB).Split(',')[(int)GlobalSettings.Category.CARD_PACK_COST]);
+            Assert.EndsWith("gem_shop_item_7", PlayerPrefs.GetString(GlobalSettings.SHOP_ITEMS_HIDE));
+            Assert.Equal(settings, PlayerPrefs.GetString(GlobalSettings.LIVE_EVENT_SETTINGS));
+        }
+
+        [Fact]
+        public void AddendumReplacesTheCookbooksEntries() => NewProcess.Run<EventJobsTests>(nameof(AddendumBody));
+
+        public static void AddendumBody()
+        {
+            string cookbook = Resources.Load<TextAsset>("driftwoodisland").text;
+            string addendumXml = "<content version=\"2\" revision=\"3\" tag=\"b\">" +
+                "<forage id=\"forage_driftwood\"><duration seconds=\"5\"/><gain><itemAmount id=\"resource_wood\" current=\"9\"/></gain></forage>" +
+                "<forage id=\"forage_nowhere\"><duration seconds=\"5\"/><gain><itemAmount id=\"resource_wood\" current=\"1\"/></gain></forage>" +
+                "<shopItem id=\"gem_shop_item_3\" type=\"gem\"><cost sku=\"gems.third.b\" value=\"4.99\"/>" +
+                "<gain id=\"resource_gem\" value=\"2000\"><itemModifier id=\"resource_gem\" current=\"2000\"/></gain></shopItem>" +
+                "<override name=\"halfCost\" use=\"true\" value=\"5\"/><override name=\"rushType\" use=\"true\" value=\"reloaded\"/>" +
+                "</content>";
+            Factory factory = new Factory();
+            CookBook addendum = factory.CreateAddendum(cookbook, addendumXml);
+            Assert.Equal("b", addendum.Tag);
+            Assert.False(addendum.VersionOverride.UseSteamEngine);
+            Assert.True(addendum.VersionOverride.UseHalfRushCost);
+            Assert.Equal(5, addendum.VersionOverride.HalfRushCost);
+            Assert.Equal(RushType.RELOADED, addendum.VersionOverride.RushType);
+
+            CookBook target = Collection.CookBook;
+            Base old = target.Objects["forage_driftwood"];
+            factory.ApplyAddendum(addendum, target);
+            Assert.Equal(2, target.Version);
+            Assert.Equal(3, target.Revision);
+            Assert.Same(addendum.VersionOverride, target.VersionOverride);
+            Forage forage = (Forage)target.Objects["forage_driftwood"];
+            Assert.Equal(9f, forage.ItemAmount.Current);
+            Assert.Contains(forage, target.Groups["forage"]);
+            Assert.DoesNotContain(old, target.Groups["forage"]);
+            Assert.False(target.Objects.ContainsKey("forage_nowhere"));
+            Assert.Contains("gems.third.b", target.ShopItems["gem_shop_item_3"].Content);
+        }
+    }
+}
