@@ -129,10 +129,16 @@ namespace PlayerStandIn
 				((Canvas)Get(Get(g, dial), "canvas")).worldCamera = camera.AddComponent<Camera>();
 			}
 			// What the code takes from the views' objects: the map's terrain texture (its size places the map), the
-			// rehab view's ScrollRect, the main camera by its tag.
+			// rehab view's ScrollRect, the main camera by its tag (the map's and the build dial's cameras take its place
+			// while they are open, Camera.main with them).
 			((UnityEngine.UI.RawImage)Get(Get(g, "exploreView"), "terrain")).texture = new Texture2D(1, 1) { name = "terrain" };
 			Get(g, "rehabView").gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
 			Get(g, "mainCamera").gameObject.tag = "MainCamera";
+			foreach (Camera camera in new[] { (Camera)Get(Get(g, "exploreView"), "mapCamera"), (Camera)Get(Get(g, "buildView"), "buildCamera") })
+			{
+				camera.gameObject.tag = "MainCamera";
+				camera.enabled = false;
+			}
 			// A runtime reference that the scene leaves empty: the card on top is made when the people are loaded.
 			None(Get(g, "peopleView"), "topView");
 			// The tutorial's steps under its view.
