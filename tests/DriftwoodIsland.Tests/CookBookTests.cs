@@ -132,7 +132,7 @@ namespace DriftwoodIsland.Tests
             var driftwood2 = Collection.GetObject<Forage>("forage_driftwood");
             Assert.NotSame(adam, adam2);
             Assert.Equal("person_adam", adam2.Id);
-            Assert.Equal("Adam", adam2.DescriptionInfo.Title);
+            Assert.Equal(Localization.Get(31031), adam2.DescriptionInfo.Title);
             Assert.Equal(12f, adam2.Energy.Current);
             Assert.Equal(33f, Collection.GetObject<Resource>("resource_wood").Amount.Current);
             Assert.Equal(3, Collection.GetGroup<Person>("person").Count(x => !x.IsLocked()));

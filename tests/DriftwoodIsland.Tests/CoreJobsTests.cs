@@ -98,8 +98,8 @@ namespace DriftwoodIsland.Tests
             SendAll(player, "forage_driftwood");
             Skip(player, 11);
             player.Execute("tick 3");
-            Choose(player, "Look around");
-            Choose(player, "Take some wood");
+            Choose(player, Localization.Get(30026));
+            Choose(player, Localization.Get(30028));
             Assert.Equal(27f, Amount("resource_wood"));
             // closing the logbook saves it
             player.Execute("call LogbookViewItemClose001 LogbookViewItemClose.OnClick");
@@ -117,8 +117,8 @@ namespace DriftwoodIsland.Tests
             player.Execute("call /LogbookView LogbookView.Show");
             player.Execute("tick 4");
             string logbook = player.Execute("show /LogbookView");
-            Assert.Contains("You wake up on a beach.", logbook);
-            Assert.Contains("\"Take some wood\"", logbook);
+            Assert.Contains(Localization.Get(30025), logbook);
+            Assert.Contains("\"" + Localization.Get(30028) + "\"", logbook);
         }
 
         [Fact]

@@ -139,13 +139,13 @@ namespace DriftwoodIsland.Tests
             string map = player.Execute("show /Game/exploreView/content");
             Assert.Contains("[DamselIsleView]", map);
             Assert.Contains("\"" + Localization.Get(767) + "\"", map);
-            Choose(player, "Leave it");
-            Choose(player, "Listen");
-            Choose(player, "Once more");
+            Choose(player, Localization.Get(30036));
+            Choose(player, Localization.Get(30040));
+            Choose(player, Localization.Get(30044));
 
             // The witch's riddle raises the castle and shows the quarries.
             Explore(player, "explore_damsel", 65);
-            Choose(player, "Think");
+            Choose(player, Localization.Get(30046));
             Assert.Equal("2", castle.SaveData.GetValue("stage"));
             Assert.False(Collection.GetObject<Explore>("explore_marble_short").IsBlacklisted());
 
@@ -169,14 +169,14 @@ namespace DriftwoodIsland.Tests
         {
             Player player = GameStart.NewGame();
             Explore(player, "explore_beach", 25);
-            Choose(player, "Leave it");
+            Choose(player, Localization.Get(30036));
             Explore(player, "explore_delta", 125);
-            Choose(player, "Let us go there");
+            Choose(player, Localization.Get(30038));
             Assert.True(TempleManager.instance.IsInitialized);
             Assert.Contains("[TempleIsleView]", player.Execute("show /Game/exploreView/content"));
 
             Explore(player, "explore_pier", 65);
-            Choose(player, "Break off the coral");
+            Choose(player, Localization.Get(30062));
             Assert.True(TempleManager.instance.IsCompleted);
             Item coral = Collection.GetObject<Item>(TempleManager.CORAL_ID);
             Item gem = Collection.GetObject<Item>("resource_gem");

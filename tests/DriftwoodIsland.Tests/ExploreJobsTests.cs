@@ -68,7 +68,7 @@ namespace DriftwoodIsland.Tests
             Assert.True(beach.IsSearch());
             Assert.True(Collection.World.UseParts);
             // Its story tells of the wreck; leaving it shows the bay on the map.
-            Choose(player, "Leave it");
+            Choose(player, Localization.Get(30036));
             Assert.Contains("<explore_bay>", player.Execute("show /Game/exploreView/containerTransform"));
 
             // Search: its work ends in a generated story of the find, whose choice gives it.
@@ -146,7 +146,7 @@ namespace DriftwoodIsland.Tests
 
             // The beach's story has a choice that costs a gem: it is asked twice, and paid only on the second yes.
             Skip(player, 21);
-            Choose(player, "Pay a gem to the crabs");
+            Choose(player, Localization.Get(30035));
             Assert.Contains("description [CanvasRenderer, TextMeshProUGUI] \"" + Localization.Get(TwiceCheckView.TWICECHECK_TEXT_Generic).Split("{0}")[0], player.Execute("show TwiceCheckView"));
             Assert.Equal(0f, Amount("part_gear"));
             player.Execute("call TwiceCheckView TwiceCheckView.DoCallback");
@@ -170,7 +170,7 @@ namespace DriftwoodIsland.Tests
             Player player = GameStart.NewGame();
             Send(player, "<explore_beach>", Castaways);
             Skip(player, 21);
-            Choose(player, "Leave it");
+            Choose(player, Localization.Get(30036));
             // A tap on the handle opens the map; a tap on the bay picks it and closes the map.
             player.Execute("click /Game/exploreView/handleView");
             player.Execute("tick 3");
@@ -178,11 +178,11 @@ namespace DriftwoodIsland.Tests
             Assert.StartsWith("clicked", player.Execute("click <explore_bay>"));
             player.Execute("tick 3");
             Assert.False(Game.ExploreView.IsOpen);
-            Assert.Contains("THE BAY", player.Execute("show /Game/exploreView/handleView/nameText"));
+            Assert.Contains(Localization.Get(31057).ToUpper(), player.Execute("show /Game/exploreView/handleView/nameText"));
             // The first trip to the bay brings the steam engine and the bottle to the camp.
             Send(player, "/Game/exploreView/handleView", Castaways);
             Skip(player, 61);
-            Choose(player, "Take them to the camp");
+            Choose(player, Localization.Get(30068));
             Assert.Contains("steamEngine [TimeMashineView]", player.Execute("show /Game/campView"));
 
             // Its first start is free and lasts an hour: the bay's minute becomes 3 s.

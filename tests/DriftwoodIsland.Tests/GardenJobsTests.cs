@@ -50,7 +50,7 @@ namespace DriftwoodIsland.Tests
         private static Classic.GameGarden OpenClassic(Player player)
         {
             Tell(player, "story_tinker_garden_unlock", "explore_jungle");
-            Choose(player, "Plant a garden");
+            Choose(player, Localization.Get(30054));
             Assert.True(Collection.World.UseGarden);
             player.Execute("call GardenButton GardenButton.OnClick");
             player.Execute("tick 1.5");
@@ -176,7 +176,7 @@ namespace DriftwoodIsland.Tests
 
             // The story on the ice floe has a garden choice: it opens the winter garden on the group winter_1.
             Tell(player, "story_winter_garden", "explore_ice");
-            Choose(player, "Go fishing");
+            Choose(player, Localization.Get(30056));
             Assert.True(DialogGardenWinter.instance.IsVisible);
             Winter.GameGarden garden = Object.FindObjectOfType<Winter.GameGarden>();
             Assert.Contains("Welcome to the garden", player.Execute("show " + WinterPath + "/popup"));
@@ -208,7 +208,7 @@ namespace DriftwoodIsland.Tests
             Assert.False(DialogGardenWinter.instance.IsVisible);
             Assert.Contains(Collection.GetGroup("person"), p => p is Bird);
             float food = Amount("resource_food");
-            Choose(player, "Carry it home");
+            Choose(player, Localization.Get(30058));
             Assert.Equal(food + 10f, Amount("resource_food"));
         }
 
@@ -219,7 +219,7 @@ namespace DriftwoodIsland.Tests
         {
             Player player = GameStart.NewGame();
             Tell(player, "story_winter_garden", "explore_ice");
-            Choose(player, "Go fishing");
+            Choose(player, Localization.Get(30056));
             Ok(player, WinterPath);
             Ok(player, WinterPath);
 
@@ -227,7 +227,7 @@ namespace DriftwoodIsland.Tests
             player.Execute("call " + WinterPath + " GameGarden.OnCloseClick");
             player.Execute("tick 3");
             Assert.False(DialogGardenWinter.instance.IsVisible);
-            Assert.Contains("The fish will wait for you.", player.Execute("show LogbookView"));
+            Assert.Contains(Localization.Get(30059), player.Execute("show LogbookView"));
         }
 
         // Refused at the full lumber camp, the third castaway gets a speech bubble from the views pool.

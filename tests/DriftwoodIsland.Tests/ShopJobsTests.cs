@@ -98,7 +98,7 @@ namespace DriftwoodIsland.Tests
 
             // A part's popup tells what it is; the shop doesn't sell parts, so it has no buy button.
             Collection.GetObject<Part>("part_rope").ShowInfo();
-            Assert.Contains("\"Rope\"", player.Execute("show /Game/popupView"));
+            Assert.Contains("\"" + Localization.Get(31011) + "\"", player.Execute("show /Game/popupView"));
             Assert.False(Active(player, "part_rope/buyButton"));
         }
 
@@ -161,7 +161,7 @@ namespace DriftwoodIsland.Tests
             player.Execute("call ValuePackManager/button ValuePackButton.OnClick");
             player.Execute("tick 1");
             string offer = player.Execute("show ValuePackManager/offerView/standardView");
-            Assert.Contains("\"Teddy 礼包\"", offer);
+            Assert.Contains("\"" + Localization.Get(31046) + " 礼包\"", offer);
             Assert.Contains("\"300\"", offer);
             Assert.Contains("\"2d 23h\"", offer);
 
@@ -174,7 +174,7 @@ namespace DriftwoodIsland.Tests
             player.Execute("tick 1");
             Assert.Equal(50f, Amount("resource_gem"));
             Assert.True(Collection.GetObject<Person>("person_teddy").IsLocked());
-            Assert.Contains("\"Teddy 礼包\"", player.Execute("show ValuePackManager/offerView/standardView"));
+            Assert.Contains("\"" + Localization.Get(31046) + " 礼包\"", player.Execute("show ValuePackManager/offerView/standardView"));
 
             // Paid (the test's own mark): its gems and Teddy are given, and the next pack is offered.
             PurchaseManager.MarkNextPurchasePaidForTest("valuepack.eighth.discount");
@@ -182,7 +182,7 @@ namespace DriftwoodIsland.Tests
             player.Execute("tick 1");
             Assert.Equal(350f, Amount("resource_gem"));
             Assert.False(Collection.GetObject<Person>("person_teddy").IsLocked());
-            Assert.Contains("\"Hank 礼包\"", player.Execute("show ValuePackManager/offerView/standardView"));
+            Assert.Contains("\"" + Localization.Get(31040) + " 礼包\"", player.Execute("show ValuePackManager/offerView/standardView"));
         }
 
         [Fact]

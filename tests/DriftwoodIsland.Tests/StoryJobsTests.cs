@@ -94,15 +94,15 @@ namespace DriftwoodIsland.Tests
             Send(player, "<forage_driftwood>");
             Skip(player, 11);
             string log = Log(player);
-            Assert.Contains("You wake up on a beach.", log);
+            Assert.Contains(Localization.Get(30025), log);
             Assert.Equal(2, Buttons(log).Count);
-            Choose(player, "Look around");
+            Choose(player, Localization.Get(30026));
             log = Log(player);
-            Assert.Contains("Driftwood lies everywhere", log);
+            Assert.Contains(Localization.Get(30027), log);
             Assert.Equal(2, Buttons(log).Count);
-            Assert.Contains("Pick berries", Buttons(log)[1].Groups[2].Value);
+            Assert.Contains(Localization.Get(30029), Buttons(log)[1].Groups[2].Value);
             float wood = Amount("resource_wood");
-            Choose(player, "Take some wood");
+            Choose(player, Localization.Get(30028));
             Assert.Equal(wood + 5, Amount("resource_wood"));
             Assert.Empty(Collection.GetStories());
             Assert.False(Collection.GetObject<Forage>("forage_berries").IsLocked());
@@ -115,7 +115,7 @@ namespace DriftwoodIsland.Tests
             Send(player, "<explore_beach>");
             Skip(player, 21);
             float gems = Amount("resource_gem");
-            Choose(player, "Pay a gem to the crabs");
+            Choose(player, Localization.Get(30035));
             Assert.Equal(gems, Amount("resource_gem"));
             Assert.Equal("called TwiceCheckView.DoCallback", player.Execute("call TwiceCheckView TwiceCheckView.DoCallback"));
             player.Execute("tick 3");
@@ -162,7 +162,7 @@ namespace DriftwoodIsland.Tests
         public static void FightBody()
         {
             Player player = GameStart.NewGame();
-            FirstStory(player, "Sleep a little longer");
+            FirstStory(player, Localization.Get(30030));
             // Foraging berries wakes the boar: the logbook shows it and offers the fight.
             UnityEngine.Random.InitState(3);
             Send(player, "<forage_berries>");
@@ -190,7 +190,7 @@ namespace DriftwoodIsland.Tests
         public static void EscapeBody()
         {
             Player player = GameStart.NewGame();
-            FirstStory(player, "Sleep a little longer");
+            FirstStory(player, Localization.Get(30030));
             Forage berries = Collection.GetObject<Forage>("forage_berries");
             Send(player, "<forage_berries>");
             Skip(player, 16);
@@ -224,7 +224,7 @@ namespace DriftwoodIsland.Tests
             // A fifth of the beach discovered starts the hunts: the trophy shelf's story, and a beast on the map.
             Send(player, "<explore_beach>");
             Skip(player, 21);
-            Choose(player, "Leave it");
+            Choose(player, Localization.Get(30036));
             Choose(player, Localization.Get(30011));
             Assert.True(Collection.World.UseHunt);
             Assert.Equal(HuntStateType.Active, HuntManager.GetState().Type);
@@ -237,17 +237,17 @@ namespace DriftwoodIsland.Tests
             Send(player, "<" + hunt.Id + ">");
             Skip(player, 2);
             Assert.Same(hunt, Assert.Single(Collection.GetStories()).Location);
-            Choose(player, "Follow the tracks");
+            Choose(player, Localization.Get(30066));
             Attack(player);
-            Match prize = Regex.Match(Log(player), @"The hunt is over: \+(\d+) (\w+)");
+            Match prize = Regex.Match(Log(player), Regex.Escape(Localization.Get(30070).Replace("{0}", "")) + @"\+(\d+) (\w+)");
             Assert.True(prize.Success);
             Item item = Collection.GetGroup<Item>("resource").Single(r => r.DescriptionInfo.Title == prize.Groups[2].Value);
             float before = item.Amount.Current;
-            Choose(player, "Take the prize");
+            Choose(player, Localization.Get(30071));
             Assert.Equal(Math.Min(before + int.Parse(prize.Groups[1].Value), item.Amount.Max), item.Amount.Current);
             // The hunt goes on to its second fight, with the same people.
             Assert.Equal(2, HuntManager.GetState().Data.Tier);
-            Assert.Contains("The beast is back", Log(player));
+            Assert.Contains(Localization.Get(30074), Log(player));
             Assert.Equal(3, Assert.Single(Collection.GetStories()).People.Count);
         }
 
@@ -263,7 +263,7 @@ namespace DriftwoodIsland.Tests
             // Discovering the bay brings the pirates: their first story, and their cove on the map.
             Send(player, "<explore_beach>");
             Skip(player, 21);
-            Choose(player, "Leave it");
+            Choose(player, Localization.Get(30036));
             for (int i = 0; i < 2; i++)
             {
                 Send(player, "<explore_bay>");
