@@ -3,10 +3,11 @@
 // the isle prefabs (the temple, the damsel's castle) with the chunks that their views show stage by stage; the castle
 // event's timer prefab (a DamselTimer); the isle prefab that TempleManager instantiates.
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
+
+using static PlayerStandIn.SceneValues;
 
 namespace PlayerStandIn
 {
@@ -109,20 +110,6 @@ namespace PlayerStandIn
 				chunks.Add(chunk.AddComponent<T>());
 			}
 			return chunks;
-		}
-
-		private static object Get(object target, string field) => Field(target, field).GetValue(target);
-
-		private static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
-
-		private static FieldInfo Field(object target, string field)
-		{
-			for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null) return f;
-			}
-			throw new System.MissingFieldException(target.GetType().Name, field);
 		}
 	}
 }

@@ -11,6 +11,8 @@ using DriftwoodIsland.Logic;
 using UnityEngine;
 using UnityEngine.StandIn;
 
+using static PlayerStandIn.SceneValues;
+
 namespace PlayerStandIn
 {
 	internal static class GameScenes
@@ -272,25 +274,6 @@ namespace PlayerStandIn
 		{
 			Set(view, "groupId", groupId);
 			Set(view, "groupViewName", itemName);
-		}
-
-		/// <summary>The component that a serialized field (private ones too) refers to.</summary>
-		private static Component Get(object target, string field) => (Component)Field(target, field).GetValue(target);
-
-		/// <summary>Sets a serialized field (private ones too) by name, as the scene file holds its value.</summary>
-		private static void Set(object target, string field, object value)
-		{
-			Field(target, field).SetValue(target, value);
-		}
-
-		private static FieldInfo Field(object target, string field)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null) return f;
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
 		}
 	}
 }

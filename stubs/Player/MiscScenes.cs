@@ -3,11 +3,12 @@
 // inspector values and wired events that their code can't run without.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using DriftwoodIsland;
 using DriftwoodIsland.Tutorial;
 using UnityEngine;
 using UnityEngine.UI;
+
+using static PlayerStandIn.SceneValues;
 
 namespace PlayerStandIn
 {
@@ -54,28 +55,17 @@ namespace PlayerStandIn
 			((ButtonToggle)Get(settings, "soundToggle")).onValueChanged.AddListener(settings.OnSoundToggle);
 			((ButtonToggle)Get(settings, "notificationToggle")).onValueChanged.AddListener(settings.OnNotificationToggle);
 
+			// The language dialog's title: a label that the scene translates by its id.
+			GameObject title = new GameObject("title");
+			title.transform.SetParent(Find<LanguageView>(roots).transform, false);
+			Set(title.AddComponent<Localize>(), "translationId", 177);
+
 			// The share button is a toggle with its picture; the share providers' buttons: none in this build.
 			ShareView share = Find<ShareView>(roots);
 			Toggle nav = (Toggle)Get(share, "navButton");
 			nav.gameObject.AddComponent<Image>();
 			nav.onValueChanged.AddListener(on => share.NavigationToggle = on);
 			Set(share, "shareItems", new List<ShareItemView>());
-		}
-
-		private static T Find<T>(List<GameObject> roots) where T : Component => roots.Find(r => r.GetComponent<T>() != null).GetComponent<T>();
-
-		private static Component Get(object target, string field) => (Component)Field(target, field).GetValue(target);
-
-		private static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
-
-		private static FieldInfo Field(object target, string field)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null) return f;
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
 		}
 	}
 }

@@ -10,6 +10,8 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 
+using static PlayerStandIn.SceneValues;
+
 namespace PlayerStandIn
 {
 	internal static class ShopScenes
@@ -72,7 +74,7 @@ namespace PlayerStandIn
 
 		private static void Pack(ValuePackManager packs, string field, string sku, Type content, params (string, object)[] values)
 		{
-			object pack = Field(packs, field).GetValue(packs);
+			object pack = Value(packs, field);
 			Set(pack, "name", field);
 			Set(pack, "storeSKU", sku);
 			Set(pack, "hasDiscount", true);
@@ -80,20 +82,6 @@ namespace PlayerStandIn
 			if (pack.GetType().GetField("packIcon") != null) Set(pack, "packIcon", new Sprite { name = field + "_icon" });
 			if (content != null) Set(pack, "contentPrefab", Engine.CreateAsset(content.Name).AddComponent(content));
 			foreach ((string name, object value) in values) Set(pack, name, value);
-		}
-
-		private static object Get(object target, string field) => Field(target, field).GetValue(target);
-
-		private static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
-
-		private static FieldInfo Field(object target, string field)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null) return f;
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
 		}
 	}
 }

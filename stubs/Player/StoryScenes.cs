@@ -3,9 +3,10 @@
 // the logbook's viewport, the icons that the pirates' rewards name, and the parts of the hunt's map item prefab.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using DriftwoodIsland;
 using UnityEngine;
+
+using static PlayerStandIn.SceneValues;
 
 namespace PlayerStandIn
 {
@@ -52,13 +53,5 @@ namespace PlayerStandIn
 			foreach (string flame in new[] { "leftFlame", "rightFlame" })
 				((FrameAnimation)Get(view, flame)).frames.Add(new Sprite { name = flame });
 		}
-
-		private static object Get(object target, string field) =>
-			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
-
-		private static T Find<T>(List<GameObject> roots) where T : Component => roots.Find(r => r.GetComponent<T>() != null).GetComponent<T>();
-
-		private static void Set(object target, string field, object value) =>
-			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 	}
 }

@@ -96,7 +96,7 @@ namespace DriftwoodIsland.Tests
             player.Execute("call /LanguageView LanguageView.ShowDelayed 0");
             player.Execute("tick 1");
             string shown = player.Execute("show /LanguageView");
-            Assert.Contains("\"语言\"", shown);
+            Assert.Matches("title \\[[^\\]]*Localize\\] \"语言\"", shown);
             Assert.Contains("\"English\"", shown);
             player.Execute("call " + Regex.Match(shown, @"(LanguageItem\d+) \[LanguageItem\]\s*\n\s*text[^\n]*English").Groups[1].Value + " LanguageItem.OnClick");
             player.Execute("tick 1");
