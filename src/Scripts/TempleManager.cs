@@ -159,6 +159,7 @@ public class TempleManager : MonoBehaviour {
 			return;
 
 		m_IsleView = Instantiate(IsleViewPrefab, Game.ExploreView.GetContent());
+		m_IsleView.onClick.AddListener(EndGameIncrease);
 		m_IsleView.rectTransform.anchoredPosition = m_IslePosition;
 		m_IsleView.transform.SetAsFirstSibling();
 	}

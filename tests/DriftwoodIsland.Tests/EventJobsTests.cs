@@ -183,8 +183,8 @@ namespace DriftwoodIsland.Tests
             Assert.Equal(300f, coral.Amount.Current);
             float gems = gem.Amount.Current;
 
-            // The corals clear the temple's first hall, for a gem.
-            player.Execute("call /TempleManager TempleManager.EndGameIncrease");
+            // A tap on the isle spends the corals on the temple's first hall, for a gem.
+            player.Execute("call TempleIsleView(Clone) TempleIsleView.OnClick");
             player.Execute("tick 0.2");
             Assert.Contains(Localization.Get(569), player.Execute("show ToastView"));
             Assert.Equal(0f, coral.Amount.Current);
@@ -194,7 +194,7 @@ namespace DriftwoodIsland.Tests
 
             // Too few corals for the next hall.
             player.Execute("tick 3");
-            player.Execute("call /TempleManager TempleManager.EndGameIncrease");
+            player.Execute("call TempleIsleView(Clone) TempleIsleView.OnClick");
             player.Execute("tick 0.2");
             Assert.Contains("0 / 500", player.Execute("show ToastView"));
             Assert.Equal(gems + 1, gem.Amount.Current);
