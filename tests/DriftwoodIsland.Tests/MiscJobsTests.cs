@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using DorneVo;
 using DriftwoodIsland.Data;
@@ -217,6 +218,14 @@ namespace DriftwoodIsland.Tests
             player.Execute("click /StoryTester/startButton");
             player.Execute("tick 1");
             Assert.False(Collection.GetObject<Explore>("explore_beach").Discover.Amount.IsEmpty());
+
+            // The enemy generator, dropped into the scene, lists an enemy for each level and tier at its start.
+            int listed = GameStart.Log.Count;
+            GenerateEnemy generator = new GameObject("GenerateEnemy").AddComponent<GenerateEnemy>();
+            player.Execute("tick 0.1");
+            Assert.Equal(900, GameStart.Log.Skip(listed).Count(line => line.StartsWith("level ")));
+            Dictionary<EnemyStats, float> enemy = generator.MakeEnemy(300, 3);
+            Assert.True(enemy[EnemyStats.FIGHT] > 0f && enemy[EnemyStats.HP] > 0f);
         }
     }
 }
