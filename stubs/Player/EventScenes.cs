@@ -1,7 +1,7 @@
 // Part of the player (the start): what the game scene and its assets hold for the live events and the event isles.
 // The live events' assets (LiveEventDispatcher's list) with the serialized values that their code can't run without;
 // the isle prefabs (the temple, the damsel's castle) with the chunks that their views show stage by stage; the castle
-// event's timer prefab (a DamselTimer); the isle prefab that TempleManager instantiates.
+// event's timer prefab (a DamselTimer); the isle prefabs that TempleManager and DamselManager instantiate.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -69,12 +69,13 @@ namespace PlayerStandIn
 			}
 		}
 
-		/// <summary>Points TempleManager at the isle prefab that it instantiates.</summary>
+		/// <summary>Points TempleManager and DamselManager at the isle prefabs that they instantiate.</summary>
 		internal static void Managers(List<GameObject> roots)
 		{
 			foreach (GameObject root in roots)
 			{
 				if (root.GetComponent<TempleManager>() != null) Set(root.GetComponent<TempleManager>(), "IsleViewPrefab", Temple().GetComponent<TempleIsleView>());
+				if (root.GetComponent<DamselManager>() != null) Set(root.GetComponent<DamselManager>(), "DamselIsland", Castle());
 			}
 		}
 

@@ -175,7 +175,7 @@ namespace PlayerStandIn
 			{
 				typeof(LogbookView), typeof(FightView), typeof(AnimationSequence), typeof(AchievementManager), typeof(PersonManager),
 				typeof(StoryManager), typeof(EffectsView), typeof(AdsManager), typeof(XmasButton),
-				typeof(WantManager), typeof(ValuePackManager), typeof(PirateManager), typeof(HuntManager),
+				typeof(WantManager), typeof(ValuePackManager), typeof(PirateManager), typeof(HuntManager), typeof(DamselManager),
 				typeof(TempleManager), typeof(GrindManager), typeof(ShareManager), typeof(ABTestManager), typeof(Progress),
 				typeof(DialogGarden), typeof(DialogGardenWinter), typeof(GardenButton), typeof(SettingsButton), typeof(PeopleButton),
 				typeof(MissingView), typeof(ToastView), typeof(TwiceCheckView), typeof(ConfirmationView), typeof(RecoveryView),

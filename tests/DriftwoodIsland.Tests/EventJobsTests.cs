@@ -163,6 +163,61 @@ namespace DriftwoodIsland.Tests
         }
 
         [Fact]
+        public void DamselManagerVisit() => NewProcess.Run<EventJobsTests>(nameof(DamselManagerVisitBody));
+
+        public static void DamselManagerVisitBody()
+        {
+            // The damsel's own remote setting: a visit of two minutes, every two and a half.
+            string folder = NewFolder();
+            Player player = GameStart.NewGame(folder);
+            ServerAnswers(player, folder, "{\"damselEventSettings\":" + JsonSerializer.Serialize("{\"Visit\":{\"_delay\":150,\"_duration\":120}}") + "}");
+            void Round(string id)
+            {
+                player.Execute("click <" + id + ">");
+                player.Execute("tick 0.5");
+                foreach (string person in new[] { "robert", "eve", "adam" })
+                {
+                    player.Execute("drag <person_" + person + "> <" + id + ">");
+                    player.Execute("tick 0.5");
+                }
+                Hourglass.AddOffset(TimeSpan.FromSeconds(125));
+                player.Execute("tick 3");
+            }
+            Explore(player, "explore_beach", 25);
+            Choose(player, Localization.Get(30036));
+
+            // Half the waterfall teases the castle: its isle comes up on the map.
+            Round("explore_waterfall");
+            Assert.True(DamselManager.instance.IsTeased());
+            Assert.Contains("castleChunk6 [CanvasRenderer, Image, CastleChunk]", player.Execute("show DamselIslandView(Clone)"));
+            Choose(player, Localization.Get(30040));
+
+            // The whole valley starts the visit: the castle opens, its quarries stay hidden.
+            Explore(player, "explore_waterfall", 65);
+            Round("explore_valley");
+            Explore(player, "explore_valley", 125);
+            Assert.Equal(DamselStateType.Active, DamselManager.GetState().Type);
+            Explore castle = Collection.GetObject<Explore>("explore_damsel");
+            Assert.False(castle.IsLocked() || castle.IsBlacklisted());
+            Assert.True(Collection.GetObject<Explore>("explore_marble_short").IsBlacklisted());
+            Choose(player, Localization.Get(30042));
+
+            // The visit ends: the castle closes; after the delay the next visit starts over.
+            Hourglass.AddOffset(TimeSpan.FromSeconds(125));
+            player.Execute("tick 2");
+            Assert.Equal(DamselStateType.Waiting, DamselManager.GetState().Type);
+            Assert.True(castle.IsBlacklisted());
+            Assert.Contains(Collection.GetStories(), s => s.Id == "story_damsel_fail");
+            double start = DamselManager.GetState().Data.startTime;
+            Hourglass.AddOffset(TimeSpan.FromSeconds(30));
+            player.Execute("tick 2");
+            Assert.Equal(DamselStateType.Active, DamselManager.GetState().Type);
+            Assert.True(DamselManager.GetState().Data.startTime > start + 150);
+            Assert.False(castle.IsBlacklisted());
+            Assert.Contains(Collection.GetStories(), s => s.Id == "story_damsel_intro_retry");
+        }
+
+        [Fact]
         public void TempleIsle() => NewProcess.Run<EventJobsTests>(nameof(TempleIsleBody));
 
         public static void TempleIsleBody()
