@@ -1,6 +1,6 @@
 // Part of the player (the start): what the game scene holds for the logbook's jobs: the achievements dialog (opened by
 // a button wired in the scene), the inspector values of the hunt and pirate managers that their code can't run without,
-// the logbook's viewport, the icons that the pirates' rewards name, and the parts of the hunt's map item prefab.
+// the icons that the pirates' rewards name, and the parts of the hunt's map item prefab.
 using System;
 using System.Collections.Generic;
 using DriftwoodIsland;
@@ -14,7 +14,7 @@ namespace PlayerStandIn
 	{
 		/// <summary>Adds the achievements dialog to the roots and sets the hunt and pirate managers' inspector values (the
 		/// hunts start once the beach is a fifth discovered and open the trophy shelf; the pirates' flag pole, fighters and
-		/// bets), the logbook's viewport and the pirates' reward icons.</summary>
+		/// bets) and the pirates' reward icons.</summary>
 		internal static void Views(List<GameObject> roots)
 		{
 			foreach (Type t in new[] { typeof(AchievementsView) })
@@ -34,12 +34,6 @@ namespace PlayerStandIn
 			pirates.pirateIds = new List<string> { "person_pirate_bones" };
 			pirates.petIds = new List<string> { "person_pirate_parrot" };
 			pirates.betTemplateIds = new List<string> { "template_pirate_bet_crabs", "template_pirate_bet_arm" };
-
-			// the logbook's scroll view shows its entries through a viewport (the log trims them to a page by its height)
-			UnityEngine.UI.ScrollRect log = (UnityEngine.UI.ScrollRect)Get(Find<LogbookView>(roots), "scrollRect");
-			GameObject viewport = new GameObject("viewport");
-			viewport.transform.SetParent(log.transform, false);
-			log.viewport = (RectTransform)viewport.transform;
 
 			// the icons that the pirates' rewards show by name: a flag, and a pearl
 			List<Sprite> icons = Find<Icons>(roots).List;

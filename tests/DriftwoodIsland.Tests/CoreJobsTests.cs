@@ -247,7 +247,7 @@ namespace DriftwoodIsland.Tests
             Assert.Contains("\"6/8\"", player.Execute("show /Game/buildView/handleView"));
 
             // buy now: the rest for a gem
-            player.Execute("call /Game/buildView/containerTransform/<build_shelter_1> BuildView.OnBuyNow");
+            player.Execute("call buildingsCategory/content/<build_shelter_1> BuildView.OnBuyNow");
             Confirm(player, "1");
             player.Execute("tick 30");
             Assert.True(shelter.Amount.IsFull());
@@ -257,7 +257,7 @@ namespace DriftwoodIsland.Tests
             Assert.False(hut.IsLocked());
 
             // the upgrade, bought with its missing wood, stone and parts: the hut takes the shelter's place
-            player.Execute("call /Game/buildView/containerTransform/<build_shelter_2> BuildView.OnBuyNow");
+            player.Execute("call buildingsCategory/content/<build_shelter_2> BuildView.OnBuyNow");
             Confirm(player, "8");
             player.Execute("tick 30");
             Assert.True(hut.Amount.IsFull());
@@ -309,7 +309,7 @@ namespace DriftwoodIsland.Tests
         {
             Player player = GameStart.NewGame();
             // the shelter, bought at once, brings the mech assembly and the bird cage
-            player.Execute("call /Game/buildView/containerTransform/<build_shelter_1> BuildView.OnBuyNow");
+            player.Execute("call buildingsCategory/content/<build_shelter_1> BuildView.OnBuyNow");
             Confirm(player, "1");
             player.Execute("tick 30");
 

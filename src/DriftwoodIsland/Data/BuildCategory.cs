@@ -1,7 +1,9 @@
 namespace DriftwoodIsland.Data
 {
 	/// <summary>
-	/// The group a build is listed under in the build menu (tier category="...").
+	/// The group a build is listed under in the build menu (tier category="..."). The build dial and BuildManager
+	/// name the same groups of each tab in the same order under names of their own (Basic/Shelter, Ground/Forest,
+	/// HuntCila/HuntBoat, PirateA/Pirate, ...): both names stand for one group.
 	/// </summary>
 	public enum BuildCategory
 	{
@@ -22,23 +24,23 @@ namespace DriftwoodIsland.Data
 		PirateA,
 		PirateB,
 		PirateC,
-		Shelter,
-		Food,
-		Resource,
-		Crafting,
-		Forest,
-		Water,
-		Boat,
-		Tools,
-		Jewelry,
-		Beach,
-		HuntBoat,
-		Weapon,
-		HuntTools,
-		Pirate,
-		PirateWeapon,
-		PirateFood,
 		Cook,
-		Tavern
+		Tavern,
+		Shelter = Basic,
+		Food = Advanced,
+		Resource = Utility,
+		Crafting = Fun,
+		Forest = Ground,
+		Water = Skill,
+		Boat = Buff,
+		Tools = Hunting,
+		Jewelry = Farming,
+		Beach = Fishing,
+		HuntBoat = HuntCila,
+		Weapon = HuntAbuta,
+		HuntTools = HuntParanti,
+		Pirate = PirateA,
+		PirateWeapon = PirateB,
+		PirateFood = PirateC
 	}
 }

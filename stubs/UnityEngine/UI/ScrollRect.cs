@@ -11,7 +11,7 @@ namespace UnityEngine.UI
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		[SerializeField] private RectTransform m_Content;
-		private RectTransform m_Viewport;
+		[SerializeField] private RectTransform m_Viewport;
 		private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 		private Vector2 m_Velocity;
 		private Vector2 dragStartPointer;
