@@ -16,7 +16,7 @@ namespace DriftwoodIsland.Tests
     /// <summary>
     /// The live events, the temple isle, the damsel's castle and the remote settings. The network is closed: the title
     /// server (TalrorixConnection, whose address is a setting of the scene) answers from local files, and the live
-    /// events' dates that an earlier session kept stand in the data folder's PlayerPrefs.
+    /// events' dates that an earlier online start of the game kept stand in the data folder's PlayerPrefs.
     /// </summary>
     [Collection(GameStateCollection.Name)]
     public class EventJobsTests
