@@ -118,6 +118,11 @@ public class MissingManager
         if (costGain == null)
             return Buy(new List<Modifier>());
 
+        // a shop item is sold at the price that its view asked for
+        ShopCostGain shopCostGain = costGain as ShopCostGain;
+        if (shopCostGain != null && shopCostGain.CostItemModifier != null)
+            return Buy(shopCostGain.CostItemModifier);
+
         return Buy(costGain.Modifiers);
     }
 

@@ -85,16 +85,19 @@ namespace DriftwoodIsland.Tests
             Assert.False(Active(player, "/Game/shopView/resourceCategory"));
             Assert.Contains("\"490<i><sprite name=\"resource_gem\"></i>\"", player.Execute("show /Game/shopView/personCategory/peopleContainer"));
 
-            // The toy costs 20 gems and joins; Hank's 490 gems are missing: nothing is paid and the missing view offers gems.
+            // The toy costs 20 gems and joins; the stone's 20 gems are then 2 short, Hank's 490 gems 472: nothing is
+            // paid and the missing view offers the gems.
             player.Execute("call toy_shop_item_teddy_ ToyShopItemView.OnBuyClick");
             player.Execute("tick 1");
             Assert.False(Collection.GetObject<Person>("person_teddy").IsLocked());
             Assert.Equal(18f, Amount("resource_gem"));
+            player.Execute("call resource_shop_item_stone_ ResourceShopItemView.OnBuyClick");
+            Assert.Contains("\"2\"", player.Execute("show MissingView/itemsContainter"));
             player.Execute("call person_shop_item_hank_ PersonShopItemView.OnBuyClick");
             Confirm(player);
             Assert.True(Collection.GetObject<Person>("person_hank").IsLocked());
             Assert.Equal(18f, Amount("resource_gem"));
-            Assert.True(Active(player, "MissingView"));
+            Assert.Contains("\"472\"", player.Execute("show MissingView/itemsContainter"));
 
             // A part's popup tells what it is; the shop doesn't sell parts, so it has no buy button.
             Collection.GetObject<Part>("part_rope").ShowInfo();
