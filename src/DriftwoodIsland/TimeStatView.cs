@@ -139,7 +139,8 @@ namespace DriftwoodIsland
 				}
 				return;
 			}
-			if (this.remaining <= TimeSpan.Zero)
+			// an idle duration (the whole time left) stands still until work starts
+			if (this.remaining <= TimeSpan.Zero || this.remaining >= this.total)
 			{
 				return;
 			}

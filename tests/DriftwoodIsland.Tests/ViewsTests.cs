@@ -42,10 +42,14 @@ namespace DriftwoodIsland.Tests
         {
             var time = new GameObject("time").AddComponent<TimeStatView>();
             time.Init();
-            time.SetTime(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(60));
             var text = (TMPro.TextMeshProUGUI)typeof(StatView).GetField("statText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(time);
-            Assert.Equal(DisplayUtil.ToString(TimeSpan.FromSeconds(10)), text.text);
+            // an idle location's whole duration stands still
+            time.SetTime(TimeSpan.FromSeconds(60), TimeSpan.FromSeconds(60));
+            Engine.Run(2.05f);
+            Assert.Equal(DisplayUtil.ToString(TimeSpan.FromSeconds(60)), text.text);
 
+            time.SetTime(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(60));
+            Assert.Equal(DisplayUtil.ToString(TimeSpan.FromSeconds(10)), text.text);
             Engine.Run(3.05f);
             Assert.Equal(DisplayUtil.ToString(TimeSpan.FromSeconds(7)), text.text);
 
