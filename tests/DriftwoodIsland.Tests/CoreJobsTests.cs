@@ -286,11 +286,14 @@ namespace DriftwoodIsland.Tests
             Skip(player, 600);
             Assert.Equal(21.8f, Amount("resource_wood"), 2);
 
-            // an hour away: the tracker shows what was made, a first boost is free, closing it gives the wood
+            // an hour away: the tracker shows what was made; the boost's video fails (no ad), but a first boost is
+            // free, and closing it gives the wood
             Engine.Pause(true);
             Hourglass.AddOffset(TimeSpan.FromHours(1));
             Engine.Pause(false);
             player.Execute("tick 3");
+            player.Execute("call /LaborTrackerView LaborTrackerView.WatchAd");
+            player.Execute("tick 1");
             Assert.Contains("\"10.8\"", player.Execute("show /LaborTrackerView"));
             player.Execute("call /LaborTrackerView LaborTrackerView.PayForReward");
             player.Execute("tick 1");

@@ -179,7 +179,8 @@ private void OnReward(bool success)
 if(_onAd != null)
 {
 _onAd(success);
-_onAd = null;
+// a failed video gives no boost: the boost may still be paid for
+if (success) _onAd = null;
 }
 
 Refresh();
