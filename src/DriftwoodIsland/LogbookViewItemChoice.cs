@@ -114,7 +114,7 @@ namespace DriftwoodIsland {
         }
         
         
-        public void RemoveChoices() {
+        public void RemoveChoices(StoryChoice answer = null) {
             
             RemoveAddon();
             
@@ -142,6 +142,12 @@ namespace DriftwoodIsland {
             bubbleLayout.DOPreferredSize(new Vector2(bubbleLayout.preferredWidth, buttonHolder.rect.height), 0.5f).OnComplete(delegate() {
                 bubbleLayout.preferredHeight = -1f;
             });
+            
+            if (answer != null) {
+                text.gameObject.SetActive(true);
+                text.text = data.text = answer.look.Text;
+                if (answer.look.Localization != null) { data.localization = answer.look.Localization; }
+            }
         }
         
         

@@ -111,7 +111,7 @@ namespace DriftwoodIsland.Tests
             player.Execute("tick 2");
             Assert.Contains("(inactive)", Log(player));
 
-            // The beach's story: a choice that costs gems asks twice, then pays and gives.
+            // The beach's story: a choice that costs gems asks twice, then pays, gives and writes the answer in.
             Send(player, "<explore_beach>");
             Skip(player, 21);
             float gems = Amount("resource_gem");
@@ -119,6 +119,7 @@ namespace DriftwoodIsland.Tests
             Assert.Equal(gems, Amount("resource_gem"));
             Assert.Equal("called TwiceCheckView.DoCallback", player.Execute("call TwiceCheckView TwiceCheckView.DoCallback"));
             player.Execute("tick 3");
+            Assert.Contains("\"" + Localization.Get(30035) + "\"", Log(player));
             Assert.Equal(gems - 1, Amount("resource_gem"));
             Assert.Equal(1f, Amount("part_gear"));
             Assert.Empty(Collection.GetStories());

@@ -205,8 +205,9 @@ namespace DriftwoodIsland
         /// </summary>
         private void OnChoice(StoryChoice choice)
         {
+            // the logbook writes the answer in, also for a choice re-selected after its confirmation
             if (LogbookView.instance != null)
-                LogbookView.instance.RemoveChoices();
+                LogbookView.instance.RemoveChoices(choice);
 
             StoryManager.onChoice.Invoke(choice);
 

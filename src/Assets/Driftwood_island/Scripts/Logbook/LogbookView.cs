@@ -372,7 +372,7 @@ namespace DriftwoodIsland
             
         }
 
-        public void RemoveChoices()
+        public void RemoveChoices(StoryChoice answer = null)
         {
             if(choiceData != null)
             {
@@ -380,7 +380,7 @@ namespace DriftwoodIsland
                 choiceData.choices = null;
                 if(choiceData.viewItem != null)
                 {
-                    (choiceData.viewItem as LogbookViewItemChoice).RemoveChoices();
+                    (choiceData.viewItem as LogbookViewItemChoice).RemoveChoices(answer);
                 }
             }
 
