@@ -130,6 +130,9 @@ namespace PlayerStandIn
 				camera.transform.SetParent(Get(g, dial).transform, false);
 				((Canvas)Get(Get(g, dial), "canvas")).worldCamera = camera.AddComponent<Camera>();
 			}
+			// The build dial's category tabs sit in its toggle group: one tab is on at a time.
+			foreach (string category in new[] { "buildingsCategory", "itemsCategory", "huntCategory", "pirateCategory" })
+				((BuildCategoryView)Get(Get(g, "buildView"), category)).Tab.Toggle.group = (UnityEngine.UI.ToggleGroup)Get(Get(g, "buildView"), "toggleGroup");
 			// What the code takes from the views' objects: the map's terrain texture (its size places the map), the
 			// rehab view's ScrollRect, the main camera by its tag (the map's and the build dial's cameras take its place
 			// while they are open, Camera.main with them).

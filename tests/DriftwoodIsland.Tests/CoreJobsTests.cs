@@ -235,6 +235,10 @@ namespace DriftwoodIsland.Tests
             player.Execute("click /Game/buildView/handleView");
             player.Execute("tick 2");
             Assert.True(Game.BuildView.IsOpen);
+            // one category tab on at a time
+            player.Execute("click itemsCategory/tab/toggle");
+            Assert.Equal("called Toggle.get_isOn = False", player.Execute("call buildingsCategory/tab/toggle Toggle.get_isOn"));
+            player.Execute("click buildingsCategory/tab/toggle");
             player.Execute("click /Game/buildView/handleView");
             player.Execute("tick 2");
             Assert.False(Game.BuildView.IsOpen);
