@@ -138,6 +138,10 @@ namespace PlayerStandIn
 			// while they are open, Camera.main with them).
 			((UnityEngine.UI.RawImage)Get(Get(g, "exploreView"), "terrain")).texture = new Texture2D(1, 1) { name = "terrain" };
 			Get(g, "rehabView").gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+			// The rehab card's parts sit in the rehab view's container, which is hidden while nobody heals.
+			foreach (string part in new[] { "timeStatView", "rushButton", "watchAdButton", "watchAdText", "indicator", "back", "personName",
+				"characterContainer", "energyView", "skillListView", "tapButton", "personTapButton", "tapText", "timeText" })
+				Get(Get(g, "rehabView"), part).transform.SetParent(Get(Get(g, "rehabView"), "containerTransform").transform, false);
 			Get(g, "mainCamera").gameObject.tag = "MainCamera";
 			foreach (Camera camera in new[] { (Camera)Get(Get(g, "exploreView"), "mapCamera"), (Camera)Get(Get(g, "buildView"), "buildCamera") })
 			{

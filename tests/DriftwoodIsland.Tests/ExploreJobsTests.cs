@@ -241,14 +241,14 @@ namespace DriftwoodIsland.Tests
             Assert.Contains("\"1 <b><i><sprite name=icons_diamond></i></b>\"", rehab);
 
             // Healing all at once costs a gem, asked first: a no leaves him healing, a yes heals him.
-            player.Execute("call /Game/rehabView/rushButton RushStatView.OnClick");
+            player.Execute("call /Game/rehabView/containerTransform/rushButton RushStatView.OnClick");
             player.Execute("tick 1");
             Assert.Contains("ConfirmationView [", player.Execute("show ConfirmationView"));
             player.Execute("call ConfirmationView ConfirmationView.OnClickCancel");
             player.Execute("tick 2");
             Assert.True(robert.IsHealing());
             Assert.Equal(50f, Amount("resource_gem"));
-            player.Execute("call /Game/rehabView/rushButton RushStatView.OnClick");
+            player.Execute("call /Game/rehabView/containerTransform/rushButton RushStatView.OnClick");
             player.Execute("tick 1");
             player.Execute("call ConfirmationView ConfirmationView.OnClickOk");
             player.Execute("tick 3");
@@ -256,6 +256,8 @@ namespace DriftwoodIsland.Tests
             Assert.False(robert.IsHealing());
             Assert.Equal(22f, robert.Energy.Current);
             Assert.Contains("<person_robert>", player.Execute("show /Game/peopleView"));
+            // nobody heals: no card
+            Assert.Equal("rehabView [RehabView, ScrollRect]", player.Execute("show /Game/rehabView").Trim());
         }
 
         [Fact]
