@@ -66,6 +66,12 @@ namespace PlayerStandIn
 			nav.gameObject.AddComponent<Image>();
 			nav.onValueChanged.AddListener(on => share.NavigationToggle = on);
 			Set(share, "shareItems", new List<ShareItemView>());
+
+			// The "are you sure" dialog's yes button runs its callback and hides it.
+			TwiceCheckView twiceCheck = Find<TwiceCheckView>(roots);
+			Button yes = twiceCheck.ButtonDoBuy.AddComponent<Button>();
+			yes.onClick.AddListener(twiceCheck.DoCallback);
+			yes.onClick.AddListener(twiceCheck.Hide);
 		}
 	}
 }

@@ -25,11 +25,12 @@ namespace DriftwoodIsland.Tests
             return !shown.Split('\n')[0].Contains("(inactive)");
         }
 
-        // Confirms the "are you sure" dialog that a purchase for gems opens (its buy button).
+        // Confirms the "are you sure" dialog that a purchase for gems opens (its buy button, which closes it).
         private static void Confirm(Player player)
         {
-            Assert.Equal("called TwiceCheckView.DoCallback", player.Execute("call TwiceCheckView TwiceCheckView.DoCallback"));
+            Assert.Equal("clicked /TwiceCheckView/ButtonDoBuy", player.Execute("click TwiceCheckView/ButtonDoBuy"));
             player.Execute("tick 1");
+            Assert.False(Active(player, "TwiceCheckView"));
         }
 
         // Buys the gem shop's third tier for real money (the store answers paid only when this test marked it so). The
