@@ -90,11 +90,12 @@ namespace PlayerStandIn
 			return prefab;
 		}
 
-		// The temple: the overgrowth that the first stage clears, and the five chunks of the stages.
+		// The temple: a button (its tap), the overgrowth that the first stage clears, and the five chunks of the stages.
 		private static GameObject Temple()
 		{
 			GameObject prefab = Engine.CreateAsset("TempleIsleView");
 			TempleIsleView view = prefab.AddComponent<TempleIsleView>();
+			Engine.AddPersistentListener(prefab.AddComponent<Button>().onClick, view.OnClick);   // a tap on the isle
 			((Component)Get(view, "Overgrown")).gameObject.AddComponent<Image>();
 			Set(view, "templeChunks", Chunks<TempleChunk>(prefab, "templeChunk", 5));
 			return prefab;

@@ -32,6 +32,7 @@ namespace PlayerStandIn
 			if (garden != null) return garden;
 			GameObject isle = EventScenes.Prefab(path);
 			if (isle != null) return isle;
+			if (path == "LogbookChoiceButton") return StoryScenes.ChoiceButton();
 			Type type = GameComponent(path) ?? GameComponent(path + "View");
 			if (type == null) return null;
 			GameObject prefab = null;

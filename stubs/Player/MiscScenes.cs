@@ -36,7 +36,8 @@ namespace PlayerStandIn
 		}
 
 		/// <summary>Adds the scene's language dialog, share views and debug tools to the roots, and wires the settings'
-		/// toggles and the share view's button to what they call.</summary>
+		/// toggles, the share view's button, the "are you sure" dialog's yes button and the garden's button to what they
+		/// call.</summary>
 		internal static void Views(List<GameObject> roots)
 		{
 			foreach (Type t in new[]
@@ -72,6 +73,10 @@ namespace PlayerStandIn
 			Button yes = twiceCheck.ButtonDoBuy.AddComponent<Button>();
 			yes.onClick.AddListener(twiceCheck.DoCallback);
 			yes.onClick.AddListener(twiceCheck.Hide);
+
+			// The garden's button on the screen opens the garden.
+			GardenButton garden = Find<GardenButton>(roots);
+			((Button)Get(garden, "button")).onClick.AddListener(garden.OnClick);
 		}
 	}
 }

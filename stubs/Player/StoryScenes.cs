@@ -1,10 +1,11 @@
 // Part of the player (the start): what the game scene holds for the logbook's jobs: the achievements dialog (opened by
 // a button wired in the scene), the inspector values of the hunt and pirate managers that their code can't run without,
-// the icons that the pirates' rewards name, and the parts of the hunt's map item prefab.
+// the icons that the pirates' rewards name, and the logbook's choice button and the hunt's map item prefabs.
 using System;
 using System.Collections.Generic;
 using DriftwoodIsland;
 using UnityEngine;
+using UnityEngine.StandIn;
 
 using static PlayerStandIn.SceneValues;
 
@@ -38,6 +39,14 @@ namespace PlayerStandIn
 			// the icons that the pirates' rewards show by name: a flag, and a pearl
 			List<Sprite> icons = Find<Icons>(roots).List;
 			foreach (string icon in new[] { "collect_flagque", "consumables_buffbeadorange" }) icons.Add(new Sprite { name = icon });
+		}
+
+		/// <summary>The logbook's choice button: a Button whose click runs the choice's OnButtonClick.</summary>
+		internal static GameObject ChoiceButton()
+		{
+			GameObject prefab = Engine.CreateAsset("LogbookChoiceButton");
+			Engine.AddPersistentListener(prefab.AddComponent<UnityEngine.UI.Button>().onClick, prefab.AddComponent<LogbookButton>().OnButtonClick);
+			return prefab;
 		}
 
 		/// <summary>What the hunt's map item holds: the font switch of its timer text and a frame for each of its flames.</summary>

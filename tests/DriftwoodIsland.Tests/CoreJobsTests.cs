@@ -63,7 +63,7 @@ namespace DriftwoodIsland.Tests
         // Taps the logbook's choice whose button shows the text.
         private static void Choose(Player player, string text)
         {
-            Match m = Regex.Match(player.Execute("show /LogbookView"), @"(LogbookChoiceButton\d+) \[LogbookButton\]\s*\n\s*textField[^\n]*" + Regex.Escape(text));
+            Match m = Regex.Match(player.Execute("show /LogbookView"), @"(LogbookChoiceButton\d+) \[Button, LogbookButton\]\s*\n\s*textField[^\n]*" + Regex.Escape(text));
             Assert.True(m.Success, "no choice " + text);
             player.Execute("call " + m.Groups[1].Value + " LogbookButton.OnButtonClick");
             player.Execute("tick 3");

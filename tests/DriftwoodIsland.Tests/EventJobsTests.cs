@@ -77,7 +77,7 @@ namespace DriftwoodIsland.Tests
         // A tap on the logbook's choice that shows the text.
         private static void Choose(Player player, string text)
         {
-            Match m = Regex.Match(player.Execute("show LogbookView"), @"(LogbookChoiceButton\d+) \[LogbookButton\]\s*\n\s*textField[^\n]*" + Regex.Escape(text));
+            Match m = Regex.Match(player.Execute("show LogbookView"), @"(LogbookChoiceButton\d+) \[Button, LogbookButton\]\s*\n\s*textField[^\n]*" + Regex.Escape(text));
             Assert.True(m.Success, "no choice " + text);
             player.Execute("call " + m.Groups[1].Value + " LogbookButton.OnButtonClick");
             player.Execute("tick 3");
@@ -228,7 +228,7 @@ namespace DriftwoodIsland.Tests
             Explore(player, "explore_delta", 125);
             Choose(player, Localization.Get(30038));
             Assert.True(TempleManager.instance.IsInitialized);
-            Assert.Contains("[TempleIsleView]", player.Execute("show /Game/exploreView/content"));
+            Assert.Contains("TempleIsleView(Clone) [TempleIsleView", player.Execute("show /Game/exploreView/content"));
 
             Explore(player, "explore_pier", 65);
             Choose(player, Localization.Get(30062));
@@ -239,7 +239,7 @@ namespace DriftwoodIsland.Tests
             float gems = gem.Amount.Current;
 
             // A tap on the isle spends the corals on the temple's first hall, for a gem.
-            player.Execute("call TempleIsleView(Clone) TempleIsleView.OnClick");
+            player.Execute("click TempleIsleView(Clone)");
             player.Execute("tick 0.2");
             Assert.Contains(Localization.Get(569), player.Execute("show ToastView"));
             Assert.Equal(0f, coral.Amount.Current);

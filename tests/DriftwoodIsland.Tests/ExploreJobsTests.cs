@@ -38,7 +38,7 @@ namespace DriftwoodIsland.Tests
         private static void Choose(Player player, string text)
         {
             string log = player.Execute("show LogbookView");
-            Match m = Regex.Match(log, @"(LogbookChoiceButton\d+) \[LogbookButton\]\s*\n\s*textField[^\n]*" + Regex.Escape(text));
+            Match m = Regex.Match(log, @"(LogbookChoiceButton\d+) \[Button, LogbookButton\]\s*\n\s*textField[^\n]*" + Regex.Escape(text));
             Assert.True(m.Success, "no choice " + text + " in " + log);
             Assert.Equal("called LogbookButton.OnButtonClick", player.Execute("call " + m.Groups[1].Value + " LogbookButton.OnButtonClick"));
             player.Execute("tick 3");

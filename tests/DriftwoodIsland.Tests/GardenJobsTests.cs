@@ -31,7 +31,7 @@ namespace DriftwoodIsland.Tests
         // Picks the logbook's choice whose button shows the text, as a tap on it calls its inspector-wired OnButtonClick.
         private static void Choose(Player player, string text)
         {
-            Match m = Regex.Match(player.Execute("show LogbookView"), @"(LogbookChoiceButton\d+) \[LogbookButton\]\s*\n\s*textField[^\n]*" + Regex.Escape(text));
+            Match m = Regex.Match(player.Execute("show LogbookView"), @"(LogbookChoiceButton\d+) \[Button, LogbookButton\]\s*\n\s*textField[^\n]*" + Regex.Escape(text));
             Assert.True(m.Success, "no choice " + text);
             player.Execute("call " + m.Groups[1].Value + " LogbookButton.OnButtonClick");
             player.Execute("tick 3");
@@ -52,7 +52,7 @@ namespace DriftwoodIsland.Tests
             Tell(player, "story_tinker_garden_unlock", "explore_jungle");
             Choose(player, Localization.Get(30054));
             Assert.True(Collection.World.UseGarden);
-            player.Execute("call GardenButton GardenButton.OnClick");
+            Assert.Equal("clicked /GardenButton/button", player.Execute("click GardenButton/button"));
             player.Execute("tick 1.5");
             Assert.Contains("Welcome to the garden", player.Execute("show " + ClassicPath + "/popup"));
             Ok(player, ClassicPath);

@@ -45,14 +45,14 @@ namespace DriftwoodIsland.Tests
         private static string Log(Player player) => player.Execute("show /LogbookView");
 
         // The logbook's choice buttons with their texts.
-        private static MatchCollection Buttons(string log) => Regex.Matches(log, @"(LogbookChoiceButton\d+) \[LogbookButton\]\s*\n\s*textField([^\n]*)");
+        private static MatchCollection Buttons(string log) => Regex.Matches(log, @"(LogbookChoiceButton\d+) \[Button, LogbookButton\]\s*\n\s*textField([^\n]*)");
 
-        // Taps the logbook's choice whose button shows the text (its inspector-wired OnButtonClick).
+        // Taps the logbook's choice whose button shows the text (its button calls its OnButtonClick).
         private static void Choose(Player player, string text)
         {
             Match m = Buttons(Log(player)).FirstOrDefault(b => b.Groups[2].Value.Contains(text));
             Assert.True(m != null, "no choice " + text);
-            Assert.Equal("called LogbookButton.OnButtonClick", player.Execute("call " + m.Groups[1].Value + " LogbookButton.OnButtonClick"));
+            Assert.StartsWith("clicked", player.Execute("click " + m.Groups[1].Value));
             player.Execute("tick 3");
         }
 

@@ -10,13 +10,17 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-	// Listeners are called in the order they were added (those added during a call wait for the next one).
+	// Listeners are called in the order they were added (those added during a call wait for the next one), after the
+	// calls wired in a scene or prefab (persistent calls), which RemoveAllListeners leaves and Instantiate copies.
 	[Serializable]
 	public abstract class UnityEventBase
 	{
 		[NonSerialized] private List<Delegate> listeners;
+		[NonSerialized] private List<Delegate> persistentCalls;
 
 		private List<Delegate> Listeners => listeners ?? (listeners = new List<Delegate>());
+
+		private List<Delegate> PersistentCalls => persistentCalls ?? (persistentCalls = new List<Delegate>());
 
 		protected void Add(Delegate d) { if (d != null) Listeners.Add(d); }
 
@@ -26,7 +30,19 @@ namespace UnityEngine.Events
 
 		protected void Call(Action<Delegate> invoke)
 		{
+			foreach (Delegate d in PersistentCalls.ToArray()) invoke(d);
 			foreach (Delegate d in Listeners.ToArray()) invoke(d);
+		}
+
+		internal void AddPersistent(Delegate d) => PersistentCalls.Add(d);
+
+		// A copy with the persistent calls, each on the object that map gives for its target.
+		internal UnityEventBase Copy(Func<Object, Object> map)
+		{
+			UnityEventBase copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
+			foreach (Delegate d in PersistentCalls)
+				copy.AddPersistent(d.Target is Object target ? Delegate.CreateDelegate(d.GetType(), map(target), d.Method) : d);
+			return copy;
 		}
 	}
 

@@ -93,8 +93,8 @@ namespace UnityEngine.StandIn
 				case string _:
 					return value;
 				case Events.UnityEventBase e:
-					// Listeners added at run time are not part of a copy.
-					return Activator.CreateInstance(e.GetType(), true);
+					// Listeners added at run time are not part of a copy; the calls wired in the prefab are, on the copied objects.
+					return e.Copy(o => map.TryGetValue(o, out Object mapped) ? mapped : o);
 				case Array array:
 				{
 					Array copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);

@@ -139,6 +139,10 @@ namespace UnityEngine.StandIn
 			return go;
 		}
 
+		/// <summary>Wires a call into the event as a scene or prefab holds it (a persistent call): Instantiate keeps it,
+		/// on the copy of the call's target.</summary>
+		public static void AddPersistentListener(Events.UnityEvent unityEvent, Events.UnityAction call) => unityEvent.AddPersistent(call);
+
 		/// <summary>Sends OnApplicationPause(paused) and OnApplicationFocus(!paused) to every active behaviour.</summary>
 		public static void Pause(bool paused)
 		{
