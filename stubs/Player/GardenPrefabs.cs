@@ -1,8 +1,9 @@
 // Part of the player (the start): the garden mini-games' prefabs (Engine.PrefabFactory). "GameGarden" (the classic
 // garden) and "GameGardenWinter" hold the serialized values that their code cannot play a level without: the board
 // size, the piece storage, the border's sprites, and the states, additions, transitions and chains of the plants and
-// the produce that the level data (garden_levels, garden_winter_levels) names. The popups' content prefabs
-// ("GardenPopupText", ...) carry the popup class of the garden that is open: the two gardens' classes share their names.
+// the produce that the level data (garden_levels, garden_winter_levels) names, and the levels after which the gardens'
+// features unlock. The popups' content prefabs ("GardenPopupText", ...) carry the popup class of the garden that is
+// open: the two gardens' classes share their names.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -40,6 +41,15 @@ namespace PlayerStandIn
 			g.storage[0].isMain = true;
 			g.popup.gameObject.AddComponent<CanvasGroup>();
 			Border(g.board.border);
+			// The features that unlock after a level: the storage, the specials (a new piece, the shovel, five moves), the card pack.
+			g.features = new[]
+			{
+				new Classic.GardenFeatureUnlock { feature = Classic.GardenFeature.STORAGE, unlockLevel = 1 },
+				new Classic.GardenFeatureUnlock { feature = Classic.GardenFeature.SPECIAL_DISCARD, unlockLevel = 1 },
+				new Classic.GardenFeatureUnlock { feature = Classic.GardenFeature.SPECIAL_BOMB, unlockLevel = 2 },
+				new Classic.GardenFeatureUnlock { feature = Classic.GardenFeature.SPECIAL_MOVES, unlockLevel = 3 },
+				new Classic.GardenFeatureUnlock { feature = Classic.GardenFeature.CARDPACK, unlockLevel = 2 },
+			};
 
 			g.states = new List<Classic.GardenState> { ClassicState("E"), ClassicState("V") };
 			g.additions = new List<Classic.GardenAddition>();
@@ -88,6 +98,7 @@ namespace PlayerStandIn
 			g.storage[0].isMain = true;
 			g.popup.gameObject.AddComponent<CanvasGroup>();
 			Border(g.board.border);
+			g.features = new[] { new Winter.GardenFeatureUnlock { feature = Winter.GardenFeature.STORAGE, unlockLevel = 1 } };
 
 			g.states = new List<Winter.GardenState> { WinterState("L"), WinterState("T1") };
 			g.additions = new List<Winter.GardenAddition>();

@@ -69,6 +69,8 @@ namespace DriftwoodIsland.Tests
             Classic.GameGarden garden = OpenClassic(player);
             Assert.Equal(1, garden.model.level.level);
             Assert.Equal(1, garden.model.specialFiveMoves);
+            // the specials unlock after their levels: a new piece after the first
+            Assert.Contains("\"在1级解锁\"", player.Execute("show " + ClassicPath + "/buttonDiscard"));
 
             // Level 1 hands out a hibiscus, water and sun; each is dragged onto the tile (1, 2) (the piece rides above
             // the finger, so the finger goes to the tile below it). The hibiscus grows and is harvested.
@@ -94,6 +96,7 @@ namespace DriftwoodIsland.Tests
             // Collecting it starts level 2, which the game saves with the extra moves.
             Ok(player, ClassicPath);
             Assert.Equal(2, garden.model.level.level);
+            Assert.Equal("called Button.get_interactable = True", player.Execute("call " + ClassicPath + "/buttonDiscard/button Button.get_interactable"));
             Classic.GardenSaveGame save = Classic.GardenSaveGame.FromJson(Collection.LoadGardenData("garden"));
             Assert.Equal(2, save.levelId);
             Assert.Equal(1, save.specialFiveMoves);
