@@ -196,8 +196,9 @@ namespace PlayerStandIn
 			MiscScenes.Views(roots);
 			StoryScenes.Views(roots);
 
-			// One dialog canvas (Game's) for all the scene's dialogs.
+			// One dialog canvas (Game's) for all the scene's dialogs; one live event dispatcher (EventDebug's).
 			Share(g.DialogCanvas, roots.ToArray());
+			Share(liveEvents.GetComponent<LiveEventDispatcher>(), roots.ToArray());
 			// The logbook cuts the icons of explore locations out of the explore map's terrain.
 			roots.Find(r => r.name == nameof(LogbookView)).GetComponent<LogbookView>().textureMapReference = (UnityEngine.UI.RawImage)Get(Get(g, "exploreView"), "terrain");
 

@@ -43,7 +43,7 @@ namespace PlayerStandIn
 			foreach (Type t in new[]
 			{
 				typeof(LanguageView), typeof(ShareView), typeof(SharePreview), typeof(ShareSnapshot),
-				typeof(Sandbox), typeof(TimeSkip), typeof(ResourceTester), typeof(StoryTester), typeof(EventDebug),
+				typeof(Sandbox), typeof(TimeSkip), typeof(ResourceTester), typeof(StoryTester), typeof(EventDebug), typeof(GenerateEnemy),
 			})
 			{
 				GameObject go = new GameObject(t.Name);

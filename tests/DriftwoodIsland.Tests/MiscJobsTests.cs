@@ -219,13 +219,15 @@ namespace DriftwoodIsland.Tests
             player.Execute("tick 1");
             Assert.False(Collection.GetObject<Explore>("explore_beach").Discover.Amount.IsEmpty());
 
-            // The enemy generator, dropped into the scene, lists an enemy for each level and tier at its start.
-            int listed = GameStart.Log.Count;
-            GenerateEnemy generator = new GameObject("GenerateEnemy").AddComponent<GenerateEnemy>();
-            player.Execute("tick 0.1");
-            Assert.Equal(900, GameStart.Log.Skip(listed).Count(line => line.StartsWith("level ")));
-            Dictionary<EnemyStats, float> enemy = generator.MakeEnemy(300, 3);
+            // The enemy generator listed an enemy for each level and tier at the start.
+            Assert.Equal(900, GameStart.Log.Count(line => line.StartsWith("level ")));
+            Dictionary<EnemyStats, float> enemy = Find<GenerateEnemy>("GenerateEnemy").MakeEnemy(300, 3);
             Assert.True(enemy[EnemyStats.FIGHT] > 0f && enemy[EnemyStats.HP] > 0f);
+
+            // The event debug panel, switched on, works on the scene's live events.
+            player.Execute("call /EventDebug GameObject.SetActive true");
+            player.Execute("tick 0.1");
+            Assert.Same(Find<LiveEventDispatcher>("LiveEventDispatcher"), LiveEventDispatcher.instance);
         }
     }
 }
