@@ -58,6 +58,8 @@ namespace PlayerStandIn
 			(typeof(EssenceShopItemView), v => RefObject(v, "sizeReference").AddComponent<UnityEngine.UI.Image>()),
 			(typeof(LogbookViewItemLocation), v => RefObject(v, "image").AddComponent<UnityEngine.UI.LayoutElement>()), // sized to its icon
 			(typeof(HuntItemView), v => StoryScenes.HuntItem((HuntItemView)v)),                   // the timer's font, the flames' frames
+			(typeof(GardenAnimation), v => { }),                                                  // the map's garden and fight stories (ExploreView)
+			(typeof(EnemyAnimation), v => { }),
 		};
 
 		private static GameObject RefObject(Component owner, string field) => Get(owner, field).gameObject;

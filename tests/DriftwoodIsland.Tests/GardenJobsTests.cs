@@ -179,6 +179,10 @@ namespace DriftwoodIsland.Tests
 
             // The story on the ice floe has a garden choice: it opens the winter garden on the group winter_1.
             Tell(player, "story_winter_garden", "explore_ice");
+            // the floe, shown on the map, shows its waiting garden
+            player.Execute("call /Sandbox Sandbox.Unlock explore_ice");
+            player.Execute("tick 1");
+            Assert.Contains("GardenAnimation(Clone) [GardenAnimation]", player.Execute("show <explore_ice>"));
             Choose(player, Localization.Get(30056));
             Assert.True(DialogGardenWinter.instance.IsVisible);
             Winter.GameGarden garden = Object.FindObjectOfType<Winter.GameGarden>();
@@ -222,6 +226,10 @@ namespace DriftwoodIsland.Tests
         {
             Player player = GameStart.NewGame();
             Tell(player, "story_winter_garden", "explore_ice");
+            // the floe, shown on the map, shows its waiting garden
+            player.Execute("call /Sandbox Sandbox.Unlock explore_ice");
+            player.Execute("tick 1");
+            Assert.Contains("GardenAnimation(Clone) [GardenAnimation]", player.Execute("show <explore_ice>"));
             Choose(player, Localization.Get(30056));
             Ok(player, WinterPath);
             Ok(player, WinterPath);

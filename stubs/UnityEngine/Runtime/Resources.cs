@@ -7,7 +7,7 @@ using UnityEngine.StandIn;
 namespace UnityEngine
 {
 	// What a path gives, by the type asked for:
-	// - TextAsset (and untyped Load): the file's text and bytes; no file: null;
+	// - TextAsset (and untyped Load): the file's text and bytes; no file: null (untyped: the prefab of that name, below);
 	// - GameObject: Engine.PrefabFactory's asset, else a blank prefab (an asset GameObject) named after the path;
 	//   a component type: the same prefab's component (a blank prefab gets that component);
 	// - Sprite, Texture: a blank one named after the path, file or not;
@@ -39,7 +39,7 @@ namespace UnityEngine
 			string name = Path.GetFileName(path);
 			string file = FindFile(path);
 			if (type == typeof(Object) || type == typeof(TextAsset))
-				return file != null ? new TextAsset(File.ReadAllBytes(file), name) : null;
+				return file != null ? new TextAsset(File.ReadAllBytes(file), name) : type == typeof(Object) ? Load(path, typeof(GameObject)) : null;
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 			{
 				GameObject prefab = Engine.PrefabFactory?.Invoke(path);
