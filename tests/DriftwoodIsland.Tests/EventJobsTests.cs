@@ -3,7 +3,6 @@ using System.Globalization;
 using System.IO;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using DorneVo;
 using DriftwoodIsland.Data;
 using DriftwoodIsland.Logic;
 using PlayerStandIn;
@@ -15,7 +14,7 @@ namespace DriftwoodIsland.Tests
 {
     /// <summary>
     /// The live events, the temple isle, the damsel's castle and the remote settings. The network is closed: the title
-    /// server (TalrorixConnection, whose address is a setting of the scene) answers from local files, and the live
+    /// server (TalrorixConnection, whose address the Loader scene sets) answers from local files, and the live
     /// events' dates that an earlier online start of the game kept stand in the data folder's PlayerPrefs.
     /// </summary>
     [Collection(GameStateCollection.Name)]
@@ -36,15 +35,14 @@ namespace DriftwoodIsland.Tests
             "{\"events\":[{\"name\":\"" + name + "\",\"start\":\"" + start.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture) +
             "\",\"durationTease\":\"3600\",\"durationEvent\":\"7200\"" + more + "}]}";
 
-        // The title server answers from a local folder (its time: now; its title data, if any); the game asks it when it
-        // comes back to the foreground.
+        // The title server answers from the data folder's server/ (its time: now; its title data, if any), where the
+        // player's Loader scene points it; the game asks it when it comes back to the foreground.
         private static void ServerAnswers(Player player, string folder, string titleData = null)
         {
             string server = Path.Combine(folder, "server");
             Directory.CreateDirectory(server);
             File.WriteAllText(Path.Combine(server, "GetServerTime.ashx"), DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
             if (titleData != null) File.WriteAllText(Path.Combine(server, "GetTitleData.ashx"), titleData);
-            SocialManager.GetConnection<TalrorixConnection>().url = new Uri(server).AbsoluteUri + "/";
             Resume(player, 0);
         }
 
