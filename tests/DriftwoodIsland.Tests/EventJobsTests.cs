@@ -270,6 +270,10 @@ namespace DriftwoodIsland.Tests
             Assert.Equal(600, GlobalSettings.GetValue(GlobalSettings.Category.CARD_PACK_COST));
             Assert.Null(LiveEvent("xmas").Setting);
 
+            // A title data answer that isn't JSON: the game's handler throws, and the game goes on with its settings.
+            ServerAnswers(player, folder, "not json");
+            Assert.Equal(600, GlobalSettings.GetValue(GlobalSettings.Category.CARD_PACK_COST));
+
             string settings = Setting("xmas", DateTime.UtcNow.AddDays(3));
             ServerAnswers(player, folder, "{\"shopItemsHide\":\"gem_shop_item_7\",\"cardPackCost\":\"450\",\"liveEventSettings\":" + JsonSerializer.Serialize(settings) + "}");
             player.Execute("call /Game/shopView ShopView.Open Gem");

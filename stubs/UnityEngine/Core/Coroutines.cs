@@ -136,7 +136,14 @@ namespace UnityEngine
 			if (isDone) return;
 			progress = 1f;
 			isDone = true;
-			completedHandlers?.Invoke(this);
+			try
+			{
+				completedHandlers?.Invoke(this);
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+			}
 		}
 	}
 
