@@ -54,7 +54,7 @@ namespace DriftwoodIsland.Tests
             Assert.True(Collection.World.UseGarden);
             Assert.Equal("clicked /GardenButton/button", player.Execute("click GardenButton/button"));
             player.Execute("tick 1.5");
-            Assert.Contains("Welcome to the garden", player.Execute("show " + ClassicPath + "/popup"));
+            Assert.Contains(Localization.Get(32114), player.Execute("show " + ClassicPath + "/popup"));
             Ok(player, ClassicPath);
             Ok(player, ClassicPath);
             return Object.FindObjectOfType<Classic.GameGarden>();
@@ -89,7 +89,7 @@ namespace DriftwoodIsland.Tests
             player.Execute("tick 3");
             Assert.False(garden.model.running);
             string popup = player.Execute("show " + ClassicPath + "/popup");
-            Assert.Contains("Level complete!", popup);
+            Assert.Contains(Localization.Get(32122), popup);
             Assert.Contains("EssenceItemView", popup);
             Assert.Equal(10f, Amount("resource_essence"));
 
@@ -118,7 +118,7 @@ namespace DriftwoodIsland.Tests
             player.Execute("call " + ClassicPath + " GameGarden.SetMoves 0");
             player.Execute("tick 3");
             Assert.False(garden.model.running);
-            Assert.Contains("Out of moves", player.Execute("show " + ClassicPath + "/popup"));
+            Assert.Contains(Localization.Get(32123), player.Execute("show " + ClassicPath + "/popup"));
             player.Execute("call " + ClassicPath + "/popup GardenPopup.OnBuyMovesClick");
             player.Execute("tick 1");
             Assert.True(garden.model.running);
@@ -186,7 +186,7 @@ namespace DriftwoodIsland.Tests
             Choose(player, Localization.Get(30056));
             Assert.True(DialogGardenWinter.instance.IsVisible);
             Winter.GameGarden garden = Object.FindObjectOfType<Winter.GameGarden>();
-            Assert.Contains("Welcome to the garden", player.Execute("show " + WinterPath + "/popup"));
+            Assert.Contains(Localization.Get(32114), player.Execute("show " + WinterPath + "/popup"));
             Ok(player, WinterPath);
             Assert.Equal(2, garden.model.level.level);
             Assert.Equal("winter_1", garden.model.level.groupId);

@@ -300,7 +300,7 @@ namespace DriftwoodIsland.Tests
                 }
             }
             Assert.Equal(1, data.challengeIndex);
-            Assert.Contains("The pirates pay up: ", Log(player));
+            Assert.Contains(Localization.Get(32001).Replace("{0}", ""), Log(player));
             Assert.False(data.isCompleted);
             Assert.Contains("PirateCollectionView", player.Execute("show /Game/buildView"));
         }
