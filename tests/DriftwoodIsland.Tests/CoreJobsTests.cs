@@ -257,6 +257,9 @@ namespace DriftwoodIsland.Tests
             Assert.True(shelter.Amount.IsFull());
             Assert.Equal(49f, Amount("resource_gem"));
             Assert.Contains("CampItemView <build_shelter_1>", player.Execute("show /Game/campView"));
+            // the shelter brings the reward box to the camp and the potions' refresh to the build dial
+            Assert.Contains("RewardButton", player.Execute("show /Game/campView"));
+            Assert.DoesNotContain("(inactive)", player.Execute("show /Game/buildView/potionRefresh"));
             Build hut = Get<Build>("build_shelter_2");
             Assert.False(hut.IsLocked());
 

@@ -159,7 +159,7 @@ namespace DriftwoodIsland.Tests
         public static void ValuePackBody()
         {
             Player player = GameStart.NewGame();
-            // The buyer packs come once the ridge is explored; the debug tools bring them at once.
+            // The buyer packs come once the bay is explored; the debug tools bring them at once.
             player.Execute("call /Sandbox Sandbox.UseNewBuyerPack");
             player.Execute("tick 2");
             player.Execute("call ValuePackManager/button ValuePackButton.OnClick");
@@ -195,7 +195,7 @@ namespace DriftwoodIsland.Tests
         public static void DailyRewardBody()
         {
             Player player = GameStart.NewGame();
-            // The buyer packs come once the ridge is explored; the debug tools bring them at once.
+            // The buyer packs come once the bay is explored; the debug tools bring them at once.
             player.Execute("call /Sandbox Sandbox.UseNewBuyerPack");
             player.Execute("tick 2");
             player.Execute("call ValuePackManager/button ValuePackButton.OnClick");

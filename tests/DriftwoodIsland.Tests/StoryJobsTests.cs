@@ -261,7 +261,7 @@ namespace DriftwoodIsland.Tests
             UnityEngine.Random.InitState(7);
             double now = (DateTime.UtcNow - Hourglass.EPOCH).TotalMinutes;
             Online("pirateSettings", "{\"Visit\":{\"_start\":" + (now - 60).ToString(CultureInfo.InvariantCulture) + ",\"_delay\":20160,\"_duration\":10080}}");
-            // Discovering the bay brings the pirates: their first story, and their cove on the map.
+            // Discovering the bay brings the pirates (their first story, and their cove on the map) and the value packs.
             Send(player, "<explore_beach>");
             Skip(player, 21);
             Choose(player, Localization.Get(30036));
@@ -276,6 +276,7 @@ namespace DriftwoodIsland.Tests
                 }
             }
             Assert.True(Collection.World.UsePirates);
+            Assert.DoesNotContain("(inactive)", player.Execute("show ValuePackManager/button/button"));
             Assert.Equal(PirateStateType.Active, PirateManager.GetState().Type);
             Assert.Contains(Localization.Get(30012), Log(player));
             PirateData data = PirateManager.GetState().Data;
