@@ -266,23 +266,22 @@ namespace DriftwoodIsland.Tests
         public static void UpgradeBody()
         {
             Player player = GameStart.NewGame();
-            Explore beach = Collection.GetObject<Explore>("explore_beach");
-            Send(player, "<explore_beach>", Castaways);
-            Person robert = Collection.GetObject<Person>("person_robert"), hank = Collection.GetObject<Person>("person_hank");
-            Assert.True(hank.IsLocked());
-            // A story made at run time (as the hunts and searches make theirs) whose choice upgrades Robert to Hank.
-            var story = new System.Xml.XmlDocument();
-            story.LoadXml("<story id=\"story_sailor\"><description>A sailor comes ashore.</description><choice><title>Let him take over</title>"
-                + "<gain><upgrade from=\"person_robert\" to=\"person_hank\"/></gain><end/></choice></story>");
-            StoryManager.CreateStory(story, "story_sailor", Collection.GetObject<Location>("forage_driftwood"));
-            player.Execute("tick 3");
-            Choose(player, "Let him take over");
+            // The fire pit, once built, tells how Robert became a chef; chosen while Robert cuts wood, the chef takes over.
+            player.Execute("click <build_fire_1>");
+            player.Execute("tick 0.5");
+            Send(player, "<build_fire_1>", Castaways);
+            Skip(player, 21);
+            Send(player, "<labor_lumber>", "person_robert");
+            Labor lumber = Collection.GetObject<Labor>("labor_lumber");
+            Person robert = Collection.GetObject<Person>("person_robert"), chef = Collection.GetObject<Person>("person_robert_chef");
+            Assert.True(chef.IsLocked());
+            Choose(player, Localization.Get(32135));
             Assert.True(robert.IsLocked());
-            Assert.False(hank.IsLocked());
-            Assert.Same(beach.Assignment, hank.Assignment);
+            Assert.False(chef.IsLocked());
+            Assert.Same(lumber.Assignment, chef.Assignment);
             Assert.Null(robert.Assignment);
-            Assert.Contains(hank, beach.Assignment.People);
-            Assert.DoesNotContain(robert, beach.Assignment.People);
+            Assert.Contains(chef, lumber.Assignment.People);
+            Assert.DoesNotContain(robert, lumber.Assignment.People);
         }
     }
 }
