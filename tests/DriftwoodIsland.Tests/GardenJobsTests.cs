@@ -60,6 +60,38 @@ namespace DriftwoodIsland.Tests
             return Object.FindObjectOfType<Classic.GameGarden>();
         }
 
+        private static int Grown(string state) => state.Length == 2 && state[0] == 'H' ? state[1] - '0' : 0;
+
+        // Puts the classic garden's piece where most of its parts grow a plant (or dig out vermin) and fewest undo one.
+        private static void PlaceBest(Player player, Classic.GameGarden garden)
+        {
+            Classic.GardenPiece piece = garden.storageMain.item;
+            int w = piece.tiles.GetLength(0), h = piece.tiles.GetLength(1), best = int.MinValue;
+            Vector2 bestPosition = default;
+            for (int y = 0; y < garden.sizeY; y++)
+                for (int x = 0; x < garden.sizeX; x++)
+                {
+                    piece.dragPositionPersp = new Vector2((x + w * 0.5f) * garden.board.tileSizeX, -(y + h * 0.5f) * garden.board.tileSizeY);
+                    if (garden.board.CanDrop(piece, false) == Classic.Droppable.NO) continue;
+                    int score = 0;
+                    for (int py = 0; py < h; py++)
+                        for (int px = 0; px < w; px++)
+                        {
+                            if (piece.tiles[px, py] == null) continue;
+                            Classic.GardenTile tile = garden.board.tiles[x + px, y + py];
+                            Classic.GardenStateTransition step = tile.state.GetTransition(garden, piece.tiles[px, py].addition, tile.stateRepeats);
+                            // a step up the hibiscus' chain counts by how near the harvest it brings; undoing a plant costs twice that
+                            if (step == garden.transitionShovel) score += tile.state.id == "V" ? 1 : tile.state.id == "E" ? 0 : -2 * Grown(tile.state.id);
+                            else if (step != garden.transitionNone) score += Grown(step.state);
+                        }
+                    if (score > best) { best = score; bestPosition = piece.dragPositionPersp; }
+                }
+            Assert.True(best > int.MinValue, "no place for the piece on " + garden.board.Encode());
+            piece.dragPositionPersp = bestPosition;
+            garden.board.Drop(piece);
+            player.Execute("tick 0.5");
+        }
+
         [Fact]
         public void ClassicGarden() => NewProcess.Run<GardenJobsTests>(nameof(ClassicGardenBody));
 
@@ -104,6 +136,24 @@ namespace DriftwoodIsland.Tests
             player.Execute("call " + ClassicPath + " GameGarden.OnCloseClick");
             player.Execute("tick 1");
             Assert.False(DialogGarden.instance.IsVisible);
+
+            // The garden as the third level's win leaves it: the fourth level's reward shows the essence people in the shop.
+            // (The pieces come by chance: a fixed seed.)
+            Collection.SaveGardenData("garden", new Classic.GardenSaveGame { levelId = 4 }.ToJson());
+            UnityEngine.Random.InitState(1);
+            player.Execute("call GardenButton GardenButton.OnClick");
+            player.Execute("tick 1.5");
+            Ok(player, ClassicPath);
+            garden = Object.FindObjectOfType<Classic.GameGarden>();
+            Assert.Equal(4, garden.model.level.level);
+            while (garden.model.running) PlaceBest(player, garden);
+            player.Execute("tick 3");
+            Assert.Contains(Localization.Get(32122), player.Execute("show " + ClassicPath + "/popup"));
+            Ok(player, ClassicPath);
+            player.Execute("call " + ClassicPath + " GameGarden.OnCloseClick");
+            player.Execute("tick 1");
+            player.Execute("call /PeopleButton PeopleButton.OnClick");
+            Assert.Contains("essence_shop_item_lucy", player.Execute("show /Game/shopView/personCategory"));
         }
 
         [Fact]
