@@ -35,6 +35,9 @@ namespace DriftwoodIsland.Tests
             "{\"events\":[{\"name\":\"" + name + "\",\"start\":\"" + start.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture) +
             "\",\"durationTease\":\"3600\",\"durationEvent\":\"7200\"" + more + "}]}";
 
+        // Several live events' remote settings in one.
+        private static string Settings(params string[] settings) => "{\"events\":[" + string.Join(",", Array.ConvertAll(settings, s => s[11..^2])) + "]}";
+
         // The title server answers from the data folder's server/ (its time: now; its title data, if any), where the
         // player's Loader scene points it; the game asks it when it comes back to the foreground.
         private static void ServerAnswers(Player player, string folder, string titleData = null)
@@ -57,18 +60,21 @@ namespace DriftwoodIsland.Tests
             player.Execute("tick 6");
         }
 
-        // The three castaways explore the place until the work is done.
+        // The three castaways explore the place, work after work, until it is discovered.
         private static void Explore(Player player, string id, double seconds)
         {
-            player.Execute("click <" + id + ">");
-            player.Execute("tick 0.5");
-            foreach (string person in new[] { "robert", "eve", "adam" })
+            for (int work = 0; work < 3 && !Collection.GetObject<Explore>(id).Discover.Amount.IsFull(); work++)
             {
-                player.Execute("drag <person_" + person + "> <" + id + ">");
+                player.Execute("click <" + id + ">");
                 player.Execute("tick 0.5");
+                foreach (string person in new[] { "robert", "eve", "adam" })
+                {
+                    player.Execute("drag <person_" + person + "> <" + id + ">");
+                    player.Execute("tick 0.5");
+                }
+                Hourglass.AddOffset(TimeSpan.FromSeconds(seconds));
+                player.Execute("tick 3");
             }
-            Hourglass.AddOffset(TimeSpan.FromSeconds(seconds));
-            player.Execute("tick 3");
             Assert.True(Collection.GetObject<Explore>(id).Discover.Amount.IsFull(), id);
         }
 
@@ -90,7 +96,8 @@ namespace DriftwoodIsland.Tests
 
         public static void SeasonalEventBody()
         {
-            string folder = NewFolder(Setting("christmas", DateTime.UtcNow.AddMinutes(30)));
+            string settings = Setting("christmas", DateTime.UtcNow.AddMinutes(30));
+            string folder = NewFolder(settings);
             Player player = GameStart.NewGame(folder);
             LiveEventBase christmas = LiveEvent("christmas");
 
@@ -98,7 +105,10 @@ namespace DriftwoodIsland.Tests
             Assert.Equal(LiveEventFlowState.OFFLINE, State(christmas));
             Assert.False(christmas.SaveData.IsTeased);
 
-            ServerAnswers(player, folder);
+            // The title server adds the winter and xmas events, begun ten minutes ago (winter once the beach is explored).
+            DateTime begun = DateTime.UtcNow.AddMinutes(-10);
+            settings = Settings(settings, Setting("winter", begun, ",\"unlockLocationId\":\"explore_beach\""), Setting("xmas", begun));
+            ServerAnswers(player, folder, "{\"liveEventSettings\":" + JsonSerializer.Serialize(settings) + "}");
             Assert.Equal(LiveEventFlowState.TEASING, State(christmas));
             Assert.True(christmas.SaveData.IsTeased);
             Assert.Contains("\"" + Localization.Get(577) + "\"", player.Execute("show /Game/exploreView/content"));
@@ -110,6 +120,18 @@ namespace DriftwoodIsland.Tests
             player.Execute("call " + christmas.Timer.name + " LiveEventTimer.ShowInfo");
             player.Execute("tick 1");
             Assert.Matches("timerTime .*\"1h (49|50)m\"", player.Execute("show ChristmasRewardView001"));
+
+            // Winter tells its story on the ice floe once the beach is explored: its choice opens the floe, whose garden
+            // story comes once the floe is explored.
+            Explore(player, "explore_beach", 25);
+            Choose(player, Localization.Get(30036));
+            Choose(player, Localization.Get(30066));
+            Explore(player, "explore_ice", 125);
+            Assert.Contains(Localization.Get(30056), player.Execute("show LogbookView"));
+            // The xmas reward view stays open on the elf that socks buy.
+            player.Execute("call " + LiveEvent("xmas").Timer.name + " LiveEventTimer.ShowInfo");
+            player.Execute("tick 1");
+            Assert.Contains(Localization.Get(32132), player.Execute("show XmasRewardView001"));
 
             Resume(player, 120);
             Assert.Equal(LiveEventFlowState.ENDED, State(christmas));
