@@ -110,7 +110,10 @@ namespace DriftwoodIsland.Tests
 
         public static void ContinuedLogbookBody()
         {
+            // the save's cookbook is a revision older (version 1, revision 0): the game upgrades the save as it loads it
+            File.WriteAllBytes(Path.Combine(Folder, "cookbook", "version.pb"), new byte[] { 8, 1 });
             Player player = GameStart.NewGame(Folder);
+            Assert.Contains("update cookbook from doUpgrade", GameStart.Log);
             Assert.Equal(27f, Amount("resource_wood"));
             Assert.Equal(6f, Get<Build>("build_shelter_1").Amount.Current);
             Assert.Null(Get<Person>("person_eve").Assignment);
