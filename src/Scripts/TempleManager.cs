@@ -34,6 +34,7 @@ public class TempleManager : MonoBehaviour {
 	private TempleIsleView IsleViewPrefab;
 
 	private TempleIsleView m_IsleView;
+	private UnityEvent m_OnCoralsChanged = new UnityEvent();
 
 	public bool MarkedForNew { get { return m_IsleView != null && m_IsleView.markedForNew; } }
 	public bool IsInitialized { get { if (m_Data == null) return false; return m_Data.isInitialized; } }
@@ -42,6 +43,7 @@ public class TempleManager : MonoBehaviour {
 	#region Init
 	void Awake() {
 		instance = this;
+		m_OnCoralsChanged.AddListener(CheckCorals);
 	}
 
 	public void PlayNext () {
@@ -175,6 +177,7 @@ public class TempleManager : MonoBehaviour {
 			m_IsleView.ResetEndgame(true);
 		}
 		m_IsleView.Init(m_Data.currentStage);
+		m_IsleView.ActivateProduction(m_Data.productionsUnlocked, m_OnCoralsChanged);
 		if (m_Data.isCompleted == false) {
 			m_IsleView.SetStage(m_Data.currentStage, false);
 		} else {
@@ -248,6 +251,7 @@ public class TempleManager : MonoBehaviour {
 									}
 									if (production != -99) {
 										Save();
+										m_IsleView.ActivateProduction(m_Data.productionsUnlocked, m_OnCoralsChanged);
 									}
 								}
 								break;

@@ -90,7 +90,8 @@ namespace PlayerStandIn
 			return prefab;
 		}
 
-		// The temple: a button (its tap), the overgrowth that the first stage clears, and the five chunks of the stages.
+		// The temple: a button (its tap), the overgrowth that the first stage clears, the five chunks of the stages, and
+		// the reward buttons of the three coral productions.
 		private static GameObject Temple()
 		{
 			GameObject prefab = Engine.CreateAsset("TempleIsleView");
@@ -98,6 +99,7 @@ namespace PlayerStandIn
 			Engine.AddPersistentListener(prefab.AddComponent<Button>().onClick, view.OnClick);   // a tap on the isle
 			((Component)Get(view, "Overgrown")).gameObject.AddComponent<Image>();
 			Set(view, "templeChunks", Chunks<TempleChunk>(prefab, "templeChunk", 5));
+			Set(view, "rewardButtons", Chunks<TempleRewardButton>(prefab, "templeReward", 3));
 			return prefab;
 		}
 

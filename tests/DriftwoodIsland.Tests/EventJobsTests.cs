@@ -273,6 +273,18 @@ namespace DriftwoodIsland.Tests
             player.Execute("tick 0.2");
             Assert.Contains("0 / 500", player.Execute("show ToastView"));
             Assert.Equal(gems + 1, gem.Amount.Current);
+
+            // The story goes on to the coral's production: its reward button shows on the isle, and online a tap on it
+            // collects the coral grown since.
+            Choose(player, Localization.Get(30060));
+            string isle = player.Execute("show TempleIsleView(Clone)");
+            Assert.Contains("templeReward0", isle);
+            Assert.DoesNotContain("templeReward1", isle);
+            ServerAnswers(player, player.DataFolder);
+            Hourglass.AddOffset(TimeSpan.FromSeconds(60));
+            player.Execute("tick 2");
+            player.Execute("call templeReward0 TempleRewardButton.OnClick");
+            Assert.InRange(coral.Amount.Current, 2f, 3f);
         }
 
         [Fact]
