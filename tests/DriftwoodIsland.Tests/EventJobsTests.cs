@@ -237,12 +237,20 @@ namespace DriftwoodIsland.Tests
             Assert.Contains(Collection.GetStories(), s => s.Id == "story_damsel_intro_retry");
         }
 
+        // The data folder that the temple test's two starts share.
+        private static string TempleFolder => Environment.GetEnvironmentVariable("DRIFTWOOD_TEMPLE_TEST_FOLDER");
+
         [Fact]
-        public void TempleIsle() => NewProcess.Run<EventJobsTests>(nameof(TempleIsleBody));
+        public void TempleIsle()
+        {
+            Environment.SetEnvironmentVariable("DRIFTWOOD_TEMPLE_TEST_FOLDER", NewFolder());
+            NewProcess.Run<EventJobsTests>(nameof(TempleIsleBody));
+            NewProcess.Run<EventJobsTests>(nameof(TempleAfterUpgradeBody));
+        }
 
         public static void TempleIsleBody()
         {
-            Player player = GameStart.NewGame();
+            Player player = GameStart.NewGame(TempleFolder);
             Explore(player, "explore_beach", 25);
             Choose(player, Localization.Get(30036));
             Explore(player, "explore_delta", 125);
@@ -285,6 +293,21 @@ namespace DriftwoodIsland.Tests
             player.Execute("tick 2");
             player.Execute("call templeReward0 TempleRewardButton.OnClick");
             Assert.InRange(coral.Amount.Current, 2f, 3f);
+
+            // The cookbook that the game was played under is older than the game's.
+            Collection.SaveLoad.SaveCookBookVersion(new CookBookVersion { Version = 0 });
+            player.Execute("quit");
+        }
+
+        // Continued under a newer cookbook, the game upgrades the save and the temple keeps its cleared hall.
+        public static void TempleAfterUpgradeBody()
+        {
+            Player player = GameStart.NewGame(TempleFolder);
+            Assert.True(Collection.TryGetString("temple_event_2019_save", out _));
+            Assert.True(TempleManager.instance.IsCompleted);
+            player.Execute("call TempleIsleView(Clone) TempleIsleView.OnClick");
+            player.Execute("tick 0.2");
+            Assert.Contains(" / 500", player.Execute("show ToastView"));
         }
 
         [Fact]

@@ -1992,7 +1992,6 @@ namespace DriftwoodIsland.Data
                     save.SetValue("timeStamp", old.timeStamp.ToString());
                     save.SetValue("stage", old.currentStage.ToString());
                     save.SetValue("productions", old.productionsUnlocked.ToString());
-                    Collection.TryRemoveString("templeEvent");
                     Collection.TrySetString("temple_event_2019_save", UnityEngine.JsonUtility.ToJson(save));
                 }
                 catch (Exception e)
