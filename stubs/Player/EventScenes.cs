@@ -91,7 +91,7 @@ namespace PlayerStandIn
 		}
 
 		// The temple: a button (its tap), the overgrowth that the first stage clears, the five chunks of the stages, and
-		// the reward buttons of the three coral productions.
+		// the reward buttons of the three coral productions (a tap on one collects).
 		private static GameObject Temple()
 		{
 			GameObject prefab = Engine.CreateAsset("TempleIsleView");
@@ -99,7 +99,9 @@ namespace PlayerStandIn
 			Engine.AddPersistentListener(prefab.AddComponent<Button>().onClick, view.OnClick);   // a tap on the isle
 			((Component)Get(view, "Overgrown")).gameObject.AddComponent<Image>();
 			Set(view, "templeChunks", Chunks<TempleChunk>(prefab, "templeChunk", 5));
-			Set(view, "rewardButtons", Chunks<TempleRewardButton>(prefab, "templeReward", 3));
+			List<TempleRewardButton> rewards = Chunks<TempleRewardButton>(prefab, "templeReward", 3);
+			foreach (TempleRewardButton reward in rewards) Engine.AddPersistentListener(((Button)Get(reward, "CollectButton")).onClick, reward.OnClick);
+			Set(view, "rewardButtons", rewards);
 			return prefab;
 		}
 

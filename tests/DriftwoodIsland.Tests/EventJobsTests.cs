@@ -291,7 +291,7 @@ namespace DriftwoodIsland.Tests
             ServerAnswers(player, player.DataFolder);
             Hourglass.AddOffset(TimeSpan.FromSeconds(60));
             player.Execute("tick 2");
-            player.Execute("call templeReward0 TempleRewardButton.OnClick");
+            Assert.StartsWith("clicked", player.Execute("click templeReward0/CollectButton"));
             Assert.InRange(coral.Amount.Current, 2f, 3f);
 
             // The cookbook that the game was played under is older than the game's.
