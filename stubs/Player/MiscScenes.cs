@@ -15,16 +15,39 @@ namespace PlayerStandIn
 	internal static class MiscScenes
 	{
 		/// <summary>The tutorial's steps, children of its view in order: pick the driftwood in the forage dial, pick the
-		/// beach on the explore map, then send each castaway where his best skill lies until the driftwood is worked.
-		/// The message ids name the shipped texts: the one shown while the step's dial is open, and the one before.</summary>
+		/// beach on the explore map, send each castaway where his best skill lies until the driftwood is worked; rush
+		/// the beach's exploration while it runs, search the beach, build the shelter, forage the driftwood until it is
+		/// full; a popup whose button (as the scene wires it) wears out the castaway on top, Eve, who goes to the rehab;
+		/// buy Oliver, the one castaway that the shop's people tab offers during the tutorial; see the rehab in that
+		/// tab and close it. The rehab's step lets the purchase happen, so it follows the purchase's, which would not end
+		/// once Oliver had joined. The message ids name the shipped texts: the one shown while the step's dial (or the
+		/// shop) is open, and the one before.</summary>
 		internal static void Tutorial(Transform tutorialView)
 		{
 			Step<SelectForageTutorialPart>(tutorialView, TutorialAction.SELECT, "forage_driftwood", 343, 141);
 			Step<SelectExploreTutorialPart>(tutorialView, TutorialAction.SELECT, "explore_beach", 161, 139);
 			Step<SpreadWorkforceTutorialPart>(tutorialView, TutorialAction.DEPLOY, "forage_driftwood", 160, -1);
+			Step<RushTutorialPart>(tutorialView, TutorialAction.NONE, "explore_beach", 169, -1);
+			Set(Step<ExploreTutorialPart>(tutorialView, TutorialAction.DEPLOY, "explore_beach", 171, -1), "completeOnStartExplore", true);
+			Step<BuildTutorialPart>(tutorialView, TutorialAction.DEPLOY, "build_shelter_1", 163, -1);
+			Step<ForageTutorialPart>(tutorialView, TutorialAction.DEPLOY, "forage_driftwood", 343, -1);
+
+			TutorialPopup popup = Step<TutorialPopup>(tutorialView, TutorialAction.NONE, null, -1, -1);
+			popup.textTranslationId = 160;
+			Button ok = new GameObject("button").AddComponent<Button>();
+			ok.transform.SetParent(popup.transform, false);
+			ok.onClick.AddListener(popup.OnClick);
+			ok.onClick.AddListener(((PeopleView)Get(tutorialView.parent.GetComponent<Game>(), "peopleView")).Kill);
+			Set(Step<KillPersonPart>(tutorialView, TutorialAction.NONE, null, -1, -1), "id", "person_eve");
+
+			BuyPersonPart buy = Step<BuyPersonPart>(tutorialView, TutorialAction.OPEN, "people", -1, 659);
+			Set(buy, "personId", "person_oliver");
+			Set(buy, "shopItemId", "person_shop_item_oliver");
+			Set(buy, "buyPersonMessageId", 541);
+			Step<OpenRehabTutorialPart>(tutorialView, TutorialAction.OPEN, "people", 162, 162);
 		}
 
-		private static void Step<T>(Transform tutorialView, TutorialAction action, string actionId, int message, int stepMessage) where T : TutorialPart
+		private static T Step<T>(Transform tutorialView, TutorialAction action, string actionId, int message, int stepMessage) where T : TutorialPart
 		{
 			GameObject go = new GameObject(typeof(T).Name);
 			go.transform.SetParent(tutorialView, false);
@@ -33,6 +56,7 @@ namespace PlayerStandIn
 			part.tutorialActionId = actionId;
 			Set(part, "messageTranslationId", message);
 			if (stepMessage >= 0) Set(part, "messageStepId", stepMessage);
+			return part;
 		}
 
 		/// <summary>Adds the scene's language dialog, share views and debug tools to the roots, and wires the settings'

@@ -33,27 +33,27 @@ namespace DriftwoodIsland.Tests
         private static T Get<T>(string id) where T : Base => Collection.GetObject<T>(id);
 
         // Throws a person's card at the dial that shows the location.
-        private static void Send(Player player, string person, string location)
+        internal static void Send(Player player, string person, string location)
         {
             Assert.StartsWith("dragged", player.Execute("drag <" + person + "> <" + location + ">"));
             player.Execute("tick 0.5");
         }
 
         // Throws the card on top until no card is left.
-        private static void SendAll(Player player, string location)
+        internal static void SendAll(Player player, string location)
         {
             for (int i = 0; i < 3; i++) Send(player, Game.PeopleView.CurrentModel.Id, location);
             player.Execute("tick 1.5");
         }
 
-        private static void Skip(Player player, double seconds)
+        internal static void Skip(Player player, double seconds)
         {
             Hourglass.AddOffset(TimeSpan.FromSeconds(seconds));
             player.Execute("tick 3");
         }
 
         // Accepts the price that the confirmation shows.
-        private static void Confirm(Player player, string price)
+        internal static void Confirm(Player player, string price)
         {
             player.Execute("tick 0.5");
             Assert.Contains(">" + price + "<", player.Execute("show /ConfirmationView"));
@@ -61,7 +61,7 @@ namespace DriftwoodIsland.Tests
         }
 
         // Taps the logbook's choice whose button shows the text.
-        private static void Choose(Player player, string text)
+        internal static void Choose(Player player, string text)
         {
             Match m = Regex.Match(player.Execute("show /LogbookView"), @"(LogbookChoiceButton\d+) \[Button, LogbookButton\]\s*\n\s*textField[^\n]*" + Regex.Escape(text));
             Assert.True(m.Success, "no choice " + text);

@@ -72,12 +72,76 @@ namespace DriftwoodIsland.Tests
             Assert.Same(Collection.GetObject<Forage>("forage_driftwood"), robert.Assignment.Location);
             Assert.Same(Collection.GetObject<Explore>("explore_beach"), Collection.GetObject<Person>("person_eve").Assignment.Location);
 
-            // The driftwood comes in: the tutorial is over and everything may be opened.
-            Hourglass.AddOffset(TimeSpan.FromSeconds(15));
+            // The driftwood comes in while the beach is explored: only the rush may be used, and it ends the exploration.
+            CoreJobsTests.Skip(player, 15);
+            Assert.Equal("24", Shown(player, "resource_wood"));
+            Assert.Contains(Localization.Get(169), player.Execute("show /Game/tutorialView/RushTutorialPart"));
+            Assert.True(Game.Tutorial.CanUse("rush"));
+            Assert.False(game.TutorialCanDeploy(null, robert));
+            player.Execute("call /Game/exploreView/handleView/rushButton RushStatView.OnClick");
+            CoreJobsTests.Confirm(player, "1");
             player.Execute("tick 3");
+            Explore beach = Collection.GetObject<Explore>("explore_beach");
+            Assert.True(beach.IsSearch());
+
+            // The search of the beach (a card thrown at the shelter comes back); the beach first tells its stories.
+            CoreJobsTests.Send(player, Game.PeopleView.CurrentModel.Id, "build_shelter_1");
+            Assert.Null(Game.PeopleView.CurrentModel.Assignment);
+            CoreJobsTests.SendAll(player, "explore_beach");
+            foreach (int choice in new[] { 30026, 30028, 30036 }) CoreJobsTests.Choose(player, Localization.Get(choice));
+            CoreJobsTests.SendAll(player, "explore_beach");
+            Assert.True(beach.IsBusyWorking());
+
+            // The shelter, two rounds of the three; then the driftwood, round after round until it is full.
+            Build shelter = Collection.GetObject<Build>("build_shelter_1");
+            Assert.Contains(Localization.Get(163), player.Execute("show /Game/tutorialView"));
+            CoreJobsTests.Skip(player, 31);
+            CoreJobsTests.Send(player, Game.PeopleView.CurrentModel.Id, "explore_beach");
+            Assert.Null(Game.PeopleView.CurrentModel.Assignment);
+            while (!shelter.Amount.IsFull())
+            {
+                CoreJobsTests.SendAll(player, "build_shelter_1");
+                CoreJobsTests.Skip(player, 31);
+            }
+            Forage driftwood = Collection.GetObject<Forage>("forage_driftwood");
+            Assert.Contains(Localization.Get(343), player.Execute("show /Game/tutorialView"));
+            Assert.False(game.TutorialCanSelect("forage_potions"));
+            while (!driftwood.Amount.IsFull())
+            {
+                CoreJobsTests.SendAll(player, "forage_driftwood");
+                CoreJobsTests.Skip(player, 11);
+            }
+
+            // The popup lets nothing be done; its button wears out Eve, on top, who goes to the rehab. While the worn-out
+            // step runs, anything but the people's, the settings' and the shop's views may be opened.
+            Person eve = Collection.GetObject<Person>("person_eve");
+            Assert.Contains(Localization.Get(160), player.Execute("show /Game/tutorialView/TutorialPopup"));
+            Assert.False(game.TutorialCanOpen("forage") || game.TutorialCanDeploy(null, eve));
+            Assert.Same(eve, Game.PeopleView.CurrentModel);
+            player.Execute("click /Game/tutorialView/TutorialPopup/button");
+            player.Execute("tick 0.01");
+            Assert.True(game.TutorialCanOpen("build") && game.TutorialCanDeploy(null, robert));
+            Assert.False(game.TutorialCanOpen("people"));
+            player.Execute("tick 1");
+            Assert.True(eve.IsHealing());
+
+            // Oliver, the castaway that the people's tab offers during the tutorial, is bought; the shop's button is
+            // still refused. Then the rehab is seen there, and closing the shop ends the tutorial.
+            Assert.False(game.TutorialCanOpen("shop"));
+            player.Execute("call /PeopleButton PeopleButton.OnClick");
+            player.Execute("tick 1");
+            Assert.DoesNotContain("person_shop_item_hank", player.Execute("show /Game/shopView"));
+            Assert.Contains(Localization.Get(541), player.Execute("show /Game/tutorialView/BuyPersonPart"));
+            player.Execute("call person_shop_item_oliver_ PersonShopItemView.OnBuyClick");
+            player.Execute("call /TwiceCheckView TwiceCheckView.DoCallback");
+            player.Execute("tick 1");
+            Assert.False(Collection.GetObject<Person>("person_oliver").IsLocked());
+            Assert.Contains(Localization.Get(162), player.Execute("show /Game/tutorialView/OpenRehabTutorialPart"));
+            Assert.True(game.IsTutorialActive);
+            player.Execute("call /Game/shopView ShopView.OnBackButton");
+            player.Execute("tick 1");
             Assert.False(game.IsTutorialActive);
             Assert.True(game.TutorialCanOpen("shop"));
-            Assert.Equal("24", Shown(player, "resource_wood"));
         }
 
         [Fact]
