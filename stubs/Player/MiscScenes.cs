@@ -67,7 +67,7 @@ namespace PlayerStandIn
 			foreach (Type t in new[]
 			{
 				typeof(LanguageView), typeof(ShareView), typeof(SharePreview), typeof(ShareSnapshot),
-				typeof(Sandbox), typeof(TimeSkip), typeof(ResourceTester), typeof(StoryTester), typeof(EventDebug), typeof(GenerateEnemy),
+				typeof(Sandbox), typeof(TimeSkip), typeof(ResourceTester), typeof(StoryTester), typeof(EventDebug),
 			})
 			{
 				GameObject go = new GameObject(t.Name);
@@ -75,6 +75,11 @@ namespace PlayerStandIn
 				go.AddComponent(t);
 				roots.Add(go);
 			}
+
+			// The enemy generator, which lists an enemy of each level and tier when it starts, is off until switched on.
+			GameObject enemies = new GameObject(nameof(GenerateEnemy));
+			enemies.SetActive(false);
+			enemies.AddComponent<GenerateEnemy>();
 
 			SettingsView settings = (SettingsView)Get(Find<SettingsButton>(roots), "settingsView");
 			((ButtonToggle)Get(settings, "soundToggle")).onValueChanged.AddListener(settings.OnSoundToggle);

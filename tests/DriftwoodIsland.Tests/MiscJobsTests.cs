@@ -283,7 +283,10 @@ namespace DriftwoodIsland.Tests
             player.Execute("tick 1");
             Assert.False(Collection.GetObject<Explore>("explore_beach").Discover.Amount.IsEmpty());
 
-            // The enemy generator listed an enemy for each level and tier at the start.
+            // The enemy generator, switched on, lists an enemy for each level and tier.
+            Assert.DoesNotContain(GameStart.Log, line => line.StartsWith("level "));
+            player.Execute("call /GenerateEnemy GameObject.SetActive true");
+            player.Execute("tick 0.1");
             Assert.Equal(900, GameStart.Log.Count(line => line.StartsWith("level ")));
             Dictionary<EnemyStats, float> enemy = Find<GenerateEnemy>("GenerateEnemy").MakeEnemy(300, 3);
             Assert.True(enemy[EnemyStats.FIGHT] > 0f && enemy[EnemyStats.HP] > 0f);
