@@ -143,11 +143,14 @@ namespace DriftwoodIsland {
                 bubbleLayout.preferredHeight = -1f;
             });
             
-            if (answer != null) {
-                text.gameObject.SetActive(true);
-                text.text = data.text = answer.look.Text;
-                if (answer.look.Localization != null) { data.localization = answer.look.Localization; }
-            }
+            if (answer != null) { ShowAnswer(answer); }
+        }
+        
+        
+        private void ShowAnswer(StoryChoice answer) {
+            text.gameObject.SetActive(true);
+            text.text = this.data.text = answer.look.Text;
+            if (answer.look.Localization != null) { this.data.localization = answer.look.Localization; }
         }
         
         
@@ -180,9 +183,7 @@ namespace DriftwoodIsland {
             var success = data.Select(delegate() { OnChoice(BUTTON); });
             if (!success) { return; }
             
-            text.gameObject.SetActive(true);
-            text.text = this.data.text = data.look.Text;
-            if (data.look.Localization != null) { this.data.localization = data.look.Localization; }
+            ShowAnswer(data);
         }
         
         
