@@ -134,17 +134,20 @@ namespace PlayerStandIn
 				((Canvas)Get(Get(g, dial), "canvas")).worldCamera = camera.AddComponent<Camera>();
 			}
 			// The build dial's category tabs sit in its toggle group: one tab is on at a time.
+			UnityEngine.UI.ToggleGroup buildTabs = (UnityEngine.UI.ToggleGroup)Get(Get(g, "buildView"), "toggleGroup");
 			foreach (string category in new[] { "buildingsCategory", "itemsCategory", "huntCategory", "pirateCategory" })
-				((BuildCategoryView)Get(Get(g, "buildView"), category)).Tab.Toggle.group = (UnityEngine.UI.ToggleGroup)Get(Get(g, "buildView"), "toggleGroup");
+				((BuildCategoryView)Get(Get(g, "buildView"), category)).Tab.Toggle.group = buildTabs;
 			// What the code takes from the views' objects: the map's terrain texture (its size places the map), the
 			// rehab view's ScrollRect, the main camera by its tag (the map's and the build dial's cameras take its place
 			// while they are open, Camera.main with them).
 			((UnityEngine.UI.RawImage)Get(Get(g, "exploreView"), "terrain")).texture = new Texture2D(1, 1) { name = "terrain" };
-			Get(g, "rehabView").gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+			Component rehab = Get(g, "rehabView");
+			rehab.gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
 			// The rehab card's parts sit in the rehab view's container, which is hidden while nobody heals.
+			Transform rehabCard = Get(rehab, "containerTransform").transform;
 			foreach (string part in new[] { "timeStatView", "rushButton", "watchAdButton", "watchAdText", "indicator", "back", "personName",
 				"characterContainer", "energyView", "skillListView", "tapButton", "personTapButton", "tapText", "timeText" })
-				Get(Get(g, "rehabView"), part).transform.SetParent(Get(Get(g, "rehabView"), "containerTransform").transform, false);
+				Get(rehab, part).transform.SetParent(rehabCard, false);
 			Get(g, "mainCamera").gameObject.tag = "MainCamera";
 			foreach (Camera camera in new[] { (Camera)Get(Get(g, "exploreView"), "mapCamera"), (Camera)Get(Get(g, "buildView"), "buildCamera") })
 			{
