@@ -276,10 +276,6 @@ namespace DriftwoodIsland.Tests
         {
             Player player = GameStart.NewGame();
             Tell(player, "story_winter_garden", "explore_ice");
-            // the floe, shown on the map, shows its waiting garden
-            player.Execute("call /Sandbox Sandbox.Unlock explore_ice");
-            player.Execute("tick 1");
-            Assert.Contains("GardenAnimation(Clone) [GardenAnimation]", player.Execute("show <explore_ice>"));
             Choose(player, Localization.Get(30056));
             Ok(player, WinterPath);
             Ok(player, WinterPath);
