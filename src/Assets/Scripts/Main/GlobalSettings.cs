@@ -223,7 +223,7 @@ RESOURCE_FACTOR_FOOD,
     {
         string value = null;
 
-        if (!customStrings.TryGetValue(key, out value))
+        if (!customStrings.TryGetValue(key, out value) || string.IsNullOrEmpty(value))
         {
             return defaultValue;
         }
