@@ -222,7 +222,7 @@ namespace PlayerStandIn
 
 			GameObject social = Root("SocialManager", typeof(SocialManager), typeof(TalrorixConnection), typeof(PlayfabConnection));
 			// The title server's address points at this machine: the folder server/ of the data folder answers what the game asks.
-			social.GetComponent<TalrorixConnection>().url = new Uri(System.IO.Path.Combine(Engine.DataFolder, "server") + "/").AbsoluteUri;
+			social.GetComponent<TalrorixConnection>().url = new Uri(Engine.NetworkFolder + "/").AbsoluteUri;
 
 			Activate(loader, social);
 		}

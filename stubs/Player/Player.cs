@@ -33,6 +33,8 @@ namespace PlayerStandIn
 		public static Player Start(string dataFolder = null)
 		{
 			Engine.Reset(dataFolder);
+			// The player's one network: the title server's folder (GameScenes' Loader scene), reachable while it is there.
+			Engine.NetworkFolder = Path.Combine(Engine.DataFolder, "server");
 			Engine.SceneLoader = GameScenes.Load;
 			Engine.PrefabFactory = GameScenes.Prefab;
 			Engine.LoadScene(GameScenes.First);

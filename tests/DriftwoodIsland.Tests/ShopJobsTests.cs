@@ -1,3 +1,6 @@
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using DorneVo;
 using DriftwoodIsland.Data;
@@ -206,6 +209,25 @@ namespace DriftwoodIsland.Tests
             Assert.Contains("\"普通\"", daily);
             Assert.False(Active(player, "dailyRewardView/collectButton"));
             Assert.True(Active(player, "dailyRewardView/goOnline"));
+
+            // Online (the title server's folder is the player's network): the server's day is collected once, from the
+            // content that stands in for the title data's, and the offer, opened again, can be bought.
+            string server = Path.Combine(player.DataFolder, "server");
+            Directory.CreateDirectory(server);
+            File.WriteAllText(Path.Combine(server, "GetServerTime.ashx"), System.DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
+            File.WriteAllText(Path.Combine(server, "GetTitleData.ashx"), "{\"dailyRewardData\":\"{\\\"timestamp\\\":100}\"}");
+            player.Execute("tick 7");
+            player.Execute("call ValuePackManager/button ValuePackButton.OnClick");
+            player.Execute("tick 1");
+            Assert.True(Active(player, "dailyRewardView/collectButton"));
+            Assert.False(Active(player, "dailyRewardView/goOnline"));
+            Assert.True(Active(player, "standardView/buyButton"));
+            float stores = Collection.GetGroup<Resource>("resource").Sum(r => r.Amount.Current);
+            player.Execute("call ValuePackManager/offerView/dailyRewardView DailyRewardItemView.OnCollectClick");
+            player.Execute("tick 4");
+            Assert.True(Collection.GetGroup<Resource>("resource").Sum(r => r.Amount.Current) > stores);
+            Assert.Contains("\"第2天\"", player.Execute("show ValuePackManager/offerView/dailyRewardView"));
+            Assert.False(Active(player, "dailyRewardView/collectButton"));
 
             // The rules, with the days as the server numbers them: one reward a day, the packs in the content's order, a
             // missed day starts again from the first.

@@ -1,4 +1,4 @@
-// Stands in for the Unity engine (part: Application, on a desktop player with a closed network).
+// Stands in for the Unity engine (part: Application, on a desktop player whose one network is Engine.NetworkFolder).
 using System;
 using System.IO;
 using UnityEngine.StandIn;
@@ -24,7 +24,8 @@ namespace UnityEngine
 		public static bool isPlaying => true;
 		public static string version => "1.0";
 		public static SystemLanguage systemLanguage => SystemLanguage.Unknown;
-		public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
+		public static NetworkReachability internetReachability =>
+			Engine.NetworkFolder != null && Directory.Exists(Engine.NetworkFolder) ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
 		public static int targetFrameRate { get; set; } = -1;
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
 

@@ -67,6 +67,10 @@ namespace UnityEngine.StandIn
 			}
 		}
 
+		/// <summary>The folder that stands for the player's one network (the title server's files): while it is there,
+		/// Application.internetReachability answers reachable, else not reachable. Reset clears it (no network).</summary>
+		public static string NetworkFolder { get; set; }
+
 		/// <summary>Folder that Resources.Load reads. Default: the repository's src/Resources, found upwards from the program's folder.</summary>
 		public static string ResourcesFolder
 		{
@@ -117,6 +121,7 @@ namespace UnityEngine.StandIn
 			ResetScenes();
 			Resources.ClearCache();
 			QuitRequested = false;
+			NetworkFolder = null;
 			DataFolder = newDataFolder ?? NewTempFolder();
 		}
 
