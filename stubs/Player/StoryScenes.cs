@@ -30,7 +30,10 @@ namespace PlayerStandIn
 			Set(hunt, "unlockLocationId", "explore_beach");
 			Set(hunt, "unlockAllLocations", new List<string> { "build_collection" });
 
-			PirateCommonSettings pirates = Find<PirateManager>(roots)._commonSettings;
+			PirateManager pirateManager = Find<PirateManager>(roots);
+			// the visits that the title data's pirateSettings replaces: every two weeks (from 2024-01-01 UTC) for one week, in minutes
+			Set(pirateManager, "_settings", new PirateSettings { Visit = new PirateVisitSettings { _start = 28401120, _delay = 20160, _duration = 10080 } });
+			PirateCommonSettings pirates = pirateManager._commonSettings;
 			pirates.unlockList = new List<string> { "build_flag_collection" };
 			pirates.pirateIds = new List<string> { "person_pirate_bones" };
 			pirates.petIds = new List<string> { "person_pirate_parrot" };
