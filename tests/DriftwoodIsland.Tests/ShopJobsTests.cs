@@ -98,6 +98,8 @@ namespace DriftwoodIsland.Tests
             player.Execute("call resource_shop_item_stone_ ResourceShopItemView.OnBuyClick");
             Assert.Contains("\"2\"", player.Execute("show MissingView/itemsContainter"));
             player.Execute("call person_shop_item_hank_ PersonShopItemView.OnBuyClick");
+            Assert.Contains("\"" + Localization.Get(TwiceCheckView.TWICECHECK_TEXT_People) + "\"", player.Execute("show TwiceCheckView"));
+            Assert.DoesNotContain("文本缺失", player.Execute("show TwiceCheckView"));
             Confirm(player);
             Assert.True(Collection.GetObject<Person>("person_hank").IsLocked());
             Assert.Equal(18f, Amount("resource_gem"));
