@@ -20,6 +20,10 @@ namespace DriftwoodIsland
 
 		private static readonly SkillType[] birdTypes = { SkillType.EXPLORE, SkillType.FORAGE, SkillType.BUILD, SkillType.FIGHT };
 
+		// The texts of the birds' skills (Explore, Forage, Build, Fight) and of the rarities from Common on.
+		private static readonly int[] birdTypeTexts = { 139, 141, 32145, 128 };
+		private const int RARITY_TEXT = 662;
+
 		private static RewardSettings Settings
 		{
 			get
@@ -185,7 +189,8 @@ namespace DriftwoodIsland
 				Skills = new List<Skill> { new Skill { Type = birdType, Max = skill, RawCurrent = skill } },
 				Equipment = new Equipment { CanEquipTool = false, CanEquipHat = false },
 				IconInfo = new IconInfo { IconId = string.Format("bird_{0}", name), GroupIconId = "bird" },
-				DescriptionInfo = new DescriptionInfo { Title = string.Format("{0} {1}", rarity, birdType) }
+				DescriptionInfo = new DescriptionInfo { Title = string.Format("{0} {1}", Localization.Get(RARITY_TEXT + (int)rarity),
+					Localization.Get(birdTypeTexts[Array.IndexOf(birdTypes, birdType)])) }
 			};
 			bird.Unlock();
 			return bird;

@@ -81,8 +81,8 @@ namespace PlayerStandIn
 			};
 			g.produce = new[]
 			{
-				new Classic.GardenProduceConfig { type = Classic.GardenProduceType.POINT, levelText = "Points", levelI18n = -1 },
-				new Classic.GardenProduceConfig { type = Classic.GardenProduceType.HIBISKUS, levelText = "Hibiscus", levelI18n = -1 },
+				new Classic.GardenProduceConfig { type = Classic.GardenProduceType.POINT, levelText = "Points", levelI18n = 32142 },
+				new Classic.GardenProduceConfig { type = Classic.GardenProduceType.HIBISKUS, levelText = "Hibiscus", levelI18n = 32143 },
 			};
 			return prefab;
 		}
@@ -127,8 +127,8 @@ namespace PlayerStandIn
 			};
 			g.produce = new[]
 			{
-				new Winter.GardenProduceConfig { type = Winter.GardenProduceType.POINT, levelText = "Points", levelI18n = -1 },
-				new Winter.GardenProduceConfig { type = Winter.GardenProduceType.FISH, levelText = "Fish", levelI18n = -1 },
+				new Winter.GardenProduceConfig { type = Winter.GardenProduceType.POINT, levelText = "Points", levelI18n = 32142 },
+				new Winter.GardenProduceConfig { type = Winter.GardenProduceType.FISH, levelText = "Fish", levelI18n = 32144 },
 			};
 			return prefab;
 		}

@@ -56,6 +56,8 @@ namespace DriftwoodIsland.Tests
             player.Execute("tick 1.5");
             Assert.Contains(Localization.Get(32114), player.Execute("show " + ClassicPath + "/popup"));
             Ok(player, ClassicPath);
+            // the level's goal, by its text id
+            Assert.Contains("\"木槿花\"", player.Execute("show " + ClassicPath + "/popup"));
             Ok(player, ClassicPath);
             return Object.FindObjectOfType<Classic.GameGarden>();
         }
@@ -241,6 +243,7 @@ namespace DriftwoodIsland.Tests
             Assert.Equal(2, garden.model.level.level);
             Assert.Equal("winter_1", garden.model.level.groupId);
             Assert.Equal(1, garden.model.level.LevelInGroup());
+            Assert.Contains("\"鱼\"", player.Execute("show " + WinterPath + "/popup"));
             Ok(player, WinterPath);
 
             // Each piece placed costs a move; the sun melts holes and worms catch fish until the goals are reached.
@@ -258,7 +261,9 @@ namespace DriftwoodIsland.Tests
             Ok(player, WinterPath);
             while (garden.model.running) PlaceBest(player, garden);
             player.Execute("tick 3");
+            // the bird is titled in the game's language: a rare forager
             Assert.Contains("PersonBirdView", player.Execute("show " + WinterPath + "/popup"));
+            Assert.Contains("稀有 采集", player.Execute("show " + WinterPath + "/popup"));
             Ok(player, WinterPath);
 
             // The garden closes and the story goes on with its win branch.
