@@ -214,6 +214,10 @@ namespace DriftwoodIsland.Tests
             Assert.Equal(49f, Amount("resource_gem"));
             Assert.Equal(32f, Amount("resource_wood"));
             Assert.Null(Get<Forage>("forage_driftwood").Assignment);
+            // after a second work, idle again, its list item shows the work's whole time, as its handle does
+            SendAll(player, "forage_driftwood");
+            Skip(player, 11);
+            Assert.Contains("\"10s\"", player.Execute("show /Game/forageView/containerTransform/<forage_driftwood>"));
 
             // potions are used at once, one a person, and the empty shelf leaves the dial
             Forage potions = Get<Forage>("forage_potions");

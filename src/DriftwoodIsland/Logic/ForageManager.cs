@@ -92,7 +92,7 @@ namespace DriftwoodIsland.Logic
 
 			base.DuringWork(location, people);
 
-			Game.ForageView.Refresh();
+			AnimationSequence.Add(Game.ForageView.RefreshDelay());
 			Game.PeopleView.Refresh();
 		}
 
