@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using DriftwoodIsland;
+using DriftwoodIsland.Data;
 using DriftwoodIsland.Tutorial;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,7 +18,7 @@ namespace PlayerStandIn
 		/// <summary>The tutorial's steps, children of its view in order: pick the driftwood in the forage dial, pick the
 		/// beach on the explore map, send each castaway where his best skill lies until the driftwood is worked; rush
 		/// the beach's exploration while it runs, search the beach, build the shelter, forage the driftwood until it is
-		/// full; a popup whose button (as the scene wires it) wears out the castaway on top, Eve, who goes to the rehab;
+		/// full; a popup whose button (as the scene wires it) wears out Eve, brought on top, who goes to the rehab;
 		/// buy Oliver, the one castaway that the shop's people tab offers during the tutorial; see the rehab in that
 		/// tab and close it. The rehab's step lets the purchase happen, so it follows the purchase's, which would not end
 		/// once Oliver had joined. The message ids name the shipped texts: the one shown while the step's dial (or the
@@ -37,7 +38,10 @@ namespace PlayerStandIn
 			Button ok = new GameObject("button").AddComponent<Button>();
 			ok.transform.SetParent(popup.transform, false);
 			ok.onClick.AddListener(popup.OnClick);
-			ok.onClick.AddListener(((PeopleView)Get(tutorialView.parent.GetComponent<Game>(), "peopleView")).Kill);
+			// the castaway that the next step waits for is brought on top (the cards may have been cycled), then worn out
+			PeopleView people = (PeopleView)Get(tutorialView.parent.GetComponent<Game>(), "peopleView");
+			ok.onClick.AddListener(() => people.CycleTo(Collection.GetObject<Person>("person_eve")));
+			ok.onClick.AddListener(people.Kill);
 			Set(Step<KillPersonPart>(tutorialView, TutorialAction.NONE, null, -1, -1), "id", "person_eve");
 
 			BuyPersonPart buy = Step<BuyPersonPart>(tutorialView, TutorialAction.OPEN, "people", -1, 659);

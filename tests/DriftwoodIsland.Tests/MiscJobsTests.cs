@@ -112,12 +112,14 @@ namespace DriftwoodIsland.Tests
                 CoreJobsTests.Skip(player, 11);
             }
 
-            // The popup lets nothing be done; its button wears out Eve, on top, who goes to the rehab. While the worn-out
-            // step runs, anything but the people's, the settings' and the shop's views may be opened.
+            // The popup lets nothing be done but cycle the cards; its button wears out Eve, brought on top, who goes to the
+            // rehab. While the worn-out step runs, anything but the people's, the settings' and the shop's views may be opened.
             Person eve = Collection.GetObject<Person>("person_eve");
             Assert.Contains(Localization.Get(160), player.Execute("show /Game/tutorialView/TutorialPopup"));
             Assert.False(game.TutorialCanOpen("forage") || game.TutorialCanDeploy(null, eve));
-            Assert.Same(eve, Game.PeopleView.CurrentModel);
+            player.Execute("click /Game/peopleView/groupControls/right");
+            player.Execute("tick 0.5");
+            Assert.NotSame(eve, Game.PeopleView.CurrentModel);
             player.Execute("click /Game/tutorialView/TutorialPopup/button");
             player.Execute("tick 0.01");
             Assert.True(game.TutorialCanOpen("build") && game.TutorialCanDeploy(null, robert));
