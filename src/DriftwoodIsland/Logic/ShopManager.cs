@@ -98,7 +98,10 @@ namespace DriftwoodIsland.Logic
 			if (costGain == null)
 				return Enumerable.Empty<ItemModifier>();
 
-			return costGain.Modifiers.OfType<ItemModifier>().Where(x => x.Item != null);
+			// a cost given as a share of its item (percentMax, percentCurrent) takes its current from the item now
+			List<ItemModifier> costs = costGain.Modifiers.OfType<ItemModifier>().Where(x => x.Item != null).ToList();
+			costs.ForEach(x => x.Add());
+			return costs;
 		}
 
 		/// <summary>Whether the player's items cover all these changes, applied one after the other.</summary>
