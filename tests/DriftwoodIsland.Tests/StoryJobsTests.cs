@@ -255,13 +255,12 @@ namespace DriftwoodIsland.Tests
         [Fact]
         public void ThePiratesVisitAndTheirChallengeIsPlayedOverVisitsForAReward() => NewProcess.Run<StoryJobsTests>(nameof(PiratesBody));
 
-        public static void PiratesBody()
+        // The pirates' visit, begun an hour ago, comes with the bay discovered (their first story, and their cove on the map).
+        private static PirateData PiratesCome(Player player, int seed)
         {
-            Player player = GameStart.NewGame();
-            UnityEngine.Random.InitState(7);
+            UnityEngine.Random.InitState(seed);
             double now = (DateTime.UtcNow - Hourglass.EPOCH).TotalMinutes;
             Online("pirateSettings", "{\"Visit\":{\"_start\":" + (now - 60).ToString(CultureInfo.InvariantCulture) + ",\"_delay\":20160,\"_duration\":10080}}");
-            // Discovering the bay brings the pirates (their first story, and their cove on the map) and the value packs.
             Send(player, "<explore_beach>");
             Skip(player, 21);
             Choose(player, Localization.Get(30036));
@@ -275,11 +274,18 @@ namespace DriftwoodIsland.Tests
                     player.Execute("tick 3");
                 }
             }
+            return PirateManager.GetState().Data;
+        }
+
+        public static void PiratesBody()
+        {
+            Player player = GameStart.NewGame();
+            PirateData data = PiratesCome(player, 7);
+            // The bay discovered brings the value packs too.
             Assert.True(Collection.World.UsePirates);
             Assert.DoesNotContain("(inactive)", player.Execute("show ValuePackManager/button/button"));
             Assert.Equal(PirateStateType.Active, PirateManager.GetState().Type);
             Assert.Contains(Localization.Get(30012), Log(player));
-            PirateData data = PirateManager.GetState().Data;
             Assert.Equal(ChallengeType.CAPTAIN, data.challenges.Last());
 
             // Each visit to the cove plays the challenge on (the first visit starts with the pirates' story), until it
@@ -304,6 +310,33 @@ namespace DriftwoodIsland.Tests
             Assert.Contains(Localization.Get(32001).Replace("{0}", ""), Log(player));
             Assert.False(data.isCompleted);
             Assert.Contains("PirateCollectionView", player.Execute("show /Game/buildView"));
+        }
+
+        [Fact]
+        public void APirateBetTakesItsStakeAndIsRefusedWithTooLittle() => NewProcess.Run<StoryJobsTests>(nameof(BetBody));
+
+        public static void BetBody()
+        {
+            Player player = GameStart.NewGame();
+            Assert.Equal(ChallengeType.BET, PiratesCome(player, 14).challenges[0]);
+            // The first visit tells the pirates' story, then the bet: each contestant's choice shows its stake.
+            Send(player, "<explore_pirates>");
+            Skip(player, 16);
+            Choose(player, Localization.Get(30015));
+            string bet = Buttons(Log(player)).First(b => b.Groups[2].Value.Contains("sprite name=\"resource_")).Groups[2].Value;
+            var stake = Regex.Matches(bet, @"(\d+)<i><b><sprite name=""(\w+)""").Select(m => (price: float.Parse(m.Groups[1].Value), id: m.Groups[2].Value)).ToList();
+            Assert.NotEmpty(stake);
+
+            // With empty stores the bet is refused (what is missing shows); with full stores its stake is taken.
+            player.Execute("call /ResourceTester ResourceTester.EmptyAll");
+            Choose(player, bet);
+            Assert.True(MissingView.instance.gameObject.activeSelf);
+            Assert.All(stake, s => Assert.Equal(0f, Amount(s.id)));
+            player.Execute("call /ResourceTester ResourceTester.FillAll");
+            float[] full = stake.Select(s => Amount(s.id)).ToArray();
+            Choose(player, bet);
+            for (int i = 0; i < stake.Count; i++)
+                Assert.Equal(full[i] - stake[i].price, Amount(stake[i].id), 3);
         }
     }
 }
