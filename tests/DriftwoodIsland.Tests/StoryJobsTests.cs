@@ -255,12 +255,9 @@ namespace DriftwoodIsland.Tests
         [Fact]
         public void ThePiratesVisitAndTheirChallengeIsPlayedOverVisitsForAReward() => NewProcess.Run<StoryJobsTests>(nameof(PiratesBody));
 
-        // The pirates' visit, begun an hour ago, comes with the bay discovered (their first story, and their cove on the map).
-        private static PirateData PiratesCome(Player player, int seed)
+        // The beach and the bay discovered, each story on the way ended with its first choice.
+        private static void DiscoverTheBay(Player player)
         {
-            UnityEngine.Random.InitState(seed);
-            double now = (DateTime.UtcNow - Hourglass.EPOCH).TotalMinutes;
-            Online("pirateSettings", "{\"Visit\":{\"_start\":" + (now - 60).ToString(CultureInfo.InvariantCulture) + ",\"_delay\":20160,\"_duration\":10080}}");
             Send(player, "<explore_beach>");
             Skip(player, 21);
             Choose(player, Localization.Get(30036));
@@ -274,6 +271,15 @@ namespace DriftwoodIsland.Tests
                     player.Execute("tick 3");
                 }
             }
+        }
+
+        // The pirates' visit, begun an hour ago, comes with the bay discovered (their first story, and their cove on the map).
+        private static PirateData PiratesCome(Player player, int seed)
+        {
+            UnityEngine.Random.InitState(seed);
+            double now = (DateTime.UtcNow - Hourglass.EPOCH).TotalMinutes;
+            Online("pirateSettings", "{\"Visit\":{\"_start\":" + (now - 60).ToString(CultureInfo.InvariantCulture) + ",\"_delay\":20160,\"_duration\":10080}}");
+            DiscoverTheBay(player);
             return PirateManager.GetState().Data;
         }
 
@@ -310,6 +316,19 @@ namespace DriftwoodIsland.Tests
             Assert.Contains(Localization.Get(32001).Replace("{0}", ""), Log(player));
             Assert.False(data.isCompleted);
             Assert.Contains("PirateCollectionView", player.Execute("show /Game/buildView"));
+        }
+
+        [Fact]
+        public void OfflineTheBayDiscoveredShowsNoPirateCove() => NewProcess.Run<StoryJobsTests>(nameof(OfflineCoveBody));
+
+        public static void OfflineCoveBody()
+        {
+            Player player = GameStart.NewGame();
+            DiscoverTheBay(player);
+            Assert.True(Collection.GetObject<Explore>("explore_bay").Discover.Amount.IsFull());
+            string map = player.Execute("show /Game/exploreView/containerTransform");
+            Assert.Contains("<explore_jungle>", map);
+            Assert.DoesNotContain("<explore_pirates>", map);
         }
 
         [Fact]
