@@ -276,6 +276,7 @@ public class DamselLiveEvent : LiveEventBase
     {
         m_ShowQuarries = true;
         BlacklistQuarries(false);
+        Game.ExploreView.Refresh();
         Save();
     }
 
