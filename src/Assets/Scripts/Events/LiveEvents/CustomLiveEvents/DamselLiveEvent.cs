@@ -50,6 +50,7 @@ public class DamselLiveEvent : LiveEventBase
         "story_damsel_riddle_3",
         "story_damsel_riddle_3_return",
         "story_damsel_riddle_4",
+        "story_damsel_riddle_5",
         "story_damsel_riddle_5_return",
         "story_damsel_riddle_6",
         "story_damsel_riddle_6_return",
