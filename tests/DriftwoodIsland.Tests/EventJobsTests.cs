@@ -163,23 +163,69 @@ namespace DriftwoodIsland.Tests
             Choose(player, Localization.Get(30040));
             Choose(player, Localization.Get(30044));
 
-            // The witch's riddle raises the castle and shows the quarries.
-            Explore(player, "explore_damsel", 65);
-            Choose(player, Localization.Get(30046));
-            Assert.Equal("2", castle.SaveData.GetValue("stage"));
-            Assert.False(Collection.GetObject<Explore>("explore_marble_short").IsBlacklisted());
-
+            // Each visit the witch's first riddle comes with the castle: it raises the castle and shows the quarries. The
+            // next riddles ask for marble, each raising the castle a stage, or wait at the castle; a work at a quarry
+            // gives marble (the castaways set out when the last one is sent).
+            Item marble = Collection.GetObject<Item>("part_damsel_marble");
+            void Riddles(int answers)
+            {
+                Choose(player, Localization.Get(30046));
+                Assert.Equal("2", castle.SaveData.GetValue("stage"));
+                Assert.Contains("<explore_marble_short>", player.Execute("show /Game/exploreView/containerTransform"));
+                for (int stage = 3; stage < 3 + answers; stage++)
+                {
+                    Choose(player, Localization.Get(33010));
+                    Assert.Equal(Math.Min(stage, 8).ToString(), castle.SaveData.GetValue("stage"));
+                }
+                if (answers < 7) Choose(player, Localization.Get(30060));
+            }
+            void Quarries()
+            {
+                string[] quarries = { "explore_marble_short", "explore_marble_manual", "explore_marble_long" }, people = { "robert", "eve", "adam" };
+                for (int i = 0; i < 3; i++)
+                {
+                    player.Execute("click <" + quarries[i] + ">");
+                    player.Execute("tick 0.5");
+                    for (int c = 0; c < 3 && !player.Execute("show /Game/peopleView").Contains("<person_" + people[i] + ">"); c++)
+                        player.Execute("call /Game/peopleView PeopleView.CycleRight");
+                    player.Execute("drag <person_" + people[i] + "> <" + quarries[i] + ">");
+                    player.Execute("tick 0.5");
+                }
+                Hourglass.AddOffset(TimeSpan.FromSeconds(65));
+                player.Execute("tick 3");
+                Choose(player, Localization.Get(33014));
+                Choose(player, Localization.Get(33014));
+            }
             // The visit ends after two minutes: the castle closes until the next one, which starts over.
-            Hourglass.AddOffset(TimeSpan.FromSeconds(56));
-            player.Execute("tick 2");
-            Assert.Equal("Waiting", castle.SaveData.GetValue("state"));
-            Assert.True(Collection.GetObject<Explore>("explore_damsel").IsBlacklisted());
-            Assert.Contains(Collection.GetStories(), s => s.Id == "story_damsel_fail");
-            Hourglass.AddOffset(TimeSpan.FromSeconds(30));
-            player.Execute("tick 2");
-            Assert.Equal("Active", castle.SaveData.GetValue("state"));
-            Assert.Equal("1", castle.SaveData.GetValue("stage"));
-            Assert.True(Collection.GetObject<Explore>("explore_marble_short").IsBlacklisted());
+            void VisitEnds()
+            {
+                Hourglass.AddOffset(TimeSpan.FromSeconds(56));
+                player.Execute("tick 2");
+                Assert.Equal("Waiting", castle.SaveData.GetValue("state"));
+                Assert.True(Collection.GetObject<Explore>("explore_damsel").IsBlacklisted());
+                Assert.Contains(Collection.GetStories(), s => s.Id == "story_damsel_fail");
+                Hourglass.AddOffset(TimeSpan.FromSeconds(30));
+                player.Execute("tick 2");
+                Assert.Equal("Active", castle.SaveData.GetValue("state"));
+                Assert.Equal("1", castle.SaveData.GetValue("stage"));
+                Assert.True(Collection.GetObject<Explore>("explore_marble_short").IsBlacklisted());
+                Assert.Empty(Collection.GetObject<Explore>("explore_damsel").Stories);
+                Choose(player, Localization.Get(30048));
+                Choose(player, Localization.Get(30044));
+            }
+            Riddles(0);
+            Quarries();
+            Assert.Equal(8f, marble.Amount.Current);
+            VisitEnds();
+            Riddles(4);
+            Quarries();
+            VisitEnds();
+
+            // With marble for every riddle the castle goes through every stage to its end, and its people join.
+            Riddles(7);
+            Assert.True(castle.SaveData.IsCompleted);
+            Assert.False(Collection.GetObject<Person>("person_damsel_princess").IsLocked());
+            Assert.Equal(5f, marble.Amount.Current);
         }
 
         [Fact]
