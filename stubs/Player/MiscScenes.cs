@@ -39,10 +39,11 @@ namespace PlayerStandIn
 			ok.transform.SetParent(popup.transform, false);
 			ok.onClick.AddListener(popup.OnClick);
 			// the castaway that the next step waits for is brought on top (the cards may have been cycled), then worn out
+			const string worn = "person_eve";
 			PeopleView people = (PeopleView)Get(tutorialView.parent.GetComponent<Game>(), "peopleView");
-			ok.onClick.AddListener(() => people.CycleTo(Collection.GetObject<Person>("person_eve")));
+			ok.onClick.AddListener(() => people.CycleTo(Collection.GetObject<Person>(worn)));
 			ok.onClick.AddListener(people.Kill);
-			Set(Step<KillPersonPart>(tutorialView, TutorialAction.NONE, null, -1, -1), "id", "person_eve");
+			Set(Step<KillPersonPart>(tutorialView, TutorialAction.NONE, null, -1, -1), "id", worn);
 
 			BuyPersonPart buy = Step<BuyPersonPart>(tutorialView, TutorialAction.OPEN, "people", -1, 659);
 			Set(buy, "personId", "person_oliver");
