@@ -401,7 +401,7 @@ namespace DriftwoodIsland
                 layoutElement.preferredHeight = rect.height;
                 layoutElement.preferredWidth = rect.width;
             }
-            else
+            else if (bodyImage.sprite != null)
             {
                 // Find size
                 containerRectTransform.sizeDelta = new Vector2(bodyImage.sprite.rect.width, bodyImage.sprite.rect.height);
