@@ -885,12 +885,18 @@ public class HuntManager : MonoBehaviour
         List<Explore> availableForHuntExplores =
             Collection.GetGroup<Explore>("explore", true).FindAll(m => m.Generated == null && !m.IsLocked());
         List<Slot> targetSlots = new List<Slot>();
-        while (targetSlots.Count < 1)
+        while (targetSlots.Count < 1 && availableForHuntExplores.Count > 0)
         {
             int index = Random.Range(0, availableForHuntExplores.Count);
             Explore targetExplore = availableForHuntExplores[index];
+            availableForHuntExplores.RemoveAt(index);
             Slot targetExploreSlot = targetExplore.GetSlotByOwnerId();
             targetSlots = Collection.CookBook.Map.GetFreeSlotsAroundTarget(targetExploreSlot);
+        }
+
+        if (targetSlots.Count < 1)
+        {
+            return;
         }
 
         int indx = Random.Range(0, targetSlots.Count);
