@@ -113,7 +113,8 @@ public class ABTestManager : UIBehaviour
 
         CookBook storedAb = null;
 
-        storedAb = Data.Collection.SaveLoad.FromByteArray<CookBook>(System.IO.File.ReadAllBytes(instance.ABFilePath(code)));
+        if (System.IO.File.Exists(instance.ABFilePath(code)))
+            storedAb = Data.Collection.SaveLoad.FromByteArray<CookBook>(System.IO.File.ReadAllBytes(instance.ABFilePath(code)));
 
         Resources.UnloadUnusedAssets();
 
@@ -125,7 +126,7 @@ public class ABTestManager : UIBehaviour
             {
                 retAb = stockAb;
             }
-            else if (storedAb.Revision < stockAb.Revision)
+            else if (storedAb.Version == stockAb.Version && storedAb.Revision < stockAb.Revision)
             {
                 retAb = stockAb;
             }
