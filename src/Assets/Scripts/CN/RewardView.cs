@@ -76,7 +76,7 @@ public class RewardView : DialogView {
 		if(claimReward != null){
 
 			if(claimReward.Item.Id != "resource_gem"){
-				ClaimNormal();
+				ClaimXmas();
 			}
 			else{
 				ClaimNormal();
