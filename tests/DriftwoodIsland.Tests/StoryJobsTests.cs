@@ -238,6 +238,8 @@ namespace DriftwoodIsland.Tests
             Send(player, "<" + hunt.Id + ">");
             Skip(player, 2);
             Assert.Same(hunt, Assert.Single(Collection.GetStories()).Location);
+            // The beast's hit chance is the one the hunt gives its first tier.
+            Assert.Equal(0.1f, StoryManager.GetEnemy(Collection.GetStories()[0]).Roll);
             Choose(player, Localization.Get(30066));
             Attack(player);
             Match prize = Regex.Match(Log(player), Regex.Escape(Localization.Get(30070).Replace("{0}", "")) + @"\+(\d+) (\w+)");

@@ -68,6 +68,12 @@ public class Enemy {
 			energy.Max = m;
 			energy.RawCurrent = c;
 		}
+
+		// Settings
+		var settings = navigator.SelectSingleNode("settings");
+		if (settings != null) {
+			float.TryParse(settings.GetAttribute("roll", string.Empty), out rollValue);
+		}
 		
 		person = Collection.GetObject<Person>(id);
 	}
