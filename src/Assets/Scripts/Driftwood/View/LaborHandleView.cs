@@ -308,8 +308,8 @@ namespace DriftwoodIsland
 
                     bool interactable = true;
                     interactable &= !ReferenceEquals(mech, null);
-                    interactable &= mech.Crew != null ? mech.Crew.Count != model.Limit : true;
-                    interactable &= !mech.IsBusy() || mech.IsHealing();
+                    interactable &= !ReferenceEquals(mech, null) && (mech.Crew != null ? mech.Crew.Count != model.Limit : true);
+                    interactable &= !ReferenceEquals(mech, null) && (!mech.IsBusy() || mech.IsHealing());
 
                     statView.Interactable = interactable;
                 }
@@ -398,7 +398,7 @@ namespace DriftwoodIsland
                     confirm.button.onClick.AddListener(ExitMech);
                 }
             }
-            else if (mech.IsLocked())
+            else if (mech != null && mech.IsLocked())
             {
                 if (confirm != null)
                 {
