@@ -227,7 +227,7 @@ namespace DriftwoodIsland
                 this.tryToOpenEmpty = true;
                 this.StartCoroutine(this.OpenEmpty());
             }
-            else if (!this.useEmpty && !this.isEmptyClosed)
+            else if (!this.useEmpty && !this.isEmptyClosed && !this.tryToOpenEmpty && !this.tryToCloseEmpty)
             {
                 this.tryToCloseEmpty = true;
                 this.StartCoroutine(this.CloseEmpty());
