@@ -309,7 +309,7 @@ namespace DriftwoodIsland
                 U view = null;
                 if (this.modelToViewDictionary.TryGetValue(model, out view))
                 {
-                    if (visibileCheck)
+                    if (visibileCheck && creationCheck)
                     {
                         this.Add(view);
                     }
