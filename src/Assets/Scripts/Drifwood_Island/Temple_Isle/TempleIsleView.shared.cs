@@ -319,7 +319,7 @@ public class TempleIsleView : MonoBehaviour
                 return;
             }
         }
-        if (currentStage != 0 || nextStage > 0)
+        else if (currentStage != 0 || nextStage > 0)
         {
             currentStage++;
         }
@@ -464,6 +464,10 @@ public class TempleIsleView : MonoBehaviour
         (newPortal.transform as RectTransform).anchoredPosition = position;
         (newPortal.transform as RectTransform).localScale = new Vector3(scale,scale,0f);
         newPortal.transform.SetAsLastSibling();
+        if (portals == null)
+        {
+            portals = new List<GameObject>();
+        }
         portals.Add(newPortal);
     }
 
@@ -600,6 +604,18 @@ public class TempleRewardButton : UIBehaviour
         {
             StartCoroutine(waitForReady = WaitForReady());
         }
+    }
+
+    protected override void OnDisable()
+    {
+        waitForReady = null;
+        base.OnDisable();
+    }
+
+    protected override void OnDestroy()
+    {
+        DriftwoodIsland.Game.OnGameChanged.RemoveListener(OnGameChanged);
+        base.OnDestroy();
     }
 
     public void Init(TempleRewardSettings settings, UnityEvent onCoralsChanged)
