@@ -632,9 +632,10 @@ public class DamselLiveEvent : LiveEventBase
 
     private void TickWait()
     {
+        Tween ticker = m_Ticker;
         Tick();
 
-        if (!IsCompleted)
+        if (!IsCompleted && m_Ticker == ticker)
         {
             m_Ticker = DOVirtual.DelayedCall(1f, TickWait);
         }
