@@ -413,6 +413,11 @@ namespace DriftwoodIsland
 
         private void SetState(PirateState state)
         {
+            if (!(model is PirateExplore))
+            {
+                return;
+            }
+
             if (state.Settings == null || state.Data == null)
             {
                 timeStatView.gameObject.SetActive(false);
