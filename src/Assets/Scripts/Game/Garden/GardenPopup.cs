@@ -260,6 +260,7 @@ namespace VelmeRel.Game.Garden {
 
 			gameObject.SetActive(true);				
 			rectTransform.DOKill();
+			isHiding = false;
 			rectTransform.anchoredPosition = new Vector2(300, 0);
 			rectTransform.DOAnchorPosX(0, 0.5f).SetDelay(0.3f).SetEase(Ease.OutBack).OnComplete(OnShowEnd);
 		}
@@ -302,6 +303,7 @@ namespace VelmeRel.Game.Garden {
 			content = null;
 			callback = null;
 			rectTransform.DOKill();
+			isHiding = false;
 			garden = null;
 		}
 	}
