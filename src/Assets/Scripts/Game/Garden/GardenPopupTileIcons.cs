@@ -18,7 +18,9 @@ namespace VelmeRel.Game.Garden {
 			while(state != null) {
 				items.Add(Pooler.Spawn<GardenChainIcon>("GardenChainIcon", transform).Init(state));
 
-				foreach(GardenStateTransition t in state.transitions) {
+				GardenState current = state;
+				state = null;
+				foreach(GardenStateTransition t in current.transitions) {
 					if(t != null && t.loopTrigger == -1) {
 						state = chain.GetState(t.state);
 						break;
