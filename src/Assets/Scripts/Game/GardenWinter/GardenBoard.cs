@@ -666,7 +666,7 @@ namespace VelmeRel.Game.GardenWinter
 
             do
             {
-                tile = tiles[UnityEngine.Random.Range(0, tiles.GetLength(0) - 1), UnityEngine.Random.Range(0, tiles.GetLength(1) - 1)];
+                tile = tiles[UnityEngine.Random.Range(0, tiles.GetLength(0)), UnityEngine.Random.Range(0, tiles.GetLength(1))];
             }
             while (tile == null);
 
