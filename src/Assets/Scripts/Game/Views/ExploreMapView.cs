@@ -419,7 +419,7 @@ namespace DriftwoodIsland
                         fiw.Connection = item;
 
                         Explore place = Collection.GetObject<Explore>(item.currentLocation);
-                        Slot s = place.GetSlotBySlotId();
+                        Slot s = place != null ? place.GetSlotBySlotId() : null;
 
                         if (s != null)
                         {
