@@ -70,7 +70,7 @@ _onComplete = onComplete;
 
 if (_laborGain == null || !_laborGain.HasProduction || _laborGain.IsCollected)
 {
-if (state == DialogState.CLOSED) Hide();
+if (state != DialogState.CLOSED) Hide();
 return;
 }
 
