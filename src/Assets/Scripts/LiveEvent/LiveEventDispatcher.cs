@@ -185,7 +185,7 @@ public class LiveEventDispatcher : MonoBehaviour
                 // wait
                 yield return new WaitForSeconds(1f);
                 liveEvent.SetState(FlowState(liveEvent));
-                StartCoroutine(WaitForStateChange(liveEvent));
+                m_WaitForEvent.Add(StartCoroutine(WaitForStateChange(liveEvent)));
 
                 break;
             case LiveEventFlowState.TEASING:
@@ -199,7 +199,7 @@ public class LiveEventDispatcher : MonoBehaviour
                 // wait
                 yield return new WaitForSeconds(1f);
                 liveEvent.SetState(FlowState(liveEvent));
-                StartCoroutine(WaitForStateChange(liveEvent));
+                m_WaitForEvent.Add(StartCoroutine(WaitForStateChange(liveEvent)));
 
                 break;
             case LiveEventFlowState.ACTIVE:
