@@ -360,7 +360,7 @@ namespace DriftwoodIsland.Logic
 				ret.check &= (more <= target);
 			}
 
-			if(float.TryParse(reader.GetAttribute("equal"), out equal) && Mathf.Approximately(less, -1.0f) && Mathf.Approximately(more, -1.0f))
+			if(float.TryParse(reader.GetAttribute("equal"), out equal) && reader.GetAttribute("less") == null && reader.GetAttribute("more") == null)
 				ret.check &= Mathf.Approximately(equal, target);
 
 			ret.less = less;
