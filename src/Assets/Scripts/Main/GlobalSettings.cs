@@ -357,6 +357,12 @@ RESOURCE_FACTOR_FOOD,
             }
         }
 
+        json = GetString(AB_TEST, null);
+        if (!string.IsNullOrEmpty(json))
+        {
+            json.CopyTo(0, valuesABTest, 0, Math.Min(json.Length, valuesABTest.Length));
+        }
+
         json = GetString(PLAYFAB, null);
         if (!string.IsNullOrEmpty(json))
         {
