@@ -154,6 +154,7 @@ namespace DriftwoodIsland
                     if (spriteAssets.ContainsKey(spriteInformationList[s].hashCode))
                     {
                         Debug.Log("Duplicate ICON name: " + spriteInformationList[s].name);
+                        continue;
                     }
                     spriteAssets.Add(spriteInformationList[s].hashCode, spriteAsset);
                 }
