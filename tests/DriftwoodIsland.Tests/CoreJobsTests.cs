@@ -341,6 +341,11 @@ namespace DriftwoodIsland.Tests
             Assert.False(mech.IsLocked());
             Assert.Equal(7f, mech.FindSkill(SkillType.FORAGE).Current);
             Assert.Contains("PersonView <mech_2>", player.Execute("show /Game/peopleView"));
+            // An upgraded crew member is replaced in the crew.
+            Person robert = Get<Person>("person_robert"), oliver = Get<Person>("person_oliver");
+            PersonManager.Instance.Upgrade(robert, oliver);
+            Assert.Contains(oliver, mech.Crew);
+            Assert.DoesNotContain(robert, mech.Crew);
 
             // a bird from the debug tools lays essence in the cage
             player.Execute("call /Sandbox Sandbox.GenerateBird FORAGE COMMON");

@@ -84,8 +84,8 @@ public class PersonManager : MonoBehaviour
                 if (m == fromPerson)
                 {
                     
-                    crew.Remove(fromPerson);
-                    crew.Add(toPerson);
+                    mech.Crew.Remove(fromPerson);
+                    mech.Crew.Add(toPerson);
                     mech.Calculate();
 
                     break;  
