@@ -94,7 +94,7 @@ namespace DriftwoodIsland
                 return false;
             }
 
-            if (book.Location.IsBlacklisted())
+            if (book.Location != null && book.Location.IsBlacklisted())
             {
                 return true;
             }
@@ -243,7 +243,10 @@ namespace DriftwoodIsland
 
             if (Collection.AddStory(story.Id, story))
             {
-                story.Location.AddStory(story);
+                if (story.Location != null)
+                {
+                    story.Location.AddStory(story);
+                }
             }
 
             AnalyticsManager.SendEvent("story_start",
