@@ -56,14 +56,17 @@ namespace DriftwoodIsland
 
             shortcuts = new Dictionary<string, XmlNode>();
             var document = this.content as XmlDocument;
-            var nav = (document as XmlNode).CreateNavigator();
-            XPathNodeIterator iter = nav.Select("//*[self::story|self::fight|self::garden][@id]");
-            foreach (IHasXmlNode node in iter)
+            if (document != null)
             {
-                XmlNode n = node.GetNode();
-                string id = n.SelectSingleNode("@id").Value;
-                if (!shortcuts.ContainsKey(id))
-                    shortcuts.Add(id, n);
+                var nav = (document as XmlNode).CreateNavigator();
+                XPathNodeIterator iter = nav.Select("//*[self::story|self::fight|self::garden][@id]");
+                foreach (IHasXmlNode node in iter)
+                {
+                    XmlNode n = node.GetNode();
+                    string id = n.SelectSingleNode("@id").Value;
+                    if (!shortcuts.ContainsKey(id))
+                        shortcuts.Add(id, n);
+                }
             }
 
             if(telling != null)
