@@ -26,6 +26,17 @@ namespace DriftwoodIsland
         private bool _started;
         private bool _ended;
 
+        [Serializable]
+        private class LocalizationList
+        {
+            public List<string> items;
+        }
+
+        private static List<string> ParseLocalization(string json)
+        {
+            return JsonUtility.FromJson<LocalizationList>("{\"items\":" + json + "}").items;
+        }
+
         public bool IsStarted
         {
             get
@@ -116,7 +127,7 @@ namespace DriftwoodIsland
 
             if(block.localization == null && node.Attributes["localization"] != null)
             {
-                block.localization = JsonUtility.FromJson<List<string>>(node.Attributes["localization"].Value);
+                block.localization = ParseLocalization(node.Attributes["localization"].Value);
             }
 
             return block;
@@ -218,7 +229,7 @@ namespace DriftwoodIsland
 
                         if (block.localization == null && node.Attributes["localization"] != null)
                         {
-                            block.localization = JsonUtility.FromJson<List<string>>(node.Attributes["localization"].Value);
+                            block.localization = ParseLocalization(node.Attributes["localization"].Value);
                         }
 
                         break;
