@@ -110,7 +110,7 @@ namespace DriftwoodIsland.Tutorial
             if (message == null) return;
             var rect = message.transform as RectTransform;
 
-            message.transform.DOKill(false);
+            message.transform.DOKill(true);
             rect.DOAnchorPos(new Vector2(X, Y), 0.4f);
         }
 
