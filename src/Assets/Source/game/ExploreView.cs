@@ -284,7 +284,7 @@ namespace DriftwoodIsland {
 
         public void SetToNormal() {
             image.rectTransform.localScale = Vector3.one;
-            image.color = Color.black;
+            image.color = Color.white;
 
             if (tagHolder != null) {
                 tagHolder.GetComponent<CanvasGroup>().alpha = 1;
