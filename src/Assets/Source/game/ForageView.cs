@@ -86,9 +86,9 @@ namespace DriftwoodIsland {
             timeStatView.FullSprite = Game.ForageView.FullSprite;
             iconShadowActive.sprite = iconShadowNormal.sprite = icon.sprite = Collection.GetIcon<string>(model.IconInfo.IconId, Collection.IconType.Id);
 
-            iconShadowActive.rectTransform.sizeDelta = new Vector2(iconShadowActive.sprite.rect.x, iconShadowActive.sprite.rect.y);
-            iconShadowNormal.rectTransform.sizeDelta = new Vector2(iconShadowNormal.sprite.rect.x, iconShadowNormal.sprite.rect.y);
-            icon.rectTransform.sizeDelta = new Vector2(icon.sprite.rect.x, icon.sprite.rect.y);
+            iconShadowActive.rectTransform.sizeDelta = new Vector2(iconShadowActive.sprite.rect.width, iconShadowActive.sprite.rect.height);
+            iconShadowNormal.rectTransform.sizeDelta = new Vector2(iconShadowNormal.sprite.rect.width, iconShadowNormal.sprite.rect.height);
+            icon.rectTransform.sizeDelta = new Vector2(icon.sprite.rect.width, icon.sprite.rect.height);
 
             OnUpdateLanguage();
 
