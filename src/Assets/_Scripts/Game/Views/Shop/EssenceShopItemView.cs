@@ -53,7 +53,7 @@ namespace DriftwoodIsland
 				characterContainer.transform.localScale = new Vector2 (diff, diff);
 			}
 			
-			personName.text = string.Format ("{0}\n<font=\"title_10\"><size=10><color=#7C1B34FF>{1}</color></size></font>", person.DescriptionInfo.Title, person.DescriptionInfo.Description);
+			personName.text = person != null ? string.Format ("{0}\n<font=\"title_10\"><size=10><color=#7C1B34FF>{1}</color></size></font>", person.DescriptionInfo.Title, person.DescriptionInfo.Description) : string.Empty;
 			
 			skillListView.Person = person;
 
