@@ -136,7 +136,7 @@ namespace DriftwoodIsland.Tests
             Resume(player, 120);
             Assert.Equal(LiveEventFlowState.ENDED, State(christmas));
             Assert.True(christmas.SaveData.IsEnded);
-            Assert.False(christmas.Timer.gameObject.activeInHierarchy);
+            Assert.Null(christmas.Timer);
             Assert.True(Collection.TryGetString("christmas_save", out string saved));
             Assert.Contains("\"IsEnded\":true", saved);
         }

@@ -550,7 +550,7 @@ public class LiveEventBase : ScriptableObject
 			return true;
 		}
 		var location = Collection.GetObject<Explore>(TeaseExploreId);
-		if (location.Discover.Amount.IsFull())
+		if (location == null || location.Discover.Amount.IsFull())
 		{
 			return true;
 		}
@@ -571,7 +571,7 @@ public class LiveEventBase : ScriptableObject
 			return true;
 		}
 		var location = Collection.GetObject<Explore>(UnlockExploreId);
-		if (location.Discover.Amount.IsFull())
+		if (location == null || location.Discover.Amount.IsFull())
 		{
 			return true;
 		}
@@ -706,5 +706,6 @@ public class LiveEventBase : ScriptableObject
 			return;
 		}
 		PathologicalGames.PoolManager.Pools["views"].Despawn(m_TimerBar.transform);
+		m_TimerBar = null;
 	}
 }
