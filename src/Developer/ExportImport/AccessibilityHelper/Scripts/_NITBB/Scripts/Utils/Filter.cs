@@ -74,19 +74,11 @@ namespace DriftwoodIsland.Logic
 
                         if (int.TryParse(reader.GetAttribute("num"), out num))
                         {
-                            AddAll(id, num, origin);
+                            AddAllFiltered(id, num, origin, true);
                         }
                         else
                         {
-                            AddAll(id, int.MaxValue, origin);
-                        }
-
-                        for (int i = list.Count - 1; i >= 0; i--)
-                        {
-                            if(!list[i].IsLocked())
-                            {
-                                list.RemoveAt(i);
-                            }
+                            AddAllFiltered(id, int.MaxValue, origin, true);
                         }
                         break;
                     case "known":
@@ -94,19 +86,11 @@ namespace DriftwoodIsland.Logic
 
                         if (int.TryParse(reader.GetAttribute("num"), out num))
                         {
-                            AddAll(id, num, origin);
+                            AddAllFiltered(id, num, origin, false);
                         }
                         else
                         {
-                            AddAll(id, int.MaxValue, origin);
-                        }
-
-                        for (int i = list.Count - 1; i >= 0; i--)
-                        {
-                            if (list[i].IsLocked())
-                            {
-                                list.RemoveAt(i);
-                            }
+                            AddAllFiltered(id, int.MaxValue, origin, false);
                         }
                         break;
                     case "not":
@@ -186,6 +170,14 @@ namespace DriftwoodIsland.Logic
             num = Mathf.Min(num, group.Count);
 
             AddRandomSelection(group, num, origin);
+        }
+        private static void AddAllFiltered(string id, int num, Base origin, bool locked)
+        {
+            List<Base> group = Collection.GetGroup(id);
+            if (group == null)
+                return;
+            group = group.Where(p => p.IsLocked() == locked).ToList();
+            AddRandomSelection(group, Mathf.Min(num, group.Count), origin);
         }
         public static void RemoveOne(string id)
         {
