@@ -221,6 +221,18 @@ namespace DriftwoodIsland.Logic
 
             if (existing != null)
             {
+                if (existing.People != null && existing.People.Count > 0)
+                {
+                    List<Person> oldPeople = existing.People.ToList();
+                    foreach (Person person in oldPeople)
+                    {
+                        person.FromLocation = location;
+                        person.Assignment = null;
+                    }
+                    existing.People.Clear();
+                    existing.TimeStamps?.Clear();
+                    OnPeopleRemove.Invoke(oldPeople);
+                }
                 existing.Location = null;
                 location.Assignment = null;
                 GameData.Assignments.Remove(existing);
