@@ -153,7 +153,7 @@ namespace DriftwoodIsland
 					Game.LaborView.Refresh();
 					this.Ready = true;
 				}
-				else if (Collection.World.BottleEffect.IsCooldown() && !this.Ready)
+				else if (Collection.World.BottleEffect.IsCooldown() && this.Ready)
 				{
 					Game.LaborView.Refresh();
 					this.Ready = false;
