@@ -2447,7 +2447,7 @@ namespace DriftwoodIsland.Data
             }
             else if (!string.IsNullOrEmpty(count) && float.TryParse(count, out min))
             {
-                min = Mathf.Min(1, min);
+                min = Mathf.Max(1, min);
                 want.Amount.Max = min;
                 want.Amount.RawCurrent = min;
                 want.Amount.Unlimited = false;
