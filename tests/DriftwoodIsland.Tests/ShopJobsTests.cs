@@ -240,7 +240,7 @@ namespace DriftwoodIsland.Tests
             reward.Load(content, info, new DailyRewardData { timestamp = 100 });
             Assert.Equal(DailyRewardType.Common, reward.State.currentReward);
             ItemModifier first = reward.Collect();
-            Assert.NotNull(first);
+            Assert.Equal(5f, first.Current);
             Assert.True(reward.State.isCollected);
             Assert.Null(reward.Collect());
             float before = first.Item.Amount.Current;
@@ -249,7 +249,7 @@ namespace DriftwoodIsland.Tests
             reward.Load(content, info, new DailyRewardData { timestamp = 101 });
             Assert.Equal(1, reward.State.days);
             Assert.Equal(DailyRewardType.Rare, reward.State.currentReward);
-            Assert.NotNull(reward.Collect());
+            Assert.Equal(10f, reward.Collect().Current);
             reward.Load(content, info, new DailyRewardData { timestamp = 103 });
             Assert.Equal(0, reward.State.days);
             Assert.Equal(DailyRewardType.Common, reward.State.currentReward);

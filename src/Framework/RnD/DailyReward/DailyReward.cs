@@ -113,7 +113,7 @@ public class DailyReward
 
 		if(_reward == null)
 		{
-			_reward = _content.GainReward(State.currentReward);
+			_reward = _content.GainReward(Reward(_data.timestamp, -1));
 		}
 
 		Save();
