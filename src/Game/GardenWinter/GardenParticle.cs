@@ -26,7 +26,7 @@ namespace VelmeRel.Game.GardenWinter
         public void Init(Sprite icon, Vector2 source, Vector2 target, Vector2 speed, float delay, IBlinkable blinkTarget)
         {
             this.blinkTarget = blinkTarget;
-            this.particles.Clear();
+            if (particles != null) this.particles.Clear();
             this.delay = delay;
             rectTransform.position = source;
             this.target = target;
@@ -99,7 +99,7 @@ namespace VelmeRel.Game.GardenWinter
         override public void Destroy()
         {
             blinkTarget = null;
-            particles.Stop();
+            if (particles != null) particles.Stop();
             base.Destroy();
         }
     }
