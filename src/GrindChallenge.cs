@@ -248,7 +248,7 @@ public class GrindChallenge
 		float a = GetA (tier + 1);
 		float b = GetB (tier + 1);
 		float baseProba = Mathf.Pow (N / a, 1F / b);
-		int correctNum = (int)baseProba * gri.Count;
+		int correctNum = (int)(baseProba * gri.Count);
 		correctNum = Mathf.Clamp (correctNum, (int)GetTargetNumByTier (tier + 1), gri.Count - 1);
 		for (int i = 0; i < gri.Count; i++) {
 			gri [i].isCorrect = i < correctNum;
