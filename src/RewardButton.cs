@@ -280,7 +280,7 @@ namespace DriftwoodIsland
 
                 rewardData.TryToReset();
 
-                if (AdsManager.instance != null && AdsManager.instance.IsVideoAvailable && rewardData.CanShowAd)
+                if (AdsManager.instance != null && AdsManager.instance.IsVideoAvailable && rewardData.CanShowAd && !button.gameObject.activeSelf)
                 {
                     ShowButton();
                 }
