@@ -59,6 +59,9 @@ public class FrameAnimation : MonoBehaviour
 
 	private IEnumerator FrameIterator()
 	{
+		if(!isLoopable && currentFrameIndex >= frames.Count - 1)
+			currentFrameIndex = -1;
+
 		while(true)
 		{
 			currentFrameIndex++;
@@ -69,6 +72,8 @@ public class FrameAnimation : MonoBehaviour
 			}
 			else if(currentFrameIndex >= frames.Count)
 			{
+				currentFrameIndex = frames.Count - 1;
+				anim = null;
 				yield break;
 			}
 
