@@ -773,6 +773,7 @@ namespace DriftwoodIsland.Data
             }
 
             var tempPath = path + ".tmp";
+            bool serialized = false;
 
             lock (serializerLock)
             {
@@ -781,6 +782,7 @@ namespace DriftwoodIsland.Data
                     try
                     {
                         _serializer.Serialize(stream, obj);
+                        serialized = true;
                     }
                     catch (Exception e)
                     {
@@ -790,7 +792,7 @@ namespace DriftwoodIsland.Data
                     }
                 }
 
-                if (File.Exists(tempPath))
+                if (serialized && File.Exists(tempPath))
                 {
                     if (File.Exists(path))
                     {
