@@ -540,6 +540,9 @@ namespace DriftwoodIsland.Data
 		{
 			int wantId = GetWantId (want);
 
+			if (GetWant (wantId) != want)
+				return;
+
 			// Remove triggers
 			RemoveTriggers (wantId);
 
