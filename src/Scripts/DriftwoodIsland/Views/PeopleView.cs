@@ -602,7 +602,7 @@ namespace DriftwoodIsland
       if (!personAnimation.view.Model.IsDead())
       {
         genieEffect = EffectsView.GenieEffect(canvas, personAnimation.view.rectTransform);
-        genieEffect.Visibility = false;
+        if (genieEffect != null) genieEffect.Visibility = false;
         if (personAnimation.view.gameObject.activeSelf)
         {
           personAnimation.view.gameObject.SetActive(false);
