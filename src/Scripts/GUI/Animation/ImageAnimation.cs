@@ -151,7 +151,7 @@ public class ImageAnimation : UIBehaviour
 		this.callback = callback;
 
 		// we are successful at enabling the animation
-		if(gameObject.activeSelf)
+		if(gameObject.activeInHierarchy)
 		{
 			coroutine = StartCoroutine(Animate());
 			playing = true;
