@@ -116,6 +116,8 @@ namespace DriftwoodIsland
 
                     // check only resources
                     var resource = building.ItemModifier.Item as Data.Resource;
+                    if (resource == null)
+                        continue;
 
                     if (!balances.TryGetValue(resource, out Data.ItemModifier itemModifier))
                     {
@@ -127,7 +129,7 @@ namespace DriftwoodIsland
                         balances.Add(resource, itemModifier);
                     }
 
-                    itemModifier.Current = building.Production(gain.Start, gain.End).Current;
+                    itemModifier.Current += building.Production(gain.Start, gain.End).Current;
                 }
 
                 gain.Production = balances;
