@@ -877,6 +877,10 @@ public class PirateManager : MonoBehaviour
             return;
         }
 
+        if (delay < 0) {
+            delay = _settings.Visit._delay;
+        }
+
         overrideDelay = delay;
         overrideDuration = duration;
         overrideProgress = progress;
