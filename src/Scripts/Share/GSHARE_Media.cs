@@ -56,12 +56,16 @@ public class GShareWebMedia: GShareBaseMedia
 	{
 	}
 	
+	private static GCHandle hBuf;
 	private static void ReadImageFile(string strImagePath)
 	{
 		bytesBuf = System.IO.File.ReadAllBytes (strImagePath);
 		if (bytesBuf.Length == 0)
 			return;
-		pBuf = Marshal.UnsafeAddrOfPinnedArrayElement (bytesBuf, 0);
+		if (hBuf.IsAllocated)
+			hBuf.Free ();
+		hBuf = GCHandle.Alloc (bytesBuf, GCHandleType.Pinned);
+		pBuf = hBuf.AddrOfPinnedObject ();
 	}
 	public IntPtr getImageBuf()
 	{
@@ -71,8 +75,7 @@ public class GShareWebMedia: GShareBaseMedia
 	
 	public int getImageLength()
 	{
-		ReadImageFile (m_strBmpThumbPath);
-		return  bytesBuf.Length;
+		return  (int)new FileInfo (m_strBmpThumbPath).Length;
 	}
 
 
@@ -127,12 +130,16 @@ public class GShareVendorSDKImageMedia : GShareBaseMedia
 		setMediaName("图片");
 	}
 	
+	private static GCHandle hBuf;
 	private static void ReadImageFile(string strImagePath)
 	{
 		bytesBuf = System.IO.File.ReadAllBytes (strImagePath);
 		if (bytesBuf.Length == 0)
 			return;
-		pBuf = Marshal.UnsafeAddrOfPinnedArrayElement (bytesBuf, 0);
+		if (hBuf.IsAllocated)
+			hBuf.Free ();
+		hBuf = GCHandle.Alloc (bytesBuf, GCHandleType.Pinned);
+		pBuf = hBuf.AddrOfPinnedObject ();
 	}
 	
 	public IntPtr getImageBuf()
@@ -143,8 +150,7 @@ public class GShareVendorSDKImageMedia : GShareBaseMedia
 	
 	public int getImageLength()
 	{
-		ReadImageFile (m_strImagePath);
-		return  bytesBuf.Length;
+		return  (int)new FileInfo (m_strImagePath).Length;
 	}
 
 	public void setImage(String strImagepath)
@@ -189,12 +195,16 @@ public class GShareVendorSDKVideoMedia: GShareBaseMedia
 		setMediaName("视频");
 	}
 	
+	private static GCHandle hBuf;
 	private static void ReadImageFile(string strImagePath)
 	{
 		bytesBuf = System.IO.File.ReadAllBytes (strImagePath);
 		if (bytesBuf.Length == 0)
 			return;
-		pBuf = Marshal.UnsafeAddrOfPinnedArrayElement (bytesBuf, 0);
+		if (hBuf.IsAllocated)
+			hBuf.Free ();
+		hBuf = GCHandle.Alloc (bytesBuf, GCHandleType.Pinned);
+		pBuf = hBuf.AddrOfPinnedObject ();
 	}
 	public IntPtr getImageBuf()
 	{
@@ -204,8 +214,7 @@ public class GShareVendorSDKVideoMedia: GShareBaseMedia
 	
 	public int getImageLength()
 	{
-		ReadImageFile (m_strBmpThumbPath);
-		return  bytesBuf.Length;
+		return  (int)new FileInfo (m_strBmpThumbPath).Length;
 	}
 	
 	public String getStreamUrl()
@@ -270,12 +279,16 @@ public class GShareVendorSDKMusicMedia: GShareBaseMedia
 		setMediaName("音频");
 	}
 	
+	private static GCHandle hBuf;
 	private static void ReadImageFile(string strImagePath)
 	{
 		bytesBuf = System.IO.File.ReadAllBytes (strImagePath);
 		if (bytesBuf.Length == 0)
 			return;
-		pBuf = Marshal.UnsafeAddrOfPinnedArrayElement (bytesBuf, 0);
+		if (hBuf.IsAllocated)
+			hBuf.Free ();
+		hBuf = GCHandle.Alloc (bytesBuf, GCHandleType.Pinned);
+		pBuf = hBuf.AddrOfPinnedObject ();
 	}
 	public IntPtr getImageBuf()
 	{
@@ -285,8 +298,7 @@ public class GShareVendorSDKMusicMedia: GShareBaseMedia
 	
 	public int getImageLength()
 	{
-		ReadImageFile (m_strBmpThumbPath);
-		return  bytesBuf.Length;
+		return  (int)new FileInfo (m_strBmpThumbPath).Length;
 	}
 	
 	public String getStreamUrl()
