@@ -60,7 +60,7 @@ public class TempleManager : MonoBehaviour {
 		m_Data = null;
 		if (m_IsleView != null) {
 			m_IsleView.HardReset();
-			GameObject.Destroy(m_IsleView);
+			GameObject.Destroy(m_IsleView.gameObject);
 			m_IsleView = null;
 		}
 	}
@@ -186,7 +186,7 @@ public class TempleManager : MonoBehaviour {
 	}
 
 	public void SetStage(int stage) {
-		m_IsleView.SetStage(m_Data.currentStage, false);
+		m_IsleView.SetStage(stage, false);
 		m_Data.currentStage = stage;
 		Save();
 	}
