@@ -143,6 +143,7 @@ public class AdsManager : MonoBehaviour
     public void ShowVideo(string CONTEXT, string REWARD, GameObject caller)
     {
         _caller = caller;
+        _callback = null;
         if (!YomobManager.Instance.isAdReady)
         {
             OnVideoAddReward.Invoke(new AdInfo
