@@ -86,7 +86,6 @@ public class YomobManager : MonoSingleton<YomobManager>
         TGSDK.AdShowSuccessCallback = (scene, name) =>
         {
             isAdReady = false;
-            AdsManager.instance.RewardedVideoAdEndedEvent();
         };
         // 激励广告播放失败回调
         TGSDK.AdShowFailedCallback = (scene, name, error) =>
@@ -96,6 +95,10 @@ public class YomobManager : MonoSingleton<YomobManager>
         // 广告关闭回调
         TGSDK.AdCloseCallback = (scene, name, award) =>
         {
+            if (award)
+            {
+                AdsManager.instance.RewardedVideoAdEndedEvent();
+            }
         };
         // 广告点击回调
         TGSDK.AdClickCallback = (scene, name) =>
