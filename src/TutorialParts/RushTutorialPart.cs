@@ -55,7 +55,7 @@ namespace DriftwoodIsland.Tutorial
             }
 
             RushStatView rushButton = Game.ExploreView.HandleView.rushButton;
-            if (rushButton.shown && !sequence.IsPlaying())
+            if (rushButton.shown && !sequence.IsPlaying() && !DOTween.IsTweening(handTransform, true))
             {
                 handTransform.gameObject.SetActive(true);
                 handTransform.localScale = Vector3.zero;
