@@ -19,6 +19,8 @@ namespace UnityEngine.UI
 				return;
 
 			var sprite = graphic.overrideSprite;
+			if(sprite == null)
+				return;
 
 			//変更前のメッシュ情報を保存する  
 			var graphicRect = graphic.rectTransform.rect;
