@@ -10,6 +10,9 @@ public class TextureScaler
         Texture2D result = new Texture2D(width, height, TextureFormat.ARGB32, true);
         result.Resize(width, height);
         result.ReadPixels(texR, 0, 0, true);
+        RenderTexture rtt = RenderTexture.active;
+        RenderTexture.active = null;
+        RenderTexture.ReleaseTemporary(rtt);
         result.Apply(true);
 
         return result;
@@ -23,6 +26,9 @@ public class TextureScaler
         tex.Resize(width, height);
 
         tex.ReadPixels(texR, 0, 0, true);
+        RenderTexture rtt = RenderTexture.active;
+        RenderTexture.active = null;
+        RenderTexture.ReleaseTemporary(rtt);
         tex.Apply(true);
     }
 
@@ -31,7 +37,7 @@ public class TextureScaler
         src.filterMode = fmode;
         src.Apply(true);
 
-        RenderTexture rtt = new RenderTexture(width, height, 32);
+        RenderTexture rtt = RenderTexture.GetTemporary(width, height, 32);
 
         Graphics.SetRenderTarget(rtt);
 
