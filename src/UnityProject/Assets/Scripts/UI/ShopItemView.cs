@@ -20,7 +20,7 @@ namespace DriftwoodIsland
         public override T Model
         {
             get { return base.Model; }
-            set { model = value; }
+            set { if ( model != value ) costGain = null; model = value; }
         }
 
         public ShopCostGain CostGain
