@@ -130,11 +130,11 @@ namespace DriftwoodIsland
                 v.gameObject.SetActive( !GlobalSettings.shopItemsHide.Contains( v.Model.Id ) );
                 var personShopItemView = v as PersonShopItemView;
                 if ( personShopItemView != null )
-                    personShopItemView.gameObject.SetActive( !isTutorial || personShopItemView.Model.Id == "person_shop_item_oliver" );
+                    personShopItemView.gameObject.SetActive( !GlobalSettings.shopItemsHide.Contains( v.Model.Id ) && ( !isTutorial || personShopItemView.Model.Id == "person_shop_item_oliver" ) );
                 var essenceView = v as EssenceShopItemView;
                 if ( essenceView != null )
                 {
-                    essenceView.gameObject.SetActive( !isTutorial );
+                    essenceView.gameObject.SetActive( !GlobalSettings.shopItemsHide.Contains( v.Model.Id ) && !isTutorial );
                     counterView.UpdateCount( gameObject, essenceView.CanBuy ? 1 : 0 );
                 }
             }
@@ -329,7 +329,11 @@ namespace DriftwoodIsland
             {
                 if ( view.gameObject.activeSelf && gameObject.activeSelf )
                 {
-                    StartCoroutine( RemoveDelayed( view, 1.5f ) );
+                    DOVirtual.DelayedCall( 1.5f, () => {
+                        viewList.Remove( view );
+                        view.Clear();
+                        base.Remove( view );
+                    }, false );
                 }
                 else
                 {
