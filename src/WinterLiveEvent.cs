@@ -168,7 +168,7 @@ public class WinterLiveEvent : LiveEventTrigger
     public string GetConditionsText()
     {
         if (conditionLocation == null)
-            conditionLocation = Collection.GetObject<Explore>(displayLocationId);
+            conditionLocation = Collection.GetObject<Explore>(unlockLocationId);
         return string.Format(Localization.Get(644), conditionLocation.DescriptionInfo.Title);
     }
 
