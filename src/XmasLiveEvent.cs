@@ -109,7 +109,7 @@ public class XmasLiveEvent : LiveEventTrigger
 
         if(story != null)
         {
-            if(!liveEvent.SeenOutroStory && liveEvent.SeenIntroStory)
+            if(!liveEvent.SeenOutroStory && liveEvent.SeenIntroStory && !IsComplete())
             {
                 StoryManager.CreateStory(failStoryId, story);
                 liveEvent.SeenOutroStory = true;
@@ -147,7 +147,7 @@ public class XmasLiveEvent : LiveEventTrigger
     public string GetConditionsText()
     {
         if (conditionLocation == null)
-            conditionLocation = Collection.GetObject<Explore>(displayLocationId);
+            conditionLocation = Collection.GetObject<Explore>(unlockLocationId);
         
         return string.Format(Localization.Get(644), conditionLocation.DescriptionInfo.Title);
     }
