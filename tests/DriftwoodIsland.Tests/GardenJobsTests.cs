@@ -152,6 +152,8 @@ namespace DriftwoodIsland.Tests
             player.Execute("tick 3");
             Assert.Contains(Localization.Get(32122), player.Execute("show " + ClassicPath + "/popup"));
             Ok(player, ClassicPath);
+            // The last level follows.
+            Assert.Equal(5, garden.model.level.level);
             player.Execute("call " + ClassicPath + " GameGarden.OnCloseClick");
             player.Execute("tick 1");
             player.Execute("call /PeopleButton PeopleButton.OnClick");

@@ -95,7 +95,7 @@ namespace VelmeRel.Game.Garden {
 			int current = level != null ? level.level : 0;
 			int n = 100;
 			do {
-				current = (current + count) % levelMax;
+				current = (current + count) % (levelMax + 1);
 				n--;
 			} while (!LoadLevel(current) && n > 0);
 		}
