@@ -148,7 +148,7 @@ public class Fight {
 
 	public static void Interpret(StoryReader reader, StoryWriter writer, ChoiceHandler handler) {
 		//Check if there is a blacklisted tag in the current location
-		if (reader.story.Location.IsBlacklisted()) {
+		if (reader.story.Location != null && reader.story.Location.IsBlacklisted()) {
 			reader.End();
 			return;
 		}
