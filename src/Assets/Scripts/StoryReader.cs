@@ -43,7 +43,10 @@ namespace DriftwoodIsland
             {
                 End();
 
-                story.Location.RemoveStory(story);
+                if (story.Location != null)
+                {
+                    story.Location.RemoveStory(story);
+                }
                 return;
             }
             else
