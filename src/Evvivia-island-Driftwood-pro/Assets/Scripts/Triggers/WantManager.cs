@@ -77,7 +77,7 @@ public class WantManager : MonoBehaviour
 			want.Amount.Change(change);
 		}
 
-		if (want.CanRemove())
+		if (want.CanRemove() && Collection.GetWant(Collection.GetWantId(want)) == want)
 		{
 			Collection.RemoveTriggers(Collection.GetWantId(want));
 		}
