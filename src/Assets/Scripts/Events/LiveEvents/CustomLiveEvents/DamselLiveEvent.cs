@@ -199,7 +199,7 @@ public class DamselLiveEvent : LiveEventBase
         base.ClearSaveData();
         m_CurrentStage = -1;
         if(IsleView != null)
-            Destroy(IsleView);
+            Destroy(IsleView.gameObject);
     }
 
     private void LoadCustomSaveValues()
