@@ -33,7 +33,7 @@ namespace VelmeRel.Game.Garden
 		public void Init(Sprite icon, Vector2 source, Vector2 target, Vector2 speed, float delay, IBlinkable blinkTarget)
 		{
 			this.blinkTarget = blinkTarget;
-			particles.Clear();
+			if (particles != null) particles.Clear();
 			this.delay = delay;
 			rectTransform.position = source;
 			this.target = target;
@@ -97,7 +97,7 @@ namespace VelmeRel.Game.Garden
 		public override void Destroy()
 		{
 			blinkTarget = null;
-			particles.Stop();
+			if (particles != null) particles.Stop();
 			base.Destroy();
 		}
 	}
