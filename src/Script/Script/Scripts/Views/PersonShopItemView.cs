@@ -53,13 +53,15 @@ namespace DriftwoodIsland
 				characterContainer.transform.localScale = new Vector2 (diff, diff);
 			}
 			
-			personName.text = string.Format ("{0}\n<size=10><color=#7C1B34FF>{1}</color></size>", person.DescriptionInfo.Title, person.DescriptionInfo.Description);
+			personName.text = person != null ? string.Format ("{0}\n<size=10><color=#7C1B34FF>{1}</color></size>", person.DescriptionInfo.Title, person.DescriptionInfo.Description) : string.Empty;
 
 			// Make Energy bar
 			var energy = new Data.Energy();
-			energy.Max = person.Energy.Max;
-			energy.RawCurrent = person.Energy.RawCurrent;
-			energy.Min = person.Energy.Min;
+			if (person != null) {
+				energy.Max = person.Energy.Max;
+				energy.RawCurrent = person.Energy.RawCurrent;
+				energy.Min = person.Energy.Min;
+			}
 
 			
 			energyView.SetEnergy(energy, true);
