@@ -350,13 +350,6 @@ namespace DriftwoodIsland
             }
         }
 
-        public IEnumerator RemoveDelayed(ShopItemView<ShopItem> view, float delay)
-        {
-            yield return new WaitForSeconds(delay);
-            viewList.Remove( view );
-            view.Clear();
-            base.Remove( view );
-        }
         #endregion
 
         #region open/close
