@@ -77,9 +77,11 @@ public class WantManager : MonoBehaviour
 			want.Amount.Change(change);
 		}
 
-		if (want.CanRemove() && Collection.GetWant(Collection.GetWantId(want)) == want)
+		if (want.CanRemove())
 		{
-			Collection.RemoveTriggers(Collection.GetWantId(want));
+			int wantId = Collection.GetWantId(want);
+			if (Collection.GetWant(wantId) == want)
+				Collection.RemoveTriggers(wantId);
 		}
 
 		return info;
