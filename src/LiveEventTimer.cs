@@ -93,13 +93,12 @@ public class LiveEventTimer : MonoBehaviour {
             case LiveEventFlowState.TEASING:
                 ToggleActive(true);
                 info.gameObject.SetActive(false);
+                m_CountdownStart = m_Setting.TeaseDate;
+                m_CountdownEnd = m_Setting.StartDate;
                 StopCountdown();
                 StartCountdown();
 
                 textDescription.text = Localization.Get(m_TeaseId);
-
-                m_CountdownStart = m_Setting.TeaseDate;
-                m_CountdownEnd = m_Setting.StartDate;
                 break;
             case LiveEventFlowState.ACTIVE:
                 StopCountdown();

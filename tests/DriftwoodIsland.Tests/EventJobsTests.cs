@@ -105,6 +105,9 @@ namespace DriftwoodIsland.Tests
             Assert.Equal(LiveEventFlowState.OFFLINE, State(christmas));
             Assert.False(christmas.SaveData.IsTeased);
 
+            // The map is open: the event's timer counts down to its start.
+            player.Execute("click /Game/exploreView/handleView");
+            player.Execute("tick 3");
             // The title server adds the winter and xmas events, begun ten minutes ago (winter once the beach is explored).
             DateTime begun = DateTime.UtcNow.AddMinutes(-10);
             settings = Settings(settings, Setting("winter", begun, ",\"unlockLocationId\":\"explore_beach\""), Setting("xmas", begun));
@@ -112,6 +115,7 @@ namespace DriftwoodIsland.Tests
             Assert.Equal(LiveEventFlowState.TEASING, State(christmas));
             Assert.True(christmas.SaveData.IsTeased);
             Assert.Contains("\"" + Localization.Get(577) + "\"", player.Execute("show /Game/exploreView/content"));
+            Assert.Matches("textTime .*\"(29|30)m", player.Execute("show " + christmas.Timer.name));
 
             Resume(player, 40);
             Assert.Equal(LiveEventFlowState.ACTIVE, State(christmas));
