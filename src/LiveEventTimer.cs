@@ -101,6 +101,8 @@ public class LiveEventTimer : MonoBehaviour {
                 textDescription.text = Localization.Get(m_TeaseId);
                 break;
             case LiveEventFlowState.ACTIVE:
+                m_CountdownStart = m_Setting.StartDate;
+                m_CountdownEnd = m_Setting.EndDateNew;
                 StopCountdown();
                 StartCountdown();
 
@@ -114,9 +116,6 @@ public class LiveEventTimer : MonoBehaviour {
                      info.gameObject.SetActive(false && m_HasTimerInfo && !string.IsNullOrEmpty(m_InfoContent));
 
                 }
-
-                m_CountdownStart = m_Setting.StartDate;
-                m_CountdownEnd = m_Setting.EndDateNew;
                 break;
             case LiveEventFlowState.OFFLINE:
                 ToggleActive(true, true);

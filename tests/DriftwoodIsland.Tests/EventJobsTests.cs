@@ -105,7 +105,7 @@ namespace DriftwoodIsland.Tests
             Assert.Equal(LiveEventFlowState.OFFLINE, State(christmas));
             Assert.False(christmas.SaveData.IsTeased);
 
-            // The map is open: the event's timer counts down to its start.
+            // The map is open: the event's timer counts down to its start, then to its end.
             player.Execute("click /Game/exploreView/handleView");
             player.Execute("tick 3");
             // The title server adds the winter and xmas events, begun ten minutes ago (winter once the beach is explored).
@@ -121,6 +121,7 @@ namespace DriftwoodIsland.Tests
             Assert.Equal(LiveEventFlowState.ACTIVE, State(christmas));
             Assert.True(christmas.SaveData.IsStarted);
             Assert.Contains("\"" + Localization.Get(578) + "\"", player.Execute("show /Game/exploreView/content"));
+            Assert.Matches("textTime .*\"1h (49|50)m\"", player.Execute("show " + christmas.Timer.name));
             player.Execute("call " + christmas.Timer.name + " LiveEventTimer.ShowInfo");
             player.Execute("tick 1");
             Assert.Matches("timerTime .*\"1h (49|50)m\"", player.Execute("show ChristmasRewardView001"));
