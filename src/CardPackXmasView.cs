@@ -162,14 +162,14 @@ public class CardPackXmasView : DialogView
 
 		if(ShopManager.instance.CanPay(price))
 		{
-			enableBuying = false;
-			ShopManager.instance.TryToPay(price, "Buy card pack", "buyCardPack");
-
 			var xmasRewards = LiveEventDispatcher.instance.GetXmasRewards();
 			if(xmasRewards == null)
 			{
 				return;
 			}
+			enableBuying = false;
+			ShopManager.instance.TryToPay(price, "Buy card pack", "buyCardPack");
+
 			currentRewards = xmasRewards.GetCardPack();
 			buyContainer.gameObject.SetActive(false);
 			packContainer.gameObject.SetActive(true);
