@@ -1,4 +1,5 @@
 using DriftwoodIsland.Data;
+using DriftwoodIsland.Logic;
 using UnityEngine;
 
 namespace DriftwoodIsland
@@ -84,7 +85,22 @@ namespace DriftwoodIsland
                 outlineColor = gainColor;
                 insideColor = defaultInsideColor;
             }
+            else
+            {
+                systemFloat = itemModifier.Current;
 
+                outlineColor = defaultOutsideColor;
+                if (ShopManager.instance.CanPay(itemModifier))
+                {
+                    backgroundSprite = costHaveSprite;
+                    insideColor = costHaveColor;
+                }
+                else
+                {
+                    backgroundSprite = costMissingSprite;
+                    insideColor = costMissingColor;
+                }
+            }
 
             if (fullImage.sprite != backgroundSprite)
             {
