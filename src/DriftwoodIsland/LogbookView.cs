@@ -628,7 +628,6 @@ namespace DriftwoodIsland
                 items.RemoveFirst();
 
                 item.Destroy();
-                Destroy(item);
 
                 if (pool != null)
                 {
@@ -636,6 +635,7 @@ namespace DriftwoodIsland
                 }
                 else
                 {
+                    Destroy(item);
                     Destroy(item.gameObject);
                 }
             }
