@@ -189,7 +189,7 @@ public class Enemy {
 		
 		float total = 0f;
 		//Get the average enery in the vanilla game * value / hits
-		total = (Collection.PeopleHelper.HpAvgMax() * value / (float) hits);
+		total = (Collection.PeopleHelper.HpAvgMax() * value / (float) Mathf.Max(hits, 1));
 		
 		skill.Max = Mathf.Max(Mathf.Floor(total),1.0f); //Sanity check, this should never trigger unledd there is no people left
 		skill.RawCurrent = Mathf.Max(skill.Max,1.0f); //Sanity check, this should never trigger unledd there is no people left
