@@ -185,7 +185,7 @@ namespace DriftwoodIsland.Logic
 
 			string os = check.GetAttribute("os");
 			check.Close();
-			return os == "android";
+			return os == (Application.platform == RuntimePlatform.IPhonePlayer ? "ios" : "android");
 		}
 		private static bool CheckUseAds(string xml, Base origin){
 			XmlReader check = Factory.CreateXMLReader(xml);
