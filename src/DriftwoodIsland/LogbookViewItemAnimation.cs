@@ -37,7 +37,11 @@ namespace DriftwoodIsland {
             
             if (!string.IsNullOrEmpty(data.text)) {
                 text.gameObject.SetActive(true);
-                text.text = data.text;
+                if (data.localization != null) {
+                    text.text = Localization.GetFromStored(data.localization, data.text);
+                } else {
+                    text.text = data.text;
+                }
             } else {
                 text.gameObject.SetActive(false);
             }
