@@ -213,7 +213,7 @@ public class ShareView : MonoBehaviour {
 	private bool m_isOn;
 	private bool m_isActive;
 
-	private bool m_showChoices;
+	private bool m_showChoices = true;
 
 	public Action OnPrepareContent;
 	public Action OnTryToShare;

@@ -234,12 +234,13 @@ namespace DriftwoodIsland.Tests
         {
             Player player = GameStart.NewGame();
 
-            // The share button opens its panel and closes it again.
+            // The share button opens its panel, with the share choices over their shade, and closes it again.
             ShareView share = Find<ShareView>("ShareView");
             player.Execute("call /ShareView ShareView.set_NavigationActive true");
             player.Execute("click /ShareView/navButton");
             player.Execute("tick 1");
             Assert.True(share.NavigationToggle);
+            Assert.Equal(1f, Find<Image>("shadow").color.a);
             player.Execute("click /ShareView/navButton");
             Assert.False(share.NavigationToggle);
 
