@@ -49,7 +49,7 @@ public class ABTestManager : UIBehaviour
     #region Value
 
     [SerializeField] bool enableUpdating = false;
-    [SerializeField] string apiUrl = "http://abtest.example/test.php";
+    [SerializeField] string apiUrl = "https://abtest.example/test.php";
 
     const string LAST_UPDATE = "last_ab_update_check_";
     const string UPDATE_INTERVAL = "ab_update_interval";
@@ -226,7 +226,7 @@ public class ABTestManager : UIBehaviour
                 yield break;
             }
 
-            if (string.IsNullOrEmpty(response.url))
+            if (string.IsNullOrEmpty(response.url) || !response.url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
                 isUpdating = false;
 
